@@ -1,0 +1,5 @@
+public class MentorIntroduceView : TabSubviewBase {
+	public override void Refresh() {
+		
+	}
+}

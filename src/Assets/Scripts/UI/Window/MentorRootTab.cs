@@ -1,0 +1,8 @@
+public class MentorRootTab : TabSubviewBase
+{
+	public MentorRootWin selfWin;
+
+	public override void Refresh() {
+		selfWin.Refresh();
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CheckReward : MonoBehaviour
+{
+    public UISprite frameSpr;
+    public UISprite iconSpr;
+    public UILabel gotLab;
+
+}
