@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 
-using MsgPack.Serialization;
 
 public class HUD : MonoBehaviour {
     private static HUD _instance;

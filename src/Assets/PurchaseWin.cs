@@ -1,7 +1,5 @@
-using DragonBones;
 using System;
 using UnityEngine;
-using UnityIOCompression;
 
 public class PurchaseWin : MonoBehaviour
 {

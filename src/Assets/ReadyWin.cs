@@ -1,5 +1,4 @@
 using UnityEngine;
-using DragonBones;
 
 public class ReadyWin : MonoBehaviour
 {

@@ -23,7 +23,7 @@ public class ChatPaintWin : MonoBehaviour {
     }
 
     void Refresh() {
-        var item = Singleton<PlayerData>.Instance.package.Find((ItemInfo obj) => { return obj.item == (int)ItemType.ChatPaint; });
+        var item = Singleton<PlayerData>.Instance.package.Find((ItemInfo obj) => { return obj.type == ItemType.ChatPaint; });
         int chatPaints = (item != null) ? item.num : 0;
         propertyList = new List<ChatPaintProperty>(Singleton<ChatPaintConfig>.Instance.chatPaintDic.Values);
         propertyList.Sort();
@@ -41,7 +41,7 @@ public class ChatPaintWin : MonoBehaviour {
     void OnClickUse(GameObject go) {
         var index = Array.FindIndex(btn_use_arr, (UIButton btn) => { return btn.gameObject == go; });
         if (index < 0) { return; }
-        var paint = Singleton<PlayerData>.Instance.package.Find((ItemInfo obj) => { return obj.item == (int)ItemType.ChatPaint; });
+        var paint = Singleton<PlayerData>.Instance.package.Find((ItemInfo obj) => { return obj.type == ItemType.ChatPaint; });
         if (paint == null || paint.num <= 0) { return; }
         var prop = propertyList[index];
         var playerBuff = Singleton<PlayerData>.Instance.GetBuffer("chatpaint");

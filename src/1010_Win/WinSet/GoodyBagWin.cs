@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-public class GoodyBagWin : TabSubviewBase 
+public class GoodyBagWin : GoodyTab 
 {	
 	private NewbiePackCell newbieCell = null;
 	private GoodyBagCell goodyCell = null;

@@ -27,6 +27,7 @@ public class DFE : MonoBehaviour
         Difficult_4 = 4,
         Matching_Game = 5,
         Private_Game = 6,
+        Recruit_Test = 7,
 
         Newhand_Game = 8,
         Challenge_Game = 10,

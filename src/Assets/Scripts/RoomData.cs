@@ -8,6 +8,7 @@ using UnityEngine;
 
 [System.Serializable]
 public class RoomData : Singleton<RoomData> {
+    public enum GameMode { BATTLE = 5 }
 
     public static int PREPARE = 1;
     public static int PLAYING = 2;

@@ -29,7 +29,7 @@ public class TroopIcon : IconBase
         clickCallback = callback;
     }
 
-    public virtual void SetTroopID(int id, bool enable, bool circleIcon = false)
+    public virtual void SetTroopID(int id, bool enable = true, bool circleIcon = false)
     {
         crtID = id;
         SetIconInfo(id, 1, circleIcon ? Shape.Circle : Shape.Square);
@@ -123,7 +123,7 @@ public class TroopIcon : IconBase
     }
 
     TweenPosition positionTween;
-    public void MovePos(Vector3 from, Vector3 to, float time)
+    public void MovePos(Vector3 from, Vector3 to, float time = 0.2f)
     {
         if (positionTween == null)
         {

@@ -164,6 +164,7 @@ public class ItemInfo : IComparable<ItemInfo>
     public string bonus; //红包发放钻石数量
     public Dictionary<int, string> red_players;    //playerid -> name
 
+    public static class ItemType { public const int NONE = 0; }
     public ItemInfo()
     {
     }

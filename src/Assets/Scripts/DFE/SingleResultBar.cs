@@ -1,5 +1,4 @@
 using System.Collections;
-using cn.sharesdk.unity3d;
 using UnityEngine;
 
 /// <summary>

@@ -17,7 +17,7 @@ public class Skill1001
         //初始化
         var attackRadius = 1.4f;//半径
         var skillInfo = Singleton<HeroSkillProperty>.Instance.GetHeroActiveSkill((int)hero.troopId);
-        var atk = Attack._initAttack(string.Empty, hero, null, 0f, attackRadius);
+        var atk = Attack._initAttack(string.Empty, hero, null, 0f, attackRadius, Troop.DamageType.Normal);
         atk.needHurtEffect = true;
         atk.SetCameraFocus(true, 0.5f, 0.06f);
         atk.damage = 0f;

@@ -77,9 +77,9 @@ public class HeroSkillController
 		if(Singleton<PlayerData>.Instance.HasHero(troopID)){
 			foreach (var uid in Singleton<PlayerData>.Instance.heroList[troopID].equip.Values)
 			{
-				ItemInfo value = Singleton<PlayerData>.Instance.package.Find(obj => obj.id.Equals(uid));
-				if (value != null)
-					temp.Add(value);
+				ItemInfo item = Singleton<PlayerData>.Instance.package.Find(obj => obj.id.Equals(uid));
+				if (item != null)
+					temp.Add(item);
 			}
 		}
 		if (temp.Count > 0)

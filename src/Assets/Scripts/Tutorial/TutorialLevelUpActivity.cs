@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RensaLio.PubSub;
-using MiniJSON;
 
 // 升级活动的指引
 public class TutorialLevelUpActivity : ITutorial {
@@ -73,7 +71,7 @@ public class TutorialLevelUpActivity : ITutorial {
 			ActivityCell[] allCell = LobbyPage.instance.gridActivity.GetComponentsInChildren<ActivityCell>();
 			ActivityCell targetCell = null;
 			foreach (ActivityCell cell in allCell) {
-				if (cell.GetButtonType() == ActivityCell.BTN_TYPE.JOIN) {
+				if (cell.GetButtonType() == ActivityCell.TopButtonType.TopActivity) {
 					targetCell = cell;
 					break;
 				}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RensaLio.PubSub;
 
 // 强制2v2匹配的指引
 public class TutorialNewbieForce2v2 : ITutorial {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RensaLio.PubSub;
 
 // 选择服务器的指引
 public class TutorialSelectServer : ITutorial {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MsgPack.Serialization;
 using Newtonsoft.Json;
 
 public class MailScrollList : MonoBehaviour {

@@ -235,7 +235,7 @@ public class GlyphsTab : TabSubviewBase
                     return s;
                 }
                 );
-        }, null, Alert.AlertButton.OK_AND_CANCEL,item);
+        }, null, 0, item);
     }
 
     private void Explore(int id, bool isFree = false)

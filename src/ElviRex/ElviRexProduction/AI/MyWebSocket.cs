@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using MsgPack;
 using Newtonsoft.Json;
 using UnityEngine;
 using WebSocketSharp;
@@ -216,7 +215,7 @@ public class MyWebSocket : MonoBehaviour
             wsocket.SetCookie(new Cookie(cookie.Key, Uri.EscapeDataString(cookie.Value)));
         }
 
-        wsocket.ConnectAsync();
+        System.Threading.ThreadPool.QueueUserWorkItem(_ => ws.Connect()); // ConnectAsync 用 BeginInvoke, .NET 上不支持
 
         connectStart = DateTime.Now;
         isConnecting = true;

@@ -1421,7 +1421,7 @@ public class EmbattlePveModel
 		}
 	}
 
-	public bool SearchEnemy(Func<bool, bool> onComplete)
+	public bool SearchEnemy(Func<bool, bool> onComplete = null)
 	{
 		bool doFindEnemy = false;
 		

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Ultils;
 using Newtonsoft.Json;
 
 public class BraneVioConfig

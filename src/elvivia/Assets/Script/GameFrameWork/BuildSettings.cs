@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Ultils;
 using System;
 #if UNITY_EDITOR
 using UnityEditor;

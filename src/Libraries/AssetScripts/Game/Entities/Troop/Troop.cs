@@ -1182,7 +1182,7 @@ public class Troop : Entity, System.IComparable<Troop>
 		return skillHandler.GetInfo(key, index);
 	}
 	
-	public string GetSkillStr(string key, int index)
+	public string GetSkillStr(string key, int index = 0)
 	{
 		return skillHandler.GetString(key, index);
 	}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Protocols.ArenaPage;
 using UnityEngine;
 
 // 这是排行榜页面的脚本

@@ -1,4 +1,3 @@
-using Protocols;
 using System.Collections.Generic;
 using UnityEngine;
 

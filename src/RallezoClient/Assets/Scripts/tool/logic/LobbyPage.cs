@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Protocols.ServerPage;
 
 public class LobbyPage : MonoBehaviour
 {
@@ -283,7 +282,7 @@ public class LobbyPage : MonoBehaviour
 
 		if (!BuildSettings.instance.IsChinese && WebSocketClient.instance.IsPingSlow())
 		{
-		    if (!TutorialManager.Instance.IsTutorialFinished(TutorialTask.Tutorial2001))
+		    if (!TutorialManager.Instance.IsTutorialFinished(TutorialSelectServer.TUTORIALID))
 		    {
                 Singleton<NotificationCenter>.Instance.Notify(NotificationID.TUTORIAL_CHECK, TutorialManager.CONDITION_PING);
             }
@@ -511,21 +510,16 @@ public class LobbyPage : MonoBehaviour
 	private void RefreshActivityView()
 	{
 		cell_container.Reset();
-		for (int i = 0; i < (int)ActivityCell.TopButtonType.MAX; i++)
+		for (int i = 0; i < (int)ActivityCell.TopButtonType.TopCount; i++)
 		{
-			if (i == (int)ActivityCell.TopButtonType.FACEBOOK_CLUB)
-			{
-				continue;
-			}
-
-			if (i == (int)ActivityCell.TopButtonType.DAILY_TASK && 
+			if (i == (int)ActivityCell.TopButtonType.TopTask && 
 				!Singleton<PlayerData>.Instance.HasCheckinTask() && 
 				!Singleton<PlayerData>.Instance.HasLevelTask())
 			{
 				continue;
 			}
 
-			if(i == (int)ActivityCell.TopButtonType.NEW_PACK && !Singleton<PlayerData>.Instance.CanNewhandPack())
+			if(i == (int)ActivityCell.TopButtonType.TopNewbiePack && !Singleton<PlayerData>.Instance.CanNewhandPack())
 			{
 				continue;
 			}

@@ -1,10 +1,7 @@
 using UnityEngine;
 
 using CodeStage.AntiCheat.ObscuredTypes;
-using MsgPack.Serialization;
 
-using wvUtility;
-using LitJson;
 
 public class ActiveSkillCell : MonoBehaviour
 {

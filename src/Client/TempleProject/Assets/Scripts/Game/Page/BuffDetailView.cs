@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using wvUtility;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Text;
 /// <summary>

@@ -1,12 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using LitJson;
-using wvUtility;
-using MiniJSON;
 using System;
-using wvTransition;
-using wvNavigation;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class EquipmentBag : MonoBehaviour

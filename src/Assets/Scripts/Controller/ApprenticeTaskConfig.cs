@@ -1,0 +1,6 @@
+public class ApprenticeTaskConfig
+{
+    public int id;
+    public string cond;
+    public string bonus;
+}

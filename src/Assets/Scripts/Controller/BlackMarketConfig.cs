@@ -1,0 +1,4 @@
+public class BlackMarketConfig
+{
+    public int id;
+}

@@ -1,0 +1,5 @@
+public class EquipTypeConfig
+{
+    public int id;
+    public int limit;
+}

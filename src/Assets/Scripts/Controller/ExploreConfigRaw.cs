@@ -1,0 +1,6 @@
+public class ExploreConfigRaw
+{
+    public int id;
+    public int num;
+    public CurrencyData currency;
+}

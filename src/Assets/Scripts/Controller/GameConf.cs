@@ -1,0 +1,5 @@
+public class GameConf
+{
+    public string id;
+    public string value;
+}

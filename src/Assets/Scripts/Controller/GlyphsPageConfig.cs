@@ -1,0 +1,4 @@
+public class GlyphsPageConfig
+{
+    public string price;
+}

@@ -1,0 +1,5 @@
+public class GlyphsSeatConfig
+{
+    public int id;
+    public string price;
+}

@@ -1,0 +1,7 @@
+public class GuildLevelConfig
+{
+    public int level;
+    public int donatecd;
+    public int signet;
+    public int memberlimit;
+}

@@ -1,0 +1,4 @@
+public class GuildSkillConfig
+{
+    public int id;
+}

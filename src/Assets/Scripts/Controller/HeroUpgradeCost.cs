@@ -1,0 +1,6 @@
+public class HeroUpgradeCost
+{
+    public int lv;
+    public int gold;
+    public int crystal;
+}

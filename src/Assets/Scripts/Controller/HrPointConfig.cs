@@ -1,0 +1,5 @@
+public class HrPointConfig
+{
+    public int hr;
+    public int point;
+}

@@ -1,0 +1,5 @@
+public struct ItemStruct
+{
+    public string id;
+    public int num;
+}

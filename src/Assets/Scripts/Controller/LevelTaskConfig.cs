@@ -1,0 +1,6 @@
+public class LevelTaskConfig
+{
+    public string id;
+    public int level;
+    public string bonus;
+}

@@ -1,0 +1,6 @@
+public class MentorLevelConfig
+{
+    public int id;
+    public int point;
+    public string title;
+}

@@ -1,0 +1,5 @@
+public class PairRaw
+{
+    public string id;
+    public string value;
+}

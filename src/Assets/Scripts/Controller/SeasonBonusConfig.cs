@@ -1,0 +1,5 @@
+public class SeasonBonusConfig
+{
+    public int id;
+    public string bonus;
+}

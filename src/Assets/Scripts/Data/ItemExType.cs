@@ -1,0 +1,5 @@
+public enum ItemExType
+{
+    ChestCrasher = 12,
+    ChestKey = 52,
+}

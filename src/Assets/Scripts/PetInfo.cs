@@ -1,0 +1,4 @@
+public class PetInfo
+{
+    public int id;
+}

@@ -1,0 +1,7 @@
+public static class ActivityManager
+{
+    public enum ActivityType
+    {
+        BringFriendToGame = 12,
+    }
+}

@@ -1,0 +1,12 @@
+// 兵种身上发生的事件, 交给兵种技能响应
+public enum TroopEventCMD
+{
+	ON_HURT,
+	ON_DIE,
+	ON_DEAD,
+	ON_REVIVE,
+	ON_KILL_NUM_CHANGED,
+	ON_CUSTOM_NUM_CHANGED,
+	ON_NORMAL_RANGE_DAMAGE,
+	ON_ICE_BLAST,
+}

@@ -1,0 +1,7 @@
+public enum CmdType
+{
+    SwitchTo,
+    SwitchBack,
+    PopUp,
+    PopDown,
+}

@@ -1,0 +1,10 @@
+// 布阵建筑类型, 与服务器的建造队列类型一致
+public enum BuildingType
+{
+	BUILDING_TYPE_NONE = 0,
+	BUILDING_TYPE_MINE = 1,
+	BUILDING_TYPE_HALL = 2,
+	BUILDING_TYPE_POPULATION = 3,
+	BUILDING_TYPE_STORAGE = 4,
+	BUILDING_TYPE_MONEY = 5,
+}
