@@ -13,6 +13,7 @@ public static class NativeDevice
 
     public static byte[] GetPackageSignature()
     {
+        UnityEngine.Debug.LogWarning("MobileNative: no signed package on this machine, so the app signature check fails.");
         return null;
     }
 
