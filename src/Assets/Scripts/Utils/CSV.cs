@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 
 // 配置表(一行一个对象的 JSON 表)转成行类的数组: 按字段名填值
 public static class CSV
@@ -9,22 +11,31 @@ public static class CSV
     {
         JArray rows = table as JArray ?? (table is string ? JArray.Parse((string)table) : JArray.FromObject(table));
         FieldInfo[] fields = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance);
-        T[] result = new T[rows.Count];
+        List<T> result = new List<T>(rows.Count);
         for (int i = 0; i < rows.Count; i++)
         {
             T item = new T();
-            foreach (FieldInfo field in fields)
+            try
             {
-                JToken cell = rows[i][field.Name];
-                if (cell == null || cell.Type == JTokenType.Null || (cell.Type == JTokenType.String && (string)cell == string.Empty && field.FieldType != typeof(string)))
+                foreach (FieldInfo field in fields)
                 {
-                    continue;
+                    JToken cell = rows[i][field.Name];
+                    if (cell == null || cell.Type == JTokenType.Null || (cell.Type == JTokenType.String && (string)cell == string.Empty && field.FieldType != typeof(string)))
+                    {
+                        continue;
+                    }
+                    field.SetValue(item, ToValue(cell, field.FieldType));
                 }
-                field.SetValue(item, ToValue(cell, field.FieldType));
             }
-            result[i] = item;
+            catch (Exception e)
+            {
+                // 读不出的行不用, 其余照常
+                Debug.LogError(string.Format("{0} row {1}: {2}", typeof(T).Name, i, e.Message));
+                continue;
+            }
+            result.Add(item);
         }
-        return result;
+        return result.ToArray();
     }
 
     // 加密类型(ObscuredInt 等)经它们的隐式转换赋值
