@@ -4,11 +4,12 @@ using Xunit;
 
 public class ConfigTests
 {
-    // the tables a test replaces, put back afterwards for the tests that follow
-    public static Dictionary<string, object> Saved(params string[] names)
+    // the tables a test replaces (those already loaded), put back afterwards for the tests that follow
+    internal static Dictionary<string, object> Saved(params string[] names)
     {
         var saved = new Dictionary<string, object>();
-        foreach (string name in names) saved[name] = Singleton<ConfigManager>.Instance.GetConfig(name);
+        foreach (string name in names)
+            if (Singleton<ConfigManager>.Instance.GetConfig(name).Count > 0) saved[name] = Singleton<ConfigManager>.Instance.GetConfig(name);
         return saved;
     }
 

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 public class DataModelTests
 {
     // a frame from the server, read as WebSocketClient reads what its socket receives
-    public static void Receive(string json, ushort cid = 0)
+    internal static void Receive(string json, ushort cid = 0)
     {
         GameScene.Load();
         byte[] frame = new SocketMsg(SocketCmd.NOTICE_UPDATE, JObject.Parse(json), cid).Serialize();
@@ -40,7 +41,9 @@ public class DataModelTests
         Assert.Equal(new[] { NotificationID.GUILD_NOTICE_CHANGED, NotificationID.GUILD_ADD_MEMBER, NotificationID.GOLD_CHANGED }, heard.ConvertAll(n => n.id));
         Assert.Equal(8, ((GuildMember)heard[1].GetInfo(0)).id);
 
-        var b = MyPage.root.pages["StartPage"].GetComponent<StartPageRoot>().btn_single_game.gameObject; if (b.GetComponent<UISprite>() == null) b.AddComponent<UISprite>();
+        // the title page it returns to needs its button's sprite, as in the game's prefab (the stand-in prefab lacks it)
+        GameObject button = MyPage.root.pages["StartPage"].GetComponent<StartPageRoot>().btn_single_game.gameObject;
+        if (button.GetComponent<UISprite>() == null) button.AddComponent<UISprite>();
         // 4005: the session is no longer valid; the client logs out and forgets the state
         typeof(MyWebSocket).GetMethod("OnDisconnect", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(WebSocketClient.instance, new object[] { (ushort)4005, string.Empty });
