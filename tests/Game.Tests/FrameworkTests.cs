@@ -131,6 +131,7 @@ public class FrameworkTests
     public void TheWaitingIndicatorStaysUntilEveryRequestIsAnswered()
     {
         GameScene.Load();
+        Loading.Reset();
         Loading.Show(41);
         Loading.Show(42);
         DataModelTests.Receive("{}", 41);
