@@ -14,7 +14,7 @@ public static class FirstScene
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
-        typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
+        typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager), typeof(ResourceBar),
     };
 
     // the pages HUD finds with FindObject<T>
@@ -26,6 +26,7 @@ public static class FirstScene
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        Parts();
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
@@ -36,6 +37,21 @@ public static class FirstScene
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
         go.SetActive(true);
         return hud;
+    }
+
+    // what prefabs hold beyond their class's fields: the components the code gets with GetComponent, more elements
+    static void Parts()
+    {
+        StartPageRoot title = Resources.Load<StartPageRoot>("StartPage");
+        title.btn_single_game.gameObject.AddComponent<UISprite>();
+        // the title page's two login selectors (Default, DefaultThirdPart)
+        title.selectorView.selectors = new[] { title.selectorView.selectors[0], Resources.Load<SelectorBase>("SelectorBase") };
+        title.selectorView.selectors[1].transform.SetParent(title.selectorView.transform, false);
+        GameObject hero = Resources.Load<LobbyPage>("LobbyPage").spr_hero.gameObject;
+        hero.AddComponent<tk2dSprite>();
+        hero.AddComponent<tk2dSpriteAnimator>();
+        ResourceBar bar = Resources.Load<ResourceBar>("ResourceBar");
+        foreach (UIButton b in new[] { bar.gold_btn, bar.crystal_btn, bar.crystal_chip_btn }) b.gameObject.AddComponent<UISprite>();
     }
 
     static GameObject Spawn(string name, Transform parent)

@@ -1,9 +1,15 @@
 // Test helper: loads the first scene through the host's code. HUD.Awake stops at the app signature check on this
 // machine (the check stays in force), so this helper does what HUD.Awake does after the check, then runs frames.
 // It is the only place where that wiring is repeated. The game keeps static state: one scene per test run.
+// The scene's run has its game server stand-in (stubs/GameServer) on a free port of 127.0.0.1.
+extern alias stand_in;
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -12,12 +18,19 @@ using Xunit;
 public static class GameScene
 {
     static HUD hud;
+    public static stand_in::GameServer server;
 
     public static HUD Load()
     {
         if (hud != null) return hud;
         string prefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", prefs);
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        server = stand_in::GameServer.Start(port, Path.Combine(AppContext.BaseDirectory, "data"));
+        Environment.SetEnvironmentVariable("ELVIVIA_SERVER", "127.0.0.1:" + port);
         hud = FirstScene.Load();
         WireBehindSignatureCheck(hud);
         Frames(2);
@@ -27,6 +40,18 @@ public static class GameScene
     public static void Frames(int count)
     {
         EngineLoop.RunFrames(count, 1f / 30f);
+    }
+
+    // runs frames until done() holds or the seconds pass: the server stand-in answers on its own threads
+    public static bool FramesUntil(Func<bool> done, double seconds = 5)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            Frames(1);
+            Thread.Sleep(5);
+        }
+        return done();
     }
 
     // HUD.Awake from after its app signature check
