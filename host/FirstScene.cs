@@ -50,6 +50,8 @@ public static class FirstScene
         GameObject hero = Resources.Load<LobbyPage>("LobbyPage").spr_hero.gameObject;
         hero.AddComponent<tk2dSprite>();
         hero.AddComponent<tk2dSpriteAnimator>();
+        // the account login panel's button label
+        Resources.Load<UILabel>("ok_txt").transform.SetParent(Resources.Load<RegisterWin>("RegisterWin").loginByAccount.ok_btn.transform, false);
         ResourceBar bar = Resources.Load<ResourceBar>("ResourceBar");
         foreach (UIButton b in new[] { bar.gold_btn, bar.crystal_btn, bar.crystal_chip_btn }) b.gameObject.AddComponent<UISprite>();
     }

@@ -1,8 +1,8 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
-// It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json,
-// accounts.json) and computes no game rules. It prints each request; a line "CMD {json}" on its input pushes that
-// message to the client, "CLOSE code reason" closes the connection with that code.
+// It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
+// "$server" for its own address, accounts.json) and computes no game rules. It prints each request; a line
+// "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,10 +22,8 @@ public class GameServer
     readonly string data, address;
     readonly List<JObject> accounts;
     WebSocket client;
-    // every request the client sent but pings: command name, cid, JSON
-    public readonly List<(string cmd, int cid, string json)> requests = new List<(string, int, string)>();
-    // for a test: the reply body to the next request of a command, instead of its data file
-    public readonly Dictionary<string, string> nextReply = new Dictionary<string, string>();
+    readonly List<(string cmd, int cid, string json)> requests = new List<(string, int, string)>();
+    readonly Dictionary<string, string> nextReply = new Dictionary<string, string>();
 
     public static void Main(string[] args)
     {
@@ -61,6 +59,18 @@ public class GameServer
 
     public void Stop() { listener.Stop(); }
 
+    // what the client sent but pings: each request (command name, cid, JSON) and each connection ("connect", its cookies)
+    public List<(string cmd, int cid, string json)> Requests
+    {
+        get { lock (requests) return new List<(string, int, string)>(requests); }
+    }
+
+    // for a test: the reply body to the next request of a command, instead of its data file
+    public void NextReply(string cmd, string json)
+    {
+        lock (requests) nextReply[cmd] = json;
+    }
+
     async Task Listen()
     {
         while (listener.IsListening)
@@ -89,7 +99,11 @@ public class GameServer
         WebSocket ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
         client = ws;
         var cookies = context.Request.Cookies.Cast<Cookie>().ToDictionary(c => c.Name, c => Uri.UnescapeDataString(c.Value.Trim('"')));
-        Console.WriteLine("connect " + JsonConvert.SerializeObject(cookies));
+        string json = JsonConvert.SerializeObject(cookies);
+        Console.WriteLine("connect " + json);
+        lock (requests) requests.Add(("connect", 0, json));
+        // websocket-sharp (the client's library) fails on .NET on a message that comes while it is still opening
+        await Task.Delay(100);
         Send((ushort)SocketCmd.PLAYER_LOGIN, 0, LoginState());
         var buffer = new byte[1 << 16];
         var message = new MemoryStream();
@@ -159,7 +173,7 @@ public class GameServer
     void Answer(HttpListenerContext context)
     {
         string path = context.Request.Url.AbsolutePath.Trim('/');
-        var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+        var form = HttpUtility.ParseQueryString(context.Request.HasEntityBody ? new StreamReader(context.Request.InputStream).ReadToEnd() : context.Request.Url.Query);
         Console.WriteLine(context.Request.HttpMethod + " /" + path + " " + JsonConvert.SerializeObject(form.AllKeys.ToDictionary(k => k, k => form[k])));
         string account = form["account"];
         JObject known = accounts.FirstOrDefault(a => (string)a["account"] == account);

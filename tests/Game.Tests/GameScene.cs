@@ -34,12 +34,80 @@ public static class GameScene
         hud = FirstScene.Load();
         WireBehindSignatureCheck(hud);
         Frames(2);
+        FramesUntil(TitleShown);
         return hud;
+    }
+
+    static StartPageRoot Title { get { return MyPage.root.currentPage.GetComponent<StartPageRoot>(); } }
+
+    // the title page has its server path and account answers: it shows the login choices or the logged-in view
+    static bool TitleShown()
+    {
+        return Title != null && (Title.selectorView.active || Title.loggedView.gameObject.activeSelf);
+    }
+
+    // The title page, disconnected and logged out, showing its login choices: where the login tests start.
+    public static StartPageRoot ToTitle()
+    {
+        Load();
+        TakeAlerts();
+        if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
+        Frames(2);
+        MyPage.RootPopClear();
+        if (Title == null) HUD.instance.GotoTitle();
+        Assert.True(FramesUntil(TitleShown));
+        if (Title.loggedView.gameObject.activeSelf) Tap(Title.loggedView.btn_logout);
+        return Title;
+    }
+
+    // The lobby, logged in (as a guest unless an account is), as a player gets there: from the title page through
+    // its buttons, unless the game is in the lobby already. Job tests call it first.
+    public static LobbyPage ToLobby()
+    {
+        Load();
+        TakeAlerts();
+        MyPage.RootPopClear();
+        if (!WebSocketClient.instance.IsConnected || MyPage.root.currentPage.name != "LobbyPage")
+        {
+            if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
+            Frames(2);
+            if (Title == null) HUD.instance.GotoTitle();
+            Assert.True(FramesUntil(TitleShown));
+            if (Title.selectorView.active)
+            {
+                Tap(Title.selectorView.selectors[1].btn_login);
+                Tap(HUD.instance.FindObject<RegisterWin>().btn_guest);
+            }
+            Tap(Title.loggedView.btn_start);
+            Assert.True(FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage" && WebSocketClient.instance.IsConnected));
+        }
+        return MyPage.root.currentPage.GetComponent<LobbyPage>();
+    }
+
+    // the texts of the alerts shown within the seconds, closing them as a player does
+    public static string[] AwaitAlerts(double seconds = 5)
+    {
+        FramesUntil(() => UnityEngine.Object.FindObjectOfType(typeof(Alert)) != null, seconds);
+        return TakeAlerts();
+    }
+
+    static string[] TakeAlerts()
+    {
+        var alerts = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(typeof(Alert)), a => (Alert)a);
+        foreach (Alert a in alerts) UICamera.Tap(a.btn_ok.gameObject);
+        return Array.ConvertAll(alerts, a => a.info_str);
     }
 
     public static void Frames(int count)
     {
         EngineLoop.RunFrames(count, 1f / 30f);
+    }
+
+    // a player's tap on the object of c, and a frame (a page popped up wakes, and its Start runs, before the next tap)
+    public static void Tap(Component c)
+    {
+        UICamera.Tap(c.gameObject);
+        Frames(1);
     }
 
     // runs frames until done() holds or the seconds pass: the server stand-in answers on its own threads
