@@ -6,7 +6,7 @@ public class StartTests
     [Fact]
     public void StartGoesToTheTitlePageAndATapRunsItsButton()
     {
-        HUD hud = GameScene.Load();
+        GameScene.ToTitle();
         Assert.Equal("StartPage", MyPage.root.currentPage.name);
         StartPageRoot title = MyPage.root.currentPage.GetComponent<StartPageRoot>();
         Assert.True(title.btn_single_game.gameObject.activeInHierarchy);
