@@ -49,13 +49,7 @@ public static class GameScene
     // The title page, disconnected and logged out, showing its login choices: where the login tests start.
     public static StartPageRoot ToTitle()
     {
-        Load();
-        TakeAlerts();
-        if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
-        Frames(2);
-        MyPage.RootPopClear();
-        if (Title == null) HUD.instance.GotoTitle();
-        Assert.True(FramesUntil(TitleShown));
+        BackToTitle();
         if (Title.loggedView.gameObject.activeSelf) Tap(Title.loggedView.btn_logout);
         return Title;
     }
@@ -69,10 +63,7 @@ public static class GameScene
         MyPage.RootPopClear();
         if (!WebSocketClient.instance.IsConnected || MyPage.root.currentPage.name != "LobbyPage")
         {
-            if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
-            Frames(2);
-            if (Title == null) HUD.instance.GotoTitle();
-            Assert.True(FramesUntil(TitleShown));
+            BackToTitle();
             if (Title.selectorView.active)
             {
                 Tap(Title.selectorView.selectors[1].btn_login);
@@ -82,6 +73,18 @@ public static class GameScene
             Assert.True(FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage" && WebSocketClient.instance.IsConnected));
         }
         return MyPage.root.currentPage.GetComponent<LobbyPage>();
+    }
+
+    // alerts and popups closed, disconnected as the settings' quit does, on the title page once it shows its views
+    static void BackToTitle()
+    {
+        Load();
+        TakeAlerts();
+        MyPage.RootPopClear();
+        if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
+        Frames(2);
+        if (Title == null) HUD.instance.GotoTitle();
+        Assert.True(FramesUntil(TitleShown));
     }
 
     // the texts of the alerts shown within the seconds, closing them as a player does
