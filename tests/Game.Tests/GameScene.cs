@@ -83,7 +83,7 @@ public static class GameScene
         MyPage.RootPopClear();
         if (WebSocketClient.instance.IsConnected) HUD.instance.LeaveLobby();
         Frames(2);
-        if (Title == null) HUD.instance.GotoTitle();
+        if (Title == null || !TitleShown()) HUD.instance.GotoTitle();
         Assert.True(FramesUntil(TitleShown));
     }
 
