@@ -9,6 +9,30 @@ public static class FirstScene
     // prefabs named otherwise than their root class
     static readonly (string name, Type type)[] prefabs = {
         ("StartPage", typeof(StartPageRoot)), ("ShopWin", typeof(ShopTabPage)), ("ItemInfoWin", typeof(ItemInfoPopup)),
+        ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
+        ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
+        ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
+    };
+
+    // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
+    static readonly (string prefab, string child, Type[] types)[] parts = {
+        ("Prefabs/Troop", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }), ("Prefabs/Troop", "shadow", new[] { typeof(tk2dSprite) }),
+        ("Prefabs/Attack", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("Prefabs/AnimObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("Prefabs/PetObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("StartPage", "btn_single_game", new[] { typeof(UISprite) }), ("IngamePage", "gameStart", new[] { typeof(TweenScale) }),
+        ("IngamePage", "selfMoney/money_icon", new[] { typeof(UISprite) }), ("IngamePage", "lose", new Type[0]),
+        ("IngamePage", "gameWinResult", new[] { typeof(UILabel) }), ("IngamePage", "gameLoseResult", new[] { typeof(UILabel) }),
+        ("IngamePage", "resultBar/sprBar", new[] { typeof(UIWidget) }), ("IngamePage", "resultBar/sprBar/sprBG", new[] { typeof(UIWidget) }),
+        ("IngamePage", "resultBar/sprBar/btn_continue", new[] { typeof(UIButton) }),
+        ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
+        ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
+        ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+    };
+
+    // prefab array fields of more than one element: (prefab, field, count)
+    static readonly (string prefab, string field, int count)[] elements = {
+        ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -20,12 +44,17 @@ public static class FirstScene
     // the pages HUD finds with FindObject<T>
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
-        "BindAccountWin", "FriendList",
+        "BindAccountWin", "FriendList", "BattleSingle",
     };
 
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
+        foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
+        UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
+        IngamePage ingame = Resources.Load<IngamePage>("IngamePage");
+        ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
@@ -34,6 +63,14 @@ public static class FirstScene
         go.name = "HUD";
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
+        // the single-player popup: a button a difficulty, each starting an offline game
+        for (int mode = 1; mode <= 4; mode++)
+        {
+            int m = mode;
+            UIButton b = new GameObject("mode" + m).AddComponent<UIButton>();
+            b.transform.SetParent(hud.gameObjectGroup.Last().transform, false);
+            b.onClick.Add(new EventDelegate(() => SingleGameManager.instance.StartSingleGame(m)));
+        }
         go.SetActive(true);
         return hud;
     }

@@ -123,10 +123,17 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return components.Find(c => type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray(); }
 
+        // the object itself first, active or not; then its children, active ones unless includeInactive
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
+            T c = GetComponent<T>();
+            if (c != null) return c;
+            foreach (Transform child in transform.children)
+            {
+                T[] all = child.gameObject.GetComponentsInChildren<T>(includeInactive);
+                if (all.Length > 0) return all[0];
+            }
+            return default(T);
         }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {

@@ -15,17 +15,53 @@ namespace UnityEngine
 
         // For the host: the asset at a path (or with a name) whose class has another name: a component type makes a
         // prefab holding that component (e.g. "StartPage" -> StartPageRoot), another type an asset of that type.
+        // ("Particles/*" names every prefab of a folder)
         public static void NameComponent(string name, Type type) { named[name] = type; }
+
+        // For the host: parts of a prefab that no field of its class names: components on its root or on a child (found or added)
+        public static void AddPart(string path, string child, params Type[] types)
+        {
+            GameObject go = Load<GameObject>(path);
+            if (child != null)
+                foreach (string part in child.Split('/'))
+                {
+                    Transform c = go.transform.Find(part);
+                    if (c == null) (c = new GameObject(part, true).transform).SetParent(go.transform, false);
+                    go = c.gameObject;
+                }
+            foreach (Type t in types) if (go.GetComponent(t) == null) Build(go, t, new List<Type>());
+        }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         // Built the first time, then cached. A prefab is a GameObject named after the path's last part holding the
         // component of that name; it is an asset: nothing of it wakes until a copy is instantiated.
+        // For the host: a prefab's array or list field holding count elements (the builder gives it one)
+        public static void AddElements(string path, string field, int count)
+        {
+            GameObject go = Load<GameObject>(path);
+            foreach (Component c in go.components.ToArray())
+            {
+                FieldInfo f = c.GetType().GetField(field);
+                if (f == null) continue;
+                Type e = Serial.Element(f.FieldType);
+                var list = new List<Object>((IEnumerable<Object>)f.GetValue(c));
+                while (list.Count < count)
+                {
+                    var child = new GameObject(field, true);
+                    child.transform.SetParent(c.transform, false);
+                    list.Add(e == typeof(GameObject) ? child : e == typeof(Transform) ? child.transform : (Object)Build(child, e, new List<Type>()));
+                }
+                f.SetValue(c, Serial.Copy(list, f.FieldType, null, 0));
+            }
+        }
+
         static Object Load(string path, Type type)
         {
             string name = path.Substring(path.LastIndexOf('/') + 1);
-            Type kind = named.TryGetValue(path, out Type k) || named.TryGetValue(name, out k) ? k : ClassNamed(name);
+            Type kind = named.TryGetValue(path, out Type k) || named.TryGetValue(name, out k)
+                || named.TryGetValue(path.Substring(0, path.Length - name.Length) + "*", out k) ? k : ClassNamed(name);
             bool component = typeof(Component).IsAssignableFrom(type);
             bool prefab = component || type == typeof(GameObject) || type == typeof(Object) && (kind == null || typeof(Component).IsAssignableFrom(kind));
             Type asset = type == typeof(Object) && kind != null ? kind : type;
@@ -77,7 +113,8 @@ namespace UnityEngine
                 {
                     Type e = Serial.Element(f.FieldType) ?? f.FieldType;
                     object v = f.GetValue(added);
-                    if ((e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e)) && !e.IsAbstract && !path.Contains(e)
+                    // a list its class starts filled (e.g. "= new List<Troop>()") is runtime state: kept as it is
+                    if ((e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e)) && !e.IsAbstract && !path.Contains(e) && (e == f.FieldType || v == null)
                         && e != typeof(Component) && e != typeof(Behaviour) && e != typeof(MonoBehaviour))
                     {
                         var child = new GameObject(f.Name, true);

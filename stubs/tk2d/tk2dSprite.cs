@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public Color color = Color.white;
@@ -37,12 +38,23 @@ public class tk2dSpriteAnimation : MonoBehaviour
 {
 	public tk2dSpriteAnimationClip[] clips = new tk2dSpriteAnimationClip[0];
 
-	public tk2dSpriteAnimationClip GetClipByName(string name) { return Array.Find(clips, c => c.name == name); }
+	// art is a blank placeholder here: a library holds a clip of one blank frame for every name asked of it
+	public tk2dSpriteAnimationClip GetClipByName(string name)
+	{
+		var clip = Array.Find(clips, c => c.name == name);
+		if (clip == null)
+		{
+			clip = new tk2dSpriteAnimationClip { name = name, frames = new[] { new tk2dSpriteAnimationFrame() } };
+			Array.Resize(ref clips, clips.Length + 1);
+			clips[clips.Length - 1] = clip;
+		}
+		return clip;
+	}
 }
 
 public class tk2dSpriteAnimator : MonoBehaviour
 {
-	public tk2dSpriteAnimation Library;
+	[NonSerialized] public tk2dSpriteAnimation Library; // an asset in a prefab, not a part of it: set at run time here
 	public float TimeScale = 1f;
 	public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip, int> AnimationEventTriggered;
 	tk2dSpriteAnimationClip mClip;

@@ -29,6 +29,17 @@ public static class GameScene
         EngineLoop.RunFrames(count, 1f / 30f);
     }
 
+    // runs frames until cond holds, giving the network's replies real time (at most about 5 s)
+    public static bool Until(Func<bool> cond)
+    {
+        for (int i = 0; i < 250 && !cond(); i++)
+        {
+            Frames(1);
+            System.Threading.Thread.Sleep(20);
+        }
+        return cond();
+    }
+
     // HUD.Awake from after its app signature check
     static void WireBehindSignatureCheck(HUD hud)
     {

@@ -9,7 +9,7 @@ public class StartTests
         HUD hud = GameScene.Load();
         Assert.Equal("StartPage", MyPage.root.currentPage.name);
         StartPageRoot title = MyPage.root.currentPage.GetComponent<StartPageRoot>();
-        Assert.True(title.btn_single_game.gameObject.activeInHierarchy);
+        Assert.True(GameScene.Until(() => title.btn_single_game.gameObject.activeInHierarchy));
 
         UICamera.Tap(title.btn_setting.gameObject);
         Assert.True(MyPage.HasPopup("SettingsWin"));
