@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+
+// An offline game of difficulty 1, reached from the title page as a player does.
+public static class SingleGame
+{
+    // the config tables a battle reads; only the server sends them (at login), so the tests hand them over as it does
+    static string Tables()
+    {
+        string rows = "{'id':1001,'name':'hero','antiType':1,'hp':900,'damage1':30,'damage2':30,'armor':5,'armorTypeID':1,'moveSpeed':0.02,'weaponSpeed':1,'range':2}";
+        for (int i = 0; i <= 6; i++)
+            rows += ",{'id':" + i + ",'name':'t" + i + "','antiType':" + (i % 6 + 1) + ",'cost':" + (50 + i * 10) + ",'income':1,'population':5,'hp':200,"
+                + "'damage1':20,'damage2':10,'armor':2,'armorTypeID':" + i % 2 + ",'moveSpeed':0.03,'weaponSpeed':1,'range':0.5}";
+        return "{'troopconfig':[" + rows + "],'activeskillconfig':[{'id':1001,'name':'s1001','damage':0.5,'area':1.5,'param1':'{}','lv1':2}],"
+            + "'gameconfig':[{'id':'live_arena_limit','value':'1'},{'id':'entity_move_spd_factor','value':'1'},"
+            + "{'id':'entity_attack_spd_factor','value':'1'},{'id':'skill_cool_down','value':'0.5'}]}";
+    }
+
+    static int netId = 100;
+
+    public static IngamePage Start()
+    {
+        GameScene.Load();
+        if (MyPage.root.currentPage.name != "StartPage") DFE.instance.LeaveGame(false);
+        Singleton<ConfigManager>.Instance.Update(JsonConvert.DeserializeObject<Dictionary<string, object>>(Tables()));
+        StartPageRoot title = MyPage.root.currentPage.GetComponent<StartPageRoot>();
+        Assert.True(GameScene.Until(() => title.btn_single_game.gameObject.activeInHierarchy));
+        UICamera.Tap(title.btn_single_game.gameObject);
+        GameScene.Frames(1);
+        if (MyPage.HasPopup("RealnameWin")) UICamera.Tap(MyPage.root.currentPopup.GetComponent<RealnameWin>().btnClose.gameObject);
+        UICamera.Tap(MyPage.root.currentPopup.transform.Find("mode1").gameObject);
+        GameScene.Frames(2);
+        return IngamePage.Instance;
+    }
+
+    // a troop of the left (player) or right (computer) side placed at x
+    public static Troop Spawn(bool left, int troopId, float x)
+    {
+        Troop t = DFE.instance.CreateUnit(DFE.instance.GetPlayerSyncDataByPos(left ? 1 : 2), ++netId, troopId);
+        t.x = x;
+        t.y = 0;
+        return t;
+    }
+
+    public static void Until(System.Func<bool> cond, int frames = 600)
+    {
+        for (int i = 0; i < frames && !cond(); i++) GameScene.Frames(1);
+        Assert.True(cond());
+    }
+}
+
+public class BattleTests
+{
+    [Fact]
+    public void ASinglePlayerGameRunsFromTheTitlePageToItsResultAndBack()
+    {
+        BuildSettings.instance.Channel = "test"; // a test build gives offline games the hero skill
+        IngamePage page = SingleGame.Start();
+        BuildSettings.instance.Channel = "";
+        Assert.Equal("IngamePage", MyPage.root.currentPage.name);
+        Assert.True(DFE.instance.gameRunning);
+
+        UICamera.Tap(page.btnz[2].gameObject);
+        Assert.Equal(page.btnz[2].ID, PlayerSyncData.self.selectedId);
+        SingleGame.Until(() => DFE.instance.teamA.Exists(t => t.troopId == page.btnz[2].ID));
+        int deaths = 0;
+        DFE.instance.onTroopDie += id => deaths++;
+        UICamera.Tap(page.btn_skill.gameObject);
+        Assert.Equal(SkillBtn.State.COOLDOWN, page.btn_skill.state);
+        Assert.IsType<AnimState>(PlayerSyncData.self.boss.otherState);
+
+        SingleGame.Until(() => page.resultShadow.gameObject.activeInHierarchy, 6000);
+        Assert.True(deaths > 1);
+        UICamera.Tap((DFE.instance.isWin ? page.gameWinResult : page.gameLoseResult).gameObject);
+        Assert.Equal("StartPage", MyPage.root.currentPage.name);
+    }
+}
