@@ -9,9 +9,9 @@ public static class SingleGame
     // the config tables a battle reads; only the server sends them (at login), so the tests hand them over as it does
     static string Tables()
     {
-        string rows = "{'id':1001,'name':'hero','antiType':1,'hp':900,'damage1':30,'damage2':30,'armor':5,'armorTypeID':1,'moveSpeed':0.02,'weaponSpeed':1,'range':2}";
+        string rows = "{'id':1001,'name':'hero','antiType':1,'hp':3000,'damage1':30,'damage2':30,'armor':5,'armorTypeID':1,'moveSpeed':0.02,'weaponSpeed':1,'range':2}";
         for (int i = 0; i <= 6; i++)
-            rows += ",{'id':" + i + ",'name':'t" + i + "','antiType':" + (i % 6 + 1) + ",'cost':" + (50 + i * 10) + ",'income':1,'population':5,'hp':200,"
+            rows += ",{'id':" + i + ",'name':'t" + i + "','antiType':" + (i % 6 + 1) + ",'cost':" + (50 + i * 10) + ",'income':1,'population':5,'hp':100,"
                 + "'damage1':20,'damage2':10,'armor':2,'armorTypeID':" + i % 2 + ",'moveSpeed':0.03,'weaponSpeed':1,'range':0.5}";
         return "{'troopconfig':[" + rows + "],'activeskillconfig':[{'id':1001,'name':'s1001','damage':0.5,'area':1.5,'param1':'{}','lv1':2}],"
             + "'gameconfig':[{'id':'live_arena_limit','value':'1'},{'id':'entity_move_spd_factor','value':'1'},"
@@ -23,7 +23,6 @@ public static class SingleGame
     public static IngamePage Start()
     {
         GameScene.Load();
-        if (MyPage.root.currentPage.name != "StartPage") DFE.instance.LeaveGame(false);
         Singleton<ConfigManager>.Instance.Update(JsonConvert.DeserializeObject<Dictionary<string, object>>(Tables()));
         StartPageRoot title = MyPage.root.currentPage.GetComponent<StartPageRoot>();
         Assert.True(GameScene.Until(() => title.btn_single_game.gameObject.activeInHierarchy));
@@ -44,6 +43,12 @@ public static class SingleGame
         return t;
     }
 
+    // back to the title page, as leaving a game does
+    public static void Leave()
+    {
+        if (MyPage.root.currentPage.name != "StartPage") DFE.instance.LeaveGame(false);
+    }
+
     public static void Until(System.Func<bool> cond, int frames = 600)
     {
         for (int i = 0; i < frames && !cond(); i++) GameScene.Frames(1);
@@ -51,8 +56,10 @@ public static class SingleGame
     }
 }
 
-public class BattleTests
+public class BattleTests : System.IDisposable
 {
+    public void Dispose() { SingleGame.Leave(); }
+
     [Fact]
     public void ASinglePlayerGameRunsFromTheTitlePageToItsResultAndBack()
     {
@@ -75,5 +82,73 @@ public class BattleTests
         Assert.True(deaths > 1);
         UICamera.Tap((DFE.instance.isWin ? page.gameWinResult : page.gameLoseResult).gameObject);
         Assert.Equal("StartPage", MyPage.root.currentPage.name);
+    }
+
+    [Fact]
+    public void ATroopHitsForItsDamageLessArmourAndACriticalHitMultipliesIt()
+    {
+        SingleGame.Start();
+        Troop a = SingleGame.Spawn(true, 1, 0f), light = SingleGame.Spawn(false, 2, 0.1f);
+        a.critical = 0;
+        SingleGame.Until(() => light.hp < light.maxHp);
+        Assert.Equal(light.maxHp - (a.damage1 - light.armor), (float)light.hp);
+
+        Troop heavy = SingleGame.Spawn(false, 3, 0.1f);
+        light.die();
+        a.critical = 1;
+        SingleGame.Until(() => heavy.hp < heavy.maxHp);
+        Assert.Equal(heavy.maxHp - (a.damage2 - heavy.armor) * Troop.criticalFactor, (float)heavy.hp, 3);
+    }
+
+    [Fact]
+    public void AStunHoldsATroopUntilItEndsAndAWeakerStateCannotReplaceIt()
+    {
+        SingleGame.Start();
+        Troop t = SingleGame.Spawn(false, 1, 3f);
+        HeroActiveSkillHelper.SkillStun(t, 0.5f);
+        var weaker = new PushedState();
+        weaker.Init(t, Vector2.left, 1f, 1f);
+        Assert.False(t.SwitchState(weaker));
+        float x = t.x;
+        GameScene.Frames(10);
+        Assert.IsType<StunState>(t.otherState);
+        Assert.Equal(x, t.x);
+        GameScene.Frames(10);
+        Assert.Null(t.otherState);
+        GameScene.Frames(5);
+        Assert.True(t.x < x);
+    }
+
+    [Fact]
+    public void TheTimeSlowSkillSlowsTheEnemiesItReachesForItsTime()
+    {
+        SingleGame.Start();
+        Troop hero = PlayerSyncData.self.boss;
+        Troop enemy = SingleGame.Spawn(false, 1, hero.x + 0.3f), own = SingleGame.Spawn(true, 1, hero.x + 0.3f);
+        enemy.hp = 10000;
+        float speed = enemy.moveSpeed;
+        HeroActiveSkillHelper.DoActiveSkill(hero);
+        float x = hero.x;
+        GameScene.Frames(10);
+        Assert.Equal(x, hero.x);
+        SingleGame.Until(() => enemy.moveSpeed != speed, 300);
+        Assert.Equal(speed * 0.5f, enemy.moveSpeed, 4);
+        Assert.Equal(speed, own.moveSpeed);
+        SingleGame.Until(() => enemy.moveSpeed == speed, 300);
+    }
+
+    [Fact]
+    public void ADeadTroopLeavesItsTeamAndItsObjectServesTheNextTroop()
+    {
+        SingleGame.Start();
+        Troop t = SingleGame.Spawn(true, 1, -3f);
+        t.hurt(t.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
+        Assert.False(t.isAlive);
+        Assert.DoesNotContain(t, DFE.instance.teamA);
+        GameScene.Frames(40);
+        Assert.False(t.gameObject.activeSelf);
+        Troop next = SingleGame.Spawn(false, 2, 3f);
+        Assert.Same(t, next);
+        Assert.True(next.isAlive && next.hp == next.maxHp && !next.isLeft);
     }
 }

@@ -61,7 +61,8 @@ namespace Game.MoveSystem
 			{
 				for (MoveEntityNode node = heads[i].next; node != null; node = node.next)
 				{
-					if (node.lastState == MoveEntityNode.State.move && node.autoMoveFlag >= 0 && node.selfTroop.isAlive)
+					StateBase state = node.selfTroop.otherState;
+					if (node.lastState == MoveEntityNode.State.move && node.autoMoveFlag >= 0 && node.selfTroop.isAlive && (state == null || state.runInBackground))
 					{
 						Step(heads[i], node, frames);
 					}
