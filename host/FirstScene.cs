@@ -23,6 +23,8 @@ public static class FirstScene
         ("StartPage", "btn_single_game", new[] { typeof(UISprite) }), ("IngamePage", "gameStart", new[] { typeof(TweenScale) }),
         ("IngamePage", "selfMoney/money_icon", new[] { typeof(UISprite) }), ("IngamePage", "lose", new Type[0]),
         ("IngamePage", "gameWinResult", new[] { typeof(UILabel) }), ("IngamePage", "gameLoseResult", new[] { typeof(UILabel) }),
+        ("TutorialCanvas", null, new[] { typeof(UIPanel) }), ("TutorialCanvas", "spr_hint_arrow", new[] { typeof(TweenScale) }),
+        ("TutorialCanvas", "spr_hint_arrow_shake", new[] { typeof(TweenPosition) }),
         ("IngamePage", "resultBar/sprBar", new[] { typeof(UIWidget) }), ("IngamePage", "resultBar/sprBar/sprBG", new[] { typeof(UIWidget) }),
         ("IngamePage", "resultBar/sprBar/btn_continue", new[] { typeof(UIButton) }),
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
@@ -39,6 +41,7 @@ public static class FirstScene
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
         typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
+        typeof(TutorialCanvas),
     };
 
     // the pages HUD finds with FindObject<T>

@@ -58,14 +58,17 @@ public static class SingleGame
 
 public class BattleTests : System.IDisposable
 {
-    public void Dispose() { SingleGame.Leave(); }
+    public void Dispose()
+    {
+        SingleGame.Leave();
+        BuildSettings.instance.Channel = "";
+    }
 
     [Fact]
     public void ASinglePlayerGameRunsFromTheTitlePageToItsResultAndBack()
     {
         BuildSettings.instance.Channel = "test"; // a test build gives offline games the hero skill
         IngamePage page = SingleGame.Start();
-        BuildSettings.instance.Channel = "";
         Assert.Equal("IngamePage", MyPage.root.currentPage.name);
         Assert.True(DFE.instance.gameRunning);
 
@@ -150,5 +153,60 @@ public class BattleTests : System.IDisposable
         Troop next = SingleGame.Spawn(false, 2, 3f);
         Assert.Same(t, next);
         Assert.True(next.isAlive && next.hp == next.maxHp && !next.isLeft);
+    }
+
+    [Fact]
+    public void AtRoundUpTheComputerGetsItsIncomeAndItsStrategyPicksATroop()
+    {
+        SingleGame.Start();
+        PlayerSyncData ai = DFE.instance.GetPlayerSyncDataByPos(2);
+        ai.money = 5;
+        SingleGameManager.instance.RoundUp(ai);
+        Assert.Equal(5 + (int)ai.income, ai.money);
+        Assert.Contains(ai.selectedId, GlobalConfig.DEFAULT_TROOP_SELECTED);
+
+        var strategy = new NormalStrategy(new[] { 1, 3, 6 }); // costs 60, 80, 110
+        ai.money = 100;
+        strategy.OnRoundUp(ai);
+        Assert.Equal(3, ai.selectedId);
+        ai.money = 10;
+        strategy.OnRoundUp(ai);
+        Assert.Equal(1, ai.selectedId);
+    }
+
+    [Fact]
+    public void ATroopButtonShowsItsCostRedWhenTheIncomeIsLessAndItsOwnSkillCooldown()
+    {
+        IngamePage page = SingleGame.Start();
+        IngameTroopBtn btn = page.btnz[2], other = page.btnz[3];
+        Assert.Equal("80", btn.cost_txt.text);
+        Assert.Equal(Color.white, btn.cost_txt.color);
+        PlayerSyncData.self.income = 79;
+        GameScene.Frames(1);
+        Assert.Equal(Color.red, btn.cost_txt.color);
+
+        Singleton<NotificationCenter>.Instance.Notify(NotificationID.TROOP_SKILL_ADJUST_CD, PlayerSyncData.self.playerUserId, btn.ID, 1f);
+        GameScene.Frames(1);
+        Assert.InRange(btn.spr_cd.fillAmount, 0.9f, 1f);
+        Assert.Equal(0f, other.spr_cd.fillAmount);
+        GameScene.Frames(30);
+        Assert.Equal(0f, btn.spr_cd.fillAmount);
+    }
+
+    [Fact]
+    public void TheSkillButtonFiresWhenActiveCoolsDownAndRunsOutOfUses()
+    {
+        Assert.Equal(SkillBtn.State.DISABLE, SingleGame.Start().btn_skill.state); // a release build's offline game has none
+        SingleGame.Leave();
+        BuildSettings.instance.Channel = "test";
+        SkillBtn btn = SingleGame.Start().btn_skill;
+        PlayerSyncData.self.skillTimes = 2;
+        UICamera.Tap(btn.gameObject);
+        Assert.Equal(SkillBtn.State.COOLDOWN, btn.state);
+        UICamera.Tap(btn.gameObject);
+        Assert.Equal(1, PlayerSyncData.self.skillTimes);
+        Assert.True(GameScene.Until(() => btn.state == SkillBtn.State.ACTIVE));
+        UICamera.Tap(btn.gameObject);
+        Assert.Equal(SkillBtn.State.INACTIVE, btn.state);
     }
 }
