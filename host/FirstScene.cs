@@ -34,7 +34,7 @@ public static class FirstScene
 
     // prefab array fields of more than one element: (prefab, field, count)
     static readonly (string prefab, string field, int count)[] elements = {
-        ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4),
+        ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
