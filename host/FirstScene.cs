@@ -20,11 +20,12 @@ public static class FirstScene
         ("Prefabs/Attack", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("Prefabs/AnimObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("Prefabs/PetObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
-        ("StartPage", "btn_single_game", new[] { typeof(UISprite) }), ("IngamePage", "gameStart", new[] { typeof(TweenScale) }),
-        ("IngamePage", "selfMoney/money_icon", new[] { typeof(UISprite) }), ("IngamePage", "lose", new Type[0]),
-        ("IngamePage", "gameWinResult", new[] { typeof(UILabel) }), ("IngamePage", "gameLoseResult", new[] { typeof(UILabel) }),
+        ("StartPage", "btn_single_game", new[] { typeof(UISprite) }),
         ("TutorialCanvas", null, new[] { typeof(UIPanel) }), ("TutorialCanvas", "spr_hint_arrow", new[] { typeof(TweenScale) }),
         ("TutorialCanvas", "spr_hint_arrow_shake", new[] { typeof(TweenPosition) }),
+        ("IngamePage", "gameStart", new[] { typeof(TweenScale) }), ("IngamePage", "selfMoney/money_icon", new[] { typeof(UISprite) }),
+        ("IngamePage", "gameWinResult", new[] { typeof(UILabel) }), ("IngamePage", "gameLoseResult", new[] { typeof(UILabel) }),
+        ("IngamePage", "lose", new Type[0]),
         ("IngamePage", "resultBar/sprBar", new[] { typeof(UIWidget) }), ("IngamePage", "resultBar/sprBar/sprBG", new[] { typeof(UIWidget) }),
         ("IngamePage", "resultBar/sprBar/btn_continue", new[] { typeof(UIButton) }),
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
@@ -56,7 +57,7 @@ public static class FirstScene
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
-        IngamePage ingame = Resources.Load<IngamePage>("IngamePage");
+        IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");

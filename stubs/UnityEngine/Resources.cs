@@ -32,11 +32,6 @@ namespace UnityEngine
             foreach (Type t in types) if (go.GetComponent(t) == null) Build(go, t, new List<Type>());
         }
 
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-        // Built the first time, then cached. A prefab is a GameObject named after the path's last part holding the
-        // component of that name; it is an asset: nothing of it wakes until a copy is instantiated.
         // For the host: a prefab's array or list field holding count elements (the builder gives it one)
         public static void AddElements(string path, string field, int count)
         {
@@ -57,6 +52,11 @@ namespace UnityEngine
             }
         }
 
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        // Built the first time, then cached. A prefab is a GameObject named after the path's last part holding the
+        // component of that name; it is an asset: nothing of it wakes until a copy is instantiated.
         static Object Load(string path, Type type)
         {
             string name = path.Substring(path.LastIndexOf('/') + 1);
