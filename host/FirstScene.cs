@@ -41,6 +41,8 @@ public static class FirstScene
     static readonly (string prefab, string field, int count)[] elements = {
         ("StartPage", "selectorView/selectors", 2), // the login selectors Default and DefaultThirdPart
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
+        // arena, room, leaderboard, result
+        ("ReadyWin", "flags", 4),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -79,6 +81,14 @@ public static class FirstScene
             UIButton b = new GameObject("mode" + m).AddComponent<UIButton>();
             b.transform.SetParent(hud.gameObjectGroup.Last().transform, false);
             b.onClick.Add(new EventDelegate(() => SingleGameManager.instance.StartSingleGame(m)));
+        }
+        // the private match popup: a button a game mode, each creating a room of that mode
+        GameObject battlePrivate = Resources.Load<GameObject>("BattlePrivate");
+        foreach (int mode in new[] { 0, 1, 11 })
+        {
+            UIButton b = new GameObject("mode" + mode).AddComponent<UIButton>();
+            b.transform.SetParent(battlePrivate.transform, false);
+            b.onClick.Add(new EventDelegate(() => LobbyPage.instance.CreatePrivateGame(mode)));
         }
         go.SetActive(true);
         return hud;

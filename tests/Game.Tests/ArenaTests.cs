@@ -1,0 +1,52 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class ArenaTests
+{
+    // the JSON of the latest request of a command sent since mark, once the server has it
+    public static string Sent(string cmd, int mark)
+    {
+        Func<int> at = () => GameScene.server.Requests.FindLastIndex(r => r.cmd == cmd);
+        Assert.True(GameScene.FramesUntil(() => at() >= mark), cmd);
+        return GameScene.server.Requests[at()].json;
+    }
+
+    [Fact]
+    public void TheArenaEnlistsAndCancelsClaimsTheRiseBonusTogglesLiveAndListsPrivateMatches()
+    {
+        LobbyPage lobby = GameScene.ToLobby();
+        int mark = GameScene.server.Requests.Count;
+        GameScene.Tap(lobby.free_btn);
+        BattlePage page = MyPage.root.currentPage.GetComponent<BattlePage>();
+        SeasonBonusModule season = page.moduleSeason;
+        Assert.True(season.btn_bonus.gameObject.activeSelf); // score 500 reached arena 2: its rise bonus is shown on arena 1
+
+        GameScene.server.NextReply("PLAYER_ARENA_BONUS", "{\"playerData\": {\"arena_activity\": {\"2\": 1}}}");
+        GameScene.Tap(season.btn_bonus);
+        Assert.Equal("{\"level\":2}", Sent("PLAYER_ARENA_BONUS", mark));
+        Assert.True(GameScene.FramesUntil(() => !season.btn_bonus.gameObject.activeSelf));
+        Assert.Equal("btn-unfinished", season.lbl_hasGot.text); // arena 2 now, arena 3 not reached
+        GameScene.Tap(page.btnLeft);
+        Assert.Equal("has-get", season.lbl_hasGot.text);
+
+        GameScene.server.NextReply("PLAYER_LIVE_OPEN", "{\"playerData\": {\"effect\": {\"live\": false}}}");
+        GameScene.Tap(season.toggle_live);
+        Assert.Equal("{\"open\":false}", Sent("PLAYER_LIVE_OPEN", mark));
+        Assert.True(GameScene.FramesUntil(() => season.lbl_toggle.text == "close-live"));
+
+        GameScene.Tap(page.moduleBattle.btn2v2);
+        Assert.Equal("{\"mode\":2}", Sent("PLAYER_ENLIST", mark));
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("ReadyWin")));
+        ReadyWin ready = MyPage.root.currentPopup.GetComponent<ReadyWin>();
+        Assert.True(ready.flags[3].enabled);
+        GameScene.Tap(ready.close_btn);
+        Sent("PLAYER_UNLIST", mark);
+        Assert.True(GameScene.FramesUntil(() => !MyPage.HasPopup()));
+
+        GameScene.server.NextReply("PLAYER_MATCHING_LIST", "{\"serverData\": {\"privateMatchDic\": {\"r7\": {\"name\": \"r7\", \"master\": \"Ada\", \"num\": 1, \"max\": 2}}}}");
+        GameScene.Tap(page.btnPrivate);
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("BattlePrivate")));
+        Assert.Equal("Ada", Singleton<ServerData>.Instance.privateMatchDic["r7"].master);
+    }
+}
