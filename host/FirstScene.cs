@@ -12,6 +12,7 @@ public static class FirstScene
         ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
+        ("LivePage", typeof(LiveTabPage)), ("RecordWin", typeof(TabPageBase)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -35,6 +36,16 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+        // arena, room, leaderboard, result
+        ("LeaderboardPage", "leaderboardResult", new[] { typeof(LeaderboardResult) }), ("LeaderboardPage", "grid", new[] { typeof(UIScrollView) }),
+        ("LivePage", "follow", new[] { typeof(LiveFollowTab) }), ("LivePage", "follow/live_cell/label", new[] { typeof(UILabel) }),
+        ("LivePage", "arena3", new[] { typeof(LiveArenaTab) }), ("LivePage", "arena2", new[] { typeof(LiveArenaTab) }),
+        ("LivePage", "arena1", new[] { typeof(LiveArenaTab) }), ("LivePage", "arena1/live_cell/label", new[] { typeof(UILabel) }),
+        ("RecordWin", "records", new[] { typeof(RecordWin) }), ("RoomPage", "arena_list", new[] { typeof(UIButton) }),
+        ("RoomPage", "start_btn", new[] { typeof(BoxCollider) }), ("RoomPage", "leave_btn", new[] { typeof(BoxCollider) }),
+        ("RoomPage", "playerIcon2", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon4", new[] { typeof(UISprite) }),
+        ("RoomPage", "kick_btn", new[] { typeof(UISprite) }), ("ResultPage", "spr_exp_bar/particle", new[] { typeof(ParticleVector) }),
+        ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }), ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -42,20 +53,27 @@ public static class FirstScene
         ("StartPage", "selectorView/selectors", 2), // the login selectors Default and DefaultThirdPart
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
         // arena, room, leaderboard, result
-        ("ReadyWin", "flags", 4),
+        ("ReadyWin", "flags", 4), ("LeaderboardPage", "tab_group/spr_tab_array", 7), ("LivePage", "tab_group/spr_tab_array", 4),
+        ("RecordWin", "records/recordCell1v1/lblPlayers", 2), ("IngamePage", "emojis", 4), ("IngamePage", "msgPos", 5),
+        ("ResultPage", "spr_exp_bar/particle/particles", 2),
+    };
+
+    // tab pages' views in tab order: (prefab, its children holding a view each)
+    static readonly (string prefab, string[] views)[] tabViews = {
+        ("LivePage", new[] { "follow", "arena3", "arena2", "arena1" }), ("RecordWin", new[] { "records" }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
         typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
-        typeof(TutorialCanvas), typeof(ResourceBar),
+        typeof(TutorialCanvas), typeof(ResourceBar), typeof(NetGameManager),
     };
 
     // the pages HUD finds with FindObject<T>
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
-        "BindAccountWin", "FriendList", "BattleSingle",
+        "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
     };
 
     public static HUD Load()
@@ -63,9 +81,17 @@ public static class FirstScene
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
+        foreach (var t in tabViews)
+        {
+            TabPageBase page = Resources.Load<TabPageBase>(t.prefab);
+            page.tab_views = t.views.Select(v => page.transform.Find(v).GetComponent<TabSubviewBase>()).ToArray();
+        }
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
+        for (int i = 0; i < ingame.emojis.Length; i++) ingame.emojis[i].name = "emoji" + i; // a stamp's number is in its name
+        ingame.icon_gift[0].GetComponent<IngameGiftBtn>().id = (ItemID)60; // the gift a spectator sends: its icon is its button
+        ingame.btn_gift = new[] { ingame.icon_gift[0].GetComponent<UIButton>() };
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
@@ -79,15 +105,14 @@ public static class FirstScene
         {
             int m = mode;
             UIButton b = new GameObject("mode" + m).AddComponent<UIButton>();
-            b.transform.SetParent(hud.gameObjectGroup.Last().transform, false);
+            b.transform.SetParent(hud.gameObjectGroup.First(p => p.name == "BattleSingle").transform, false);
             b.onClick.Add(new EventDelegate(() => SingleGameManager.instance.StartSingleGame(m)));
         }
         // the private match popup: a button a game mode, each creating a room of that mode
-        GameObject battlePrivate = Resources.Load<GameObject>("BattlePrivate");
         foreach (int mode in new[] { 0, 1, 11 })
         {
             UIButton b = new GameObject("mode" + mode).AddComponent<UIButton>();
-            b.transform.SetParent(battlePrivate.transform, false);
+            b.transform.SetParent(hud.gameObjectGroup.First(p => p.name == "BattlePrivate").transform, false);
             b.onClick.Add(new EventDelegate(() => LobbyPage.instance.CreatePrivateGame(mode)));
         }
         go.SetActive(true);

@@ -286,7 +286,7 @@ public class RoomClient : MyWebSocket
 
     public void OnJoinRoom(IDictionary<string, System.Object> data)
     {
-        if (data.ContainsKey("look_at"))
+        if (data != null && data.ContainsKey("look_at"))
         {
             Singleton<RoomData>.Instance.look_target_id = Convert.ToInt32(data["look_at"]);
         }

@@ -82,7 +82,7 @@ public enum SocketCmd : ushort
     PLAYER_ACTIVITY,
     PLAYER_SHARE_REWARD,
     PLAYER_ARENA_BONUS,
-    PLAYER_SEASON_BONUS,
+    PLAYER_SEASON_BONUS = 512, // 511: a frame without cid would start with the cid tag 0xFF
     PLAYER_HAS_EXTRA_BONUS,
     PLAYER_EXTRA_BONUS,
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -34,7 +35,7 @@ public class LeaderboardResult : MonoBehaviour
 
 	public void Init(Dictionary<string, object> player, int index)
 	{
-		Init(DataParser.ToObject<RankingPlayer>(player), index);
+		Init(JObject.FromObject(player).ToObject<RankingPlayer>(), index);
 	}
 
 	public void Init(RankingGuild guild, int index)

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// 联机对战(含观战, 回放): 开局创建各玩家的英雄, 房间数据同步来的兵在场上出生或死亡
+public class NetGameManager : MonoBehaviour
+{
+    void Awake()
+    {
+        DFE.instance.onGameStart += OnGameStart;
+        RoomData.onGameInfo += OnGameInfo;
+        RoomData.onGameDeltaInfo += OnGameDeltaInfo;
+    }
+
+    void OnGameStart()
+    {
+        if (!RoomData.isOnlineGame)
+        {
+            return;
+        }
+        foreach (PlayerSyncData psd in DFE.instance.playerSyncDataDic.Values)
+        {
+            DFE.instance.CreateUnit(psd, 0, psd.currentHero);
+        }
+    }
+
+    void OnGameInfo(dfList<ServerTroop> troops, Dictionary<int, ServerRoomGamer> gamers)
+    {
+        foreach (ServerTroop st in troops)
+        {
+            Spawn(st);
+        }
+    }
+
+    // 新出的兵, 死亡的兵, 复活的兵, 自定义等级的兵
+    void OnGameDeltaInfo(dfList<ServerTroop>[] delta, Dictionary<int, ServerRoomGamer> gamers)
+    {
+        foreach (ServerTroop st in delta[0])
+        {
+            Spawn(st);
+        }
+        foreach (ServerTroop st in delta[1])
+        {
+            Troop t = Find(st.id);
+            if (t != null)
+            {
+                t.die(-1);
+            }
+        }
+    }
+
+    void Spawn(ServerTroop st)
+    {
+        PlayerSyncData psd = DFE.instance.GetPlayerSyncDataByPos(st.position);
+        if (psd == null || Find(st.id) != null)
+        {
+            return;
+        }
+        Troop t = DFE.instance.CreateUnit(psd, st.id, st.type);
+        if (st.manual != null)
+        {
+            t.x = st.manual[0];
+            t.y = st.manual[1];
+        }
+    }
+
+    Troop Find(int netId)
+    {
+        return DFE.instance.teamA.Find(t => t.netId == netId && !t.isBoss) ?? DFE.instance.teamB.Find(t => t.netId == netId && !t.isBoss);
+    }
+}
