@@ -45,6 +45,8 @@ public static class FirstScene
         ("RoomPage", "start_btn", new[] { typeof(BoxCollider) }), ("RoomPage", "leave_btn", new[] { typeof(BoxCollider) }),
         ("RoomPage", "playerIcon2", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon4", new[] { typeof(UISprite) }),
         ("RoomPage", "kick_btn", new[] { typeof(UISprite) }), ("ResultPage", "spr_exp_bar/particle", new[] { typeof(ParticleVector) }),
+        ("ResultPage", "btn_continue", new[] { typeof(TweenPosition) }), ("ResultPage", "btn_share", new[] { typeof(TweenPosition) }),
+        ("ResultPage", "btn_extra_bonus", new[] { typeof(TweenScale) }),
         ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }), ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
     };
 

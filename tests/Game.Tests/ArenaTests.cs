@@ -1,7 +1,7 @@
 using System;
-using UnityEngine;
 using Xunit;
 
+// Job 6: the arena page, from the lobby's battle button.
 public class ArenaTests
 {
     // the JSON of the latest request of a command sent since mark, once the server has it
@@ -13,20 +13,20 @@ public class ArenaTests
     }
 
     [Fact]
-    public void TheArenaEnlistsAndCancelsClaimsTheRiseBonusTogglesLiveAndListsPrivateMatches()
+    public void TheArenaClaimsTheRiseBonusTogglesLiveEnlistsAndCancelsAndListsPrivateMatches()
     {
         LobbyPage lobby = GameScene.ToLobby();
         int mark = GameScene.server.Requests.Count;
         GameScene.Tap(lobby.free_btn);
         BattlePage page = MyPage.root.currentPage.GetComponent<BattlePage>();
         SeasonBonusModule season = page.moduleSeason;
-        Assert.True(season.btn_bonus.gameObject.activeSelf); // score 500 reached arena 2: its rise bonus is shown on arena 1
+        Assert.True(season.btn_bonus.gameObject.activeSelf); // score 500 reached arena 2: the page shows its rise bonus on arena 1
 
         GameScene.server.NextReply("PLAYER_ARENA_BONUS", "{\"playerData\": {\"arena_activity\": {\"2\": 1}}}");
         GameScene.Tap(season.btn_bonus);
         Assert.Equal("{\"level\":2}", Sent("PLAYER_ARENA_BONUS", mark));
         Assert.True(GameScene.FramesUntil(() => !season.btn_bonus.gameObject.activeSelf));
-        Assert.Equal("btn-unfinished", season.lbl_hasGot.text); // arena 2 now, arena 3 not reached
+        Assert.Equal("btn-unfinished", season.lbl_hasGot.text); // on arena 2 now; arena 3 is not reached
         GameScene.Tap(page.btnLeft);
         Assert.Equal("has-get", season.lbl_hasGot.text);
 
@@ -43,6 +43,11 @@ public class ArenaTests
         GameScene.Tap(ready.close_btn);
         Sent("PLAYER_UNLIST", mark);
         Assert.True(GameScene.FramesUntil(() => !MyPage.HasPopup()));
+
+        GameScene.server.NextReply("PLAYER_ENLIST", "{\"error\": \"enlist-cooldown\"}");
+        GameScene.Tap(page.moduleBattle.btn1v1);
+        Assert.Equal(new[] { "enlist-cooldown" }, GameScene.AwaitAlerts());
+        Assert.False(MyPage.HasPopup("ReadyWin"));
 
         GameScene.server.NextReply("PLAYER_MATCHING_LIST", "{\"serverData\": {\"privateMatchDic\": {\"r7\": {\"name\": \"r7\", \"master\": \"Ada\", \"num\": 1, \"max\": 2}}}}");
         GameScene.Tap(page.btnPrivate);

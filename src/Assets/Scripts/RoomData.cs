@@ -77,6 +77,9 @@ public class RoomData : Singleton<RoomData> {
 
     public static bool isRoomPlayer {
         get {
+            if (GamePlayback.IsPlayback()) {
+                return false;
+            }
             if (!WebSocketClient.instance.IsConnected) {
                 return false;
             }
