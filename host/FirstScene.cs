@@ -43,11 +43,13 @@ public static class FirstScene
         ("LivePage", "arena1", new[] { typeof(LiveArenaTab) }), ("LivePage", "arena1/live_cell/label", new[] { typeof(UILabel) }),
         ("RecordWin", "records", new[] { typeof(RecordWin) }), ("RoomPage", "arena_list", new[] { typeof(UIButton) }),
         ("RoomPage", "start_btn", new[] { typeof(BoxCollider) }), ("RoomPage", "leave_btn", new[] { typeof(BoxCollider) }),
-        ("RoomPage", "playerIcon2", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon4", new[] { typeof(UISprite) }),
+        ("RoomPage", "playerIcon1", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon2", new[] { typeof(UISprite) }),
+        ("RoomPage", "playerIcon3", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon4", new[] { typeof(UISprite) }),
         ("RoomPage", "kick_btn", new[] { typeof(UISprite) }), ("ResultPage", "spr_exp_bar/particle", new[] { typeof(ParticleVector) }),
         ("ResultPage", "btn_continue", new[] { typeof(TweenPosition) }), ("ResultPage", "btn_share", new[] { typeof(TweenPosition) }),
-        ("ResultPage", "btn_extra_bonus", new[] { typeof(TweenScale) }),
-        ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }), ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
+        ("ResultPage", "btn_extra_bonus", new[] { typeof(TweenScale) }), ("RewardWin", "original_icon", new[] { typeof(UIWidget) }),
+        ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }),
+        ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)

@@ -37,6 +37,7 @@ public class LeaderboardTests
         GameScene.server.Push("NOTICE_SEASON_OVER", "");
         Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage"));
         ArenaTests.Sent("PLAYER_SEASON_BONUS", mark);
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("RewardWin"))); // the season's reward
     }
 
     [Fact]

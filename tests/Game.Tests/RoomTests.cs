@@ -116,6 +116,7 @@ public class RoomTests
         IngamePage page = OnlineGame.Join();
         int mark = GameScene.server.Requests.Count;
         Assert.Equal("Foe", page.playerHeads[1].name_txt.text);
+        Assert.False(page.liveBoard.gameObject.activeSelf); // a player's own game: no one is watched
         GameScene.Tap(page.playerHeads[1]);
         Assert.Equal("Foe", page.heroConfigPanel.name_txt.text);
         GameScene.Tap(page.btnz[1]);

@@ -31,7 +31,7 @@ public class NetGameManager : MonoBehaviour
         }
     }
 
-    // 新出的兵, 死亡的兵, 复活的兵, 自定义等级的兵
+    // delta: 新出的兵, 死亡的兵, 复活的兵, 自定义等级的兵
     void OnGameDeltaInfo(dfList<ServerTroop>[] delta, Dictionary<int, ServerRoomGamer> gamers)
     {
         foreach (ServerTroop st in delta[0])
