@@ -10,6 +10,7 @@ public class LeaderboardTests
     {
         LobbyPage lobby = GameScene.ToLobby();
         int mark = GameScene.server.Requests.Count;
+        Singleton<ServerData>.Instance.lastTimeFetchGlobal = new DateTime(0); // rankings an earlier test fetched are old
         GameScene.Tap(lobby.leaderboard_btn);
         LeaderboardPage page = MyPage.root.currentPage.GetComponent<LeaderboardPage>();
         Assert.Equal("{\"type\":1}", ArenaTests.Sent("PLAYER_RANKING_LIST", mark));
@@ -19,8 +20,10 @@ public class LeaderboardTests
         Assert.Equal("4", page.grid.GetChild(3).GetComponent<LeaderboardResult>().rank_txt.text);
         Assert.Equal("Wolves", self.info_txt.text);
         Assert.NotEqual(Color.white, self.name_txt.color);
+        GameScene.server.NextReply("PLAYER_INFO", "{\"otherPlayer\": {\"id\": 2002, \"nickname\": \"Foe\"}}");
         GameScene.Tap(first);
         Assert.Equal("{\"id\":2002}", ArenaTests.Sent("PLAYER_INFO", mark));
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("StatusWin")));
         MyPage.RootPopClear();
 
         GameScene.Tap(page.tab_group.spr_tab_array[3]); // clans: the reply brought every list, not older than 150 s
