@@ -12,6 +12,8 @@ public static class FirstScene
         ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
+        // clan, profile, mail
+        ("ClanPage", typeof(TabPageBase)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -35,12 +37,33 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+        // clan, friends, notices, profile, mail
+        ("LobbyPage", null, new[] { typeof(UIPanel) }), ("NoticeWin", null, new[] { typeof(UIPanel) }),
+        ("ClanPage", "ClanChipTab/chat_box", new[] { typeof(UIPanel) }), ("ClanPage", "ClanMemberListWin/scrollview", new[] { typeof(UIPanel) }),
+        ("ClanPage", "ClanSkillWin/scroll", new[] { typeof(UIPanel) }), ("ClanPage", "ClanSettingWin/limit_txt", new[] { typeof(BoxCollider) }),
+        ("ClanPage", "ClanChipTab/chat_box/ClanDonateMessage/donate_btn/label", new[] { typeof(UILabel) }),
+        ("StatusWin", "MentorRootTab/selfWin/MentorMasterView/scrollview", new[] { typeof(UIGrid) }),
+        ("StatusWin", "MentorRootTab/selfWin/MentorApprenticeView/scrollview", new[] { typeof(UIGrid) }),
+        ("MailWin", "window/close_btn", new[] { typeof(UIButton) }), ("FriendList", "grid", new[] { typeof(UIScrollView) }),
+        ("FriendList", "chatBox", new[] { typeof(UIWidget) }), ("FriendList", "handlerBoard", new[] { typeof(UIWidget) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
     static readonly (string prefab, string field, int count)[] elements = {
         ("StartPage", "selectorView/selectors", 2), // the login selectors Default and DefaultThirdPart
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
+        ("ClanPage", "tab_group/spr_tab_array", 4), ("StatusWin", "tab_group/spr_tab_array", 4),
+        ("StatusWin", "MentorRootTab/selfWin/tab_group/spr_tab_array", 3),
+        ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_desc_txt", 2), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_process_txt", 2),
+    };
+
+    // prefab array fields whose elements are of subclasses (tab views, message cells; null: a cell the code has no class for)
+    static readonly (string prefab, string field, Type[] types)[] views = {
+        ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
+        ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
+            typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
+        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(TabSubviewBase) }),
+        ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -59,11 +82,16 @@ public static class FirstScene
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        foreach (var v in views) Resources.AddElements(v.prefab, v.field, v.types);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
+        UnityEngine.Object.DestroyImmediate(Resources.Load<ResourceBar>("ResourceBar").friend_list_panel.gameObject); // a copy of the scene's, made at Start
+        ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
+        feed.target_type = ClanChatBox.CellType.ALL_TYPE;
+        ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();

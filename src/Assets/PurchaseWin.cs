@@ -726,7 +726,7 @@ public class PurchaseWin : MonoBehaviour
 	void GuildRename()
 	{
 		string content = input_txt.value.Trim();
-		if (content == Singleton<PlayerData>.Instance.nickname)
+		if (content == Singleton<GuildData>.Instance.name)
 		{
 			MyUtils.Bob(input_txt.gameObject, false);
 			return;

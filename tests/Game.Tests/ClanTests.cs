@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 10: the clan page from the lobby's clan button, against the stand-in's clan (data/login/social.json) and its
+// replies (data/replies/PLAYER_GUILD_*.json); the player Rex (1001) leads "Dawn" with Ada (1002, Elite) and Bo (1003, Captain).
+public class ClanTests
+{
+    // logged in afresh (the state as the server keeps it), in the lobby
+    internal static LobbyPage FreshLobby()
+    {
+        GameScene.ToTitle();
+        return GameScene.ToLobby();
+    }
+
+    // the requests the server got since the mark whose command starts with the prefix, as "CMD {json}"
+    internal static string[] Sent(int mark, string prefix)
+    {
+        return GameScene.server.Requests.Skip(mark).Where(r => r.cmd.StartsWith(prefix)).Select(r => r.cmd + " " + r.json).ToArray();
+    }
+
+    static TabPageBase ClanPage()
+    {
+        GameScene.Tap(FreshLobby().clan_btn);
+        Assert.Equal("ClanPage", MyPage.root.currentPage.name);
+        return MyPage.root.currentPage.GetComponent<TabPageBase>();
+    }
+
+    static T Tab<T>(TabPageBase page, int tab) where T : TabSubviewBase
+    {
+        GameScene.Tap(page.tab_group.spr_tab_array[tab]);
+        return (T)page.tab_views[tab];
+    }
+
+    static string[] Chat(ClanChipTab chip)
+    {
+        return chip.chat_box.GetComponentsInChildren<ClanChatMessage>().Where(m => m.transform.localPosition.x < 10000f)
+            .OrderByDescending(m => m.transform.localPosition.y).Select(m => m.chat_txt.text).ToArray();
+    }
+
+    static ClanMemberCell Member(ClanMemberListWin list, int id)
+    {
+        return list.GetComponentsInChildren<ClanMemberCell>().FirstOrDefault(c => c.MemberID == id && c.transform.localPosition.x < 10000f);
+    }
+
+    [Fact]
+    public void TheClanPageShowsTheClanAndItsFeedAndItsSettingsReachTheServer()
+    {
+        TabPageBase page = ClanPage();
+        int mark = GameScene.server.Requests.Count;
+        var chip = (ClanChipTab)page.tab_views[0];
+        Assert.Contains("Dawn", chip.clan_name_txt.text);
+        Assert.Equal(new[] { "hello clan", "hi Ada" }, Chat(chip));
+        // a member wrote: the server says so, and the page asks for the messages after its last one
+        GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"messageUpdate\":true}}");
+        Assert.True(GameScene.FramesUntil(() => Chat(chip).Length == 3 && Chat(chip)[2] == "gg"));
+
+        var settings = Tab<ClanSettingWin>(page, 2);
+        settings.notice_input.value = "Meet at 8";
+        settings.limit_txt.value = "5000";
+        settings.limit_txt.Submit();
+        Assert.Equal("2000", settings.limit_txt.value);
+        GameScene.Tap(settings.set_name_btn);
+        var rename = MyPage.root.currentPopup.GetComponent<PurchaseWin>();
+        rename.input_txt.value = "Dusk";
+        GameScene.Tap(rename.btn_ok);
+        Assert.True(GameScene.FramesUntil(() => settings.name_txt.text == "Dusk"));
+        GameScene.Tap(settings.upgrade_btn);
+        Assert.Equal(new[] { "purchase-cost" }, GameScene.AwaitAlerts());
+        Assert.True(GameScene.FramesUntil(() => settings.exp_txt.text == "(sig)20/300" && !settings.upgrade_btn.isEnabled));
+        // leaving the settings saves the notice and the join limit
+        Tab<ClanChipTab>(page, 0);
+        Assert.True(GameScene.FramesUntil(() => chip.notice_txt.text.Contains("Meet at 8")));
+        Assert.Equal(new[] { "PLAYER_GUILD_MESSAGE {\"start\":2}", "PLAYER_GUILD_RENAME {\"name\":\"Dusk\"}", "PLAYER_GUILD_LEVELUP {}",
+            "PLAYER_GUILD_JOIN_LIMIT {\"limit\":2000}", "PLAYER_GUILD_NOTICE {\"notice\":\"Meet at 8\"}" }, Sent(mark, "PLAYER_GUILD_"));
+    }
+
+    [Fact]
+    public void TheLeaderDemotesPromotesKicksHandsOverAndLeaves()
+    {
+        TabPageBase page = ClanPage();
+        int mark = GameScene.server.Requests.Count;
+        var list = Tab<ClanMemberListWin>(page, 1);
+        Assert.True(GameScene.FramesUntil(() => Member(list, 1002) != null));
+        ClanMemberCell ada = Member(list, 1002), bo = Member(list, 1003);
+        GameScene.Tap(bo.expand_btn);
+        Assert.Equal("demote-btn", bo.degrade_txt.text);
+        GameScene.Tap(bo.degrade_btn);
+        Assert.True(GameScene.FramesUntil(() => Member(list, 1003).permission_txt.text == "guild-permission-2"));
+        GameScene.Tap(Member(list, 1003).upgrade_btn);
+        Assert.True(GameScene.FramesUntil(() => Member(list, 1003).permission_txt.text == "guild-permission-3"));
+        // a Captain's next rank is the lead: handed over after a question
+        GameScene.Tap(Member(list, 1003).upgrade_btn);
+        Assert.Equal(new[] { "transfer-guild-leader-pre" }, GameScene.AwaitAlerts());
+
+        GameScene.Tap(ada.expand_btn);
+        Assert.Equal("kick-btn", ada.degrade_txt.text);
+        GameScene.Tap(ada.degrade_btn);
+        Assert.Equal(new[] { "kick-member-hint\nguild-signet-clear" }, GameScene.AwaitAlerts());
+        Assert.Equal(new[] { "kick-clan-member" }, GameScene.AwaitAlerts());
+        Assert.Null(Member(list, 1002));
+
+        GameScene.Tap(list.leave_clan_btn);
+        Assert.Equal(new[] { "leave-clan-hint\nguild-signet-clear" }, GameScene.AwaitAlerts());
+        Assert.True(GameScene.FramesUntil(() => !Singleton<GuildData>.Instance.InGuild));
+        Assert.Equal(new[] { "PLAYER_GUILD_DEMOTE {\"id\":1003}", "PLAYER_GUILD_PROMOTE {\"id\":1003}", "PLAYER_GUILD_LEADER {\"id\":1003}",
+            "PLAYER_GUILD_KICK {\"id\":1002}", "PLAYER_GUILD_LEAVE {}" }, Sent(mark, "PLAYER_GUILD_").Where(s => !s.Contains("REFRESH")));
+    }
+
+    [Fact]
+    public void SignetsAndChipsAreDonated()
+    {
+        TabPageBase page = ClanPage();
+        int mark = GameScene.server.Requests.Count;
+        var chip = (ClanChipTab)page.tab_views[0];
+        // no signets of his own: the player buys five with crystals for the clan
+        GameScene.Tap(chip.donate_btn);
+        var donate = MyPage.root.currentPopup.GetComponent<DonateWin>();
+        for (int i = 0; i < 4; i++) GameScene.Tap(donate.add_btn);
+        Assert.Equal("(c)50 = (sig)5", donate.num2_txt.text);
+        GameScene.Tap(donate.confrim_btn);
+        GameScene.Tap(MyPage.root.currentPopup.GetComponent<PurchaseWin>().btn_ok);
+        Assert.True(GameScene.FramesUntil(() => chip.signet_num_txt.text == "(sig)125"));
+
+        GameScene.Tap(chip.request_btn);
+        GameScene.Tap(chip.chip_view.GetComponentsInChildren<TroopIcon>().Single());
+        Assert.True(GameScene.FramesUntil(() => !chip.chip_view.gameObject.activeSelf));
+
+        // Ada asks for chips of a hero the player has chips of; he gives one
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        string ask = "{\"id\":9,\"tp\":14,\"ca\":" + now + ",\"pi\":1002,\"pn\":\"Ada\",\"si\":1001,\"sc\":3,\"num\":";
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"heros\":[{\"id\":1001,\"level\":1,\"chip\":4}]}}");
+        GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"message+\":" + ask + "0}}}");
+        Assert.True(GameScene.FramesUntil(() => chip.chat_box.GetComponentInChildren<ClanDonateMessage>() != null));
+        var request = chip.chat_box.GetComponentInChildren<ClanDonateMessage>();
+        Assert.True(request.donate_btn.isEnabled);
+        GameScene.server.NextReply("PLAYER_GUILD_DONATE", "{\"guildData\":{\"message\":" + ask + "1,\"donate\":{\"1001\":{\"name\":\"Rex\",\"amt\":1}}}}}");
+        GameScene.Tap(request.donate_btn);
+        Assert.True(GameScene.FramesUntil(() => request.donate_txt.text == "1/3" && !request.donate_btn.isEnabled));
+        Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
+            "PLAYER_GUILD_DONATE {\"id\":1002}" }, Sent(mark, "PLAYER_GUILD_"));
+    }
+}
