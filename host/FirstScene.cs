@@ -46,6 +46,7 @@ public static class FirstScene
         ("StatusWin", "MentorRootTab/selfWin/MentorApprenticeView/scrollview", new[] { typeof(UIGrid) }),
         ("MailWin", "window/close_btn", new[] { typeof(UIButton) }), ("FriendList", "grid", new[] { typeof(UIScrollView) }),
         ("FriendList", "chatBox", new[] { typeof(UIWidget) }), ("FriendList", "handlerBoard", new[] { typeof(UIWidget) }),
+        ("PurchaseWin", "input_txt", new[] { typeof(UISprite) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)

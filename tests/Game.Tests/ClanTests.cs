@@ -141,4 +141,68 @@ public class ClanTests
         Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
             "PLAYER_GUILD_DONATE {\"id\":1002}" }, Sent(mark, "PLAYER_GUILD_"));
     }
+
+    [Fact]
+    public void ClanRightsAndChecksAsTheViewsApplyThem()
+    {
+        LobbyPage lobby = FreshLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"serverData\":{\"guildMaintenance\":1}}");
+        GameScene.FramesUntil(() => Singleton<ServerData>.Instance.guildMaintenance == 1);
+        GameScene.Tap(lobby.clan_btn);
+        Assert.Equal(new[] { "guild-maintenance" }, GameScene.AwaitAlerts());
+        GameScene.server.Push("NOTICE_UPDATE", "{\"serverData\":{\"guildMaintenance\":0}}");
+        GameScene.FramesUntil(() => Singleton<ServerData>.Instance.guildMaintenance == 0);
+        GameScene.Tap(lobby.clan_btn);
+        var page = MyPage.root.currentPage.GetComponent<TabPageBase>();
+        int mark = GameScene.server.Requests.Count;
+
+        // the leader renames the clan: not to its own name, not to a short one, not without the signets
+        var settings = Tab<ClanSettingWin>(page, 2);
+        GameScene.Tap(settings.set_name_btn);
+        var rename = MyPage.root.currentPopup.GetComponent<PurchaseWin>();
+        Assert.Equal("Dawn", rename.input_txt.value);
+        GameScene.Tap(rename.btn_ok);
+        rename.input_txt.value = "Do";
+        GameScene.Tap(rename.btn_ok);
+        Assert.Equal("type-des", rename.info_txt.text);
+        GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"signet\":40}}");
+        Assert.True(GameScene.FramesUntil(() => !settings.upgrade_btn.isEnabled));
+        rename.input_txt.value = "Dusk";
+        GameScene.Tap(rename.btn_ok);
+        Assert.Equal(new[] { "guild-signet-not-enough" }, GameScene.AwaitAlerts());
+        MyPage.RootPopDown("PurchaseWin");
+        settings.limit_txt.value = "many";
+        settings.limit_txt.Submit();
+        Assert.Equal("100", settings.limit_txt.value);
+
+        // the leader manages the lower ranks; as a Captain (who may kick) he manages the Elite Ada but can't raise her to his
+        // rank, and not Bo, his equal; he may not change the settings
+        var list = Tab<ClanMemberListWin>(page, 1);
+        Assert.True(GameScene.FramesUntil(() => Member(list, 1002) != null));
+        Assert.Equal(new[] { false, true, true }, new[] { 1001, 1002, 1003 }.Select(id => Member(list, id).expand_btn.gameObject.activeSelf));
+        GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"member\":{\"id\":1001,\"name\":\"Rex\",\"pe\":3,\"online\":true}}}");
+        Assert.True(GameScene.FramesUntil(() => !Member(list, 1003).expand_btn.gameObject.activeSelf));
+        GameScene.Tap(Member(list, 1002).expand_btn);
+        Assert.True(Member(list, 1002).degrade_btn.gameObject.activeSelf && !Member(list, 1002).upgrade_btn.gameObject.activeSelf);
+        settings = Tab<ClanSettingWin>(page, 2);
+        Assert.False(settings.set_name_btn.isEnabled || settings.notice_input.enabled || settings.limit_txt.GetComponent<BoxCollider>().enabled);
+        Assert.Empty(Sent(mark, "PLAYER_GUILD_").Where(s => !s.Contains("REFRESH")));
+    }
+
+    [Fact]
+    public void TheFeedPlacesEachOnesLinesAndTheSkillsShowTheirLevels()
+    {
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}\nguild-skill-1-desc,+{0} chest");
+        GameScene.Tap(FreshLobby().clan_btn);
+        var page = MyPage.root.currentPage.GetComponent<TabPageBase>();
+        var chip = (ClanChipTab)page.tab_views[0];
+        var lines = chip.chat_box.GetComponentsInChildren<ClanChatMessage>().OrderBy(m => m.chat_txt.text).ToArray();
+        // Ada's line on the left under her name, the player's own on the right
+        Assert.Equal(("hello clan", "Ada", true), (lines[0].chat_txt.text, lines[0].lbl_title.text, lines[0].transform.localPosition.x < 0));
+        Assert.Equal(("hi Ada", "", false), (lines[1].chat_txt.text, lines[1].lbl_title.text, lines[1].transform.localPosition.x < 0));
+
+        var skills = Tab<ClanSkillWin>(page, 3).GetComponentsInChildren<ClanSkillCell>().OrderBy(c => c.icon_spr.spriteName).ToArray();
+        Assert.Equal(("Lv.2", "+0.1 chest", Color.white), (skills[0].lv_txt.text, skills[0].desc_txt.text, skills[0].icon_spr.color));
+        Assert.Equal(("Lv.0", Color.gray), (skills[1].lv_txt.text, skills[1].icon_spr.color));
+    }
 }
