@@ -31,6 +31,7 @@ public class FriendTests
     [Fact]
     public void FriendsAreAcceptedRemarkedInvitedAddedAndBlacklisted()
     {
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
         ClanTests.FreshLobby();
         int mark = GameScene.server.Requests.Count;
         FriendList list = OpenFriends();
@@ -44,7 +45,7 @@ public class FriendTests
 
         ada = Item<FriendListItem>(list, i => i.id == 1002);
         GameScene.Tap(ada.btn_cell);
-        Assert.Equal(("Ada", "lv-display  (score)420"), (list.handlerBoard.name_txt.text, list.handlerBoard.info_txt.text));
+        Assert.Equal(("Ada", "Lv.3  (score)420"), (list.handlerBoard.name_txt.text, list.handlerBoard.info_txt.text));
         GameScene.Tap(list.handlerBoard.btn_remark);
         var remark = MyPage.root.currentPopup.GetComponent<PurchaseWin>();
         remark.input_txt.value = "Sis";
@@ -94,7 +95,7 @@ public class FriendTests
         Assert.True(GameScene.FramesUntil(() => Object.FindObjectOfType(typeof(Alert)) != null));
         var alert = (Alert)Object.FindObjectOfType(typeof(Alert));
         Assert.Equal("friend-needmore", alert.info_str);
-        UICamera.Tap(alert.btn_cancel.gameObject);
+        UICamera.Tap(alert.btn_close.gameObject);
         Assert.True(GameScene.FramesUntil(() => ClanTests.Sent(mark, "PLAYER_").Length == 6));
         Assert.Equal(new[] { "PLAYER_FRIEND_DECLINE {\"id\":1004}", "PLAYER_FRIEND_ACCEPT {\"id\":1006}", "PLAYER_TEAM_DECLINE {\"id\":1007}",
             "PLAYER_GUILD_MATCH_ACCEPT {}", "PLAYER_MATCHING_JOIN {\"room\":\"r1\"}", "PLAYER_TEAM_ACCEPT {\"id\":1012}" }, ClanTests.Sent(mark, "PLAYER_"));
