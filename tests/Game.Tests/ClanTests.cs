@@ -54,7 +54,8 @@ public class ClanTests
         Assert.Equal(new[] { "hello clan", "hi Ada" }, Chat(chip));
         // a member wrote: the server says so, and the page asks for the messages after its last one
         GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"messageUpdate\":true}}");
-        Assert.True(GameScene.FramesUntil(() => Chat(chip).Length == 3 && Chat(chip)[2] == "gg"));
+        Assert.True(GameScene.FramesUntil(() => Chat(chip).Length == 4));
+        Assert.Equal(new[] { "gg", "invite-member-to-room" }, Chat(chip).Skip(2));
 
         var settings = Tab<ClanSettingWin>(page, 2);
         settings.notice_input.value = "Meet at 8";
@@ -72,8 +73,13 @@ public class ClanTests
         // leaving the settings saves the notice and the join limit
         Tab<ClanChipTab>(page, 0);
         Assert.True(GameScene.FramesUntil(() => chip.notice_txt.text.Contains("Meet at 8")));
+        // Bo's invitation to his room: the player joins it
+        UICamera.Tap(chip.chat_box.GetComponentsInChildren<ClanChatMessage>().Single(m => m.room == "r7").bg_spr.gameObject);
+        Assert.Equal(new[] { "join-btn r7" }, GameScene.AwaitAlerts());
+        Assert.True(GameScene.FramesUntil(() => Sent(mark, "PLAYER_MATCHING_").Length == 1));
         Assert.Equal(new[] { "PLAYER_GUILD_MESSAGE {\"start\":2}", "PLAYER_GUILD_RENAME {\"name\":\"Dusk\"}", "PLAYER_GUILD_LEVELUP {}",
-            "PLAYER_GUILD_JOIN_LIMIT {\"limit\":2000}", "PLAYER_GUILD_NOTICE {\"notice\":\"Meet at 8\"}" }, Sent(mark, "PLAYER_GUILD_"));
+            "PLAYER_GUILD_JOIN_LIMIT {\"limit\":2000}", "PLAYER_GUILD_NOTICE {\"notice\":\"Meet at 8\"}", "PLAYER_MATCHING_JOIN {\"room\":\"r7\"}" },
+            Sent(mark, "PLAYER_GUILD_").Concat(Sent(mark, "PLAYER_MATCHING_")));
     }
 
     [Fact]
