@@ -58,8 +58,9 @@ public static class FirstScene
         ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_desc_txt", 2), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_process_txt", 2),
     };
 
-    // prefab array fields whose elements are of subclasses (tab views, message cells; null: a cell the code has no class for)
+    // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
     static readonly (string prefab, string field, Type[] types)[] views = {
+        // clan, profile (the clan feed's cells by kind; null: a kind the code has no cell for)
         ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
         ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
             typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),

@@ -36,7 +36,6 @@ namespace UnityEngine
         public static void AddElements(string path, string field, int count) { AddElements(path, field, count, null); }
 
         // For the host: an array field whose elements are of subclasses (tab views): one of each, on a child named after it
-        // (a null type leaves that element empty)
         public static void AddElements(string path, string field, params Type[] types) { AddElements(path, field, types.Length, types); }
 
         static void AddElements(string path, string field, int count, Type[] types)
@@ -62,7 +61,7 @@ namespace UnityEngine
                 while (list.Count < count)
                 {
                     Type t = types != null ? types[list.Count] : e;
-                    if (t == null) { list.Add(null); continue; }
+                    if (t == null) { list.Add(null); continue; } // an element left empty
                     var child = new GameObject(types != null ? t.Name : field, true);
                     child.transform.SetParent(c.transform, false);
                     list.Add(t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : (Object)Build(child, t, new List<Type>()));
