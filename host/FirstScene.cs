@@ -13,6 +13,8 @@ public static class FirstScene
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
         ("LivePage", typeof(LiveTabPage)), ("RecordWin", typeof(TabPageBase)),
+        // clan, profile, mail
+        ("ClanPage", typeof(TabPageBase)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -50,6 +52,16 @@ public static class FirstScene
         ("ResultPage", "btn_extra_bonus", new[] { typeof(TweenScale) }), ("RewardWin", "original_icon", new[] { typeof(UIWidget) }),
         ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }),
         ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
+        // clan, friends, notices, profile, mail
+        ("LobbyPage", null, new[] { typeof(UIPanel) }), ("NoticeWin", null, new[] { typeof(UIPanel) }),
+        ("ClanPage", "ClanChipTab/chat_box", new[] { typeof(UIPanel) }), ("ClanPage", "ClanMemberListWin/scrollview", new[] { typeof(UIPanel) }),
+        ("ClanPage", "ClanSkillWin/scroll", new[] { typeof(UIPanel) }), ("ClanPage", "ClanSettingWin/limit_txt", new[] { typeof(BoxCollider) }),
+        ("ClanPage", "ClanChipTab/chat_box/ClanDonateMessage/donate_btn/label", new[] { typeof(UILabel) }),
+        ("StatusWin", "MentorRootTab/selfWin/MentorMasterView/scrollview", new[] { typeof(UIGrid) }),
+        ("StatusWin", "MentorRootTab/selfWin/MentorApprenticeView/scrollview", new[] { typeof(UIGrid) }),
+        ("MailWin", "window/close_btn", new[] { typeof(UIButton) }), ("FriendList", "grid", new[] { typeof(UIScrollView) }),
+        ("FriendList", "chatBox", new[] { typeof(UIWidget) }), ("FriendList", "handlerBoard", new[] { typeof(UIWidget) }),
+        ("PurchaseWin", "input_txt", new[] { typeof(UISprite) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -60,11 +72,25 @@ public static class FirstScene
         ("ReadyWin", "flags", 4), ("LeaderboardPage", "tab_group/spr_tab_array", 7), ("LivePage", "tab_group/spr_tab_array", 4),
         ("RecordWin", "records/recordCell1v1/lblPlayers", 2), ("IngamePage", "emojis", 4), ("IngamePage", "msgPos", 5),
         ("ResultPage", "spr_exp_bar/particle/particles", 2),
+        // clan, profile
+        ("ClanPage", "tab_group/spr_tab_array", 4), ("StatusWin", "tab_group/spr_tab_array", 4),
+        ("StatusWin", "MentorRootTab/selfWin/tab_group/spr_tab_array", 3),
+        ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_desc_txt", 2), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_process_txt", 2),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
     static readonly (string prefab, string[] views)[] tabViews = {
         ("LivePage", new[] { "follow", "arena3", "arena2", "arena1" }), ("RecordWin", new[] { "records" }),
+    };
+
+    // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
+    static readonly (string prefab, string field, Type[] types)[] views = {
+        // clan, profile (the clan feed's cells by kind; null: a kind the code has no cell for)
+        ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
+        ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
+            typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
+        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(TabSubviewBase) }),
+        ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -83,6 +109,7 @@ public static class FirstScene
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        foreach (var v in views) Resources.AddElements(v.prefab, v.field, v.types);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
         foreach (var t in tabViews)
@@ -96,6 +123,10 @@ public static class FirstScene
         for (int i = 0; i < ingame.emojis.Length; i++) ingame.emojis[i].name = "emoji" + i; // a stamp's number is in its name
         ingame.icon_gift[0].GetComponent<IngameGiftBtn>().id = (ItemID)60; // the gift a spectator sends: its icon is its button
         ingame.btn_gift = new[] { ingame.icon_gift[0].GetComponent<UIButton>() };
+        UnityEngine.Object.DestroyImmediate(Resources.Load<ResourceBar>("ResourceBar").friend_list_panel.gameObject); // a copy of the scene's, made at Start
+        ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
+        feed.target_type = ClanChatBox.CellType.ALL_TYPE;
+        ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
