@@ -12,6 +12,7 @@ public static class FirstScene
         ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
+        ("Prefabs/NewbieCell", typeof(NewbiePackCell)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -35,12 +36,31 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+        // lobby, chests, shop, tasks
+        ("LobbyPage", "chest_win/openChestWin/btn_crystal/lbl_price", new[] { typeof(UILabel) }),
+        ("LobbyPage", "chest_win/openChestWin/btn_key/lbl_price", new[] { typeof(UILabel) }),
+        ("LobbyPage", "chest_win/openChestWin/btn_ads/lbl_time", new[] { typeof(UILabel) }),
+        ("RewardWin", "original_icon", new[] { typeof(UIWidget) }),
+        ("SettingsWin", "language_btn/lbl", new[] { typeof(UILabel) }), ("SettingsWin", "servers_btn/lbl", new[] { typeof(UILabel) }),
+        ("SettingsWin", "upgradeBtn/lbl", new[] { typeof(UILabel) }), ("SettingsWin", "language_template", new[] { typeof(UIButton) }),
+        ("SettingsWin", "language_template/lbl", new[] { typeof(UILabel) }),
+        ("ShopWin", "ChargeTab/gridNode", new[] { typeof(UIScrollView) }), ("ShopWin", "ChargeTab/subGridNode", new[] { typeof(UIScrollView) }),
+        ("DailyTaskPage", "DailyTaskWin/cell", new[] { typeof(UISprite) }), ("DailyTaskPage", "CheckInTaskWin/cell", new[] { typeof(UISprite) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
     static readonly (string prefab, string field, int count)[] elements = {
         ("StartPage", "selectorView/selectors", 2), // the login selectors Default and DefaultThirdPart
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
+        // lobby, chests, shop, tasks
+        ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
+    };
+
+    // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
+    static readonly (string prefab, string field, Type[] types)[] views = {
+        // lobby, chests, shop, tasks
+        ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
+        ("DailyTaskPage", "tab_views", new[] { typeof(DailyTaskWin), typeof(CheckInTaskWin), typeof(UserLevelTaskWin), typeof(TitleTaskWin) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -59,8 +79,14 @@ public static class FirstScene
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        foreach (var v in views) Resources.AddElements(v.prefab, v.field, v.types);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
+        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version and its id at the game's services
+        build.BundleVersion = "1.0";
+        build.BraneVioID = "elvivia";
+        Chest[] chests = Resources.Load<LobbyPage>("LobbyPage").chests; // the lobby's chest slots, numbered
+        for (int i = 0; i < chests.Length; i++) chests[i].index = i;
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);

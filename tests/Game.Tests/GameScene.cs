@@ -71,6 +71,7 @@ public static class GameScene
             }
             Tap(Title.loggedView.btn_start);
             Assert.True(FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage" && WebSocketClient.instance.IsConnected));
+            Frames(1); // the page shown: its new objects started
         }
         return MyPage.root.currentPage.GetComponent<LobbyPage>();
     }
