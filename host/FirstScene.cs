@@ -12,7 +12,7 @@ public static class FirstScene
         ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
-        ("Prefabs/NewbieCell", typeof(NewbiePackCell)),
+        ("Prefabs/NewbieCell", typeof(NewbiePackCell)), ("mini_icon", typeof(Texture2D)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -45,6 +45,7 @@ public static class FirstScene
         ("SettingsWin", "upgradeBtn/lbl", new[] { typeof(UILabel) }), ("SettingsWin", "language_template", new[] { typeof(UIButton) }),
         ("SettingsWin", "language_template/lbl", new[] { typeof(UILabel) }),
         ("ShopWin", "ChargeTab/gridNode", new[] { typeof(UIScrollView) }), ("ShopWin", "ChargeTab/subGridNode", new[] { typeof(UIScrollView) }),
+        ("HUD", "speaker_bar/msg_txt", new[] { typeof(NoticeMsg) }),
         ("DailyTaskPage", "DailyTaskWin/cell", new[] { typeof(UISprite) }), ("DailyTaskPage", "CheckInTaskWin/cell", new[] { typeof(UISprite) }),
     };
 
@@ -54,6 +55,8 @@ public static class FirstScene
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
         // lobby, chests, shop, tasks
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
+        ("FreeBonusWin", "tab_group/spr_tab_array", 5),
+        ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2),
     };
 
     // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
@@ -61,6 +64,7 @@ public static class FirstScene
         // lobby, chests, shop, tasks
         ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
         ("DailyTaskPage", "tab_views", new[] { typeof(DailyTaskWin), typeof(CheckInTaskWin), typeof(UserLevelTaskWin), typeof(TitleTaskWin) }),
+        ("FreeBonusWin", "tab_views", new[] { typeof(TabSubviewBase), typeof(ShareWin), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake

@@ -23,6 +23,7 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] pixels;
+        Texture2D() : this(0, 0) { } // a texture asset loaded from Resources: blank
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Resize(width, height); }
         void Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }

@@ -36,7 +36,7 @@ public class ServerData : Singleton<ServerData>
     public int guildMaintenance;
 
     public List<string> notice;
-    public List<SystemNotification> notification;
+    public List<SystemNotification> notification = new List<SystemNotification>();
 
     public Dictionary<string, PrivateMatchInfo> privateMatchDic;
     public List<LiveInfo> lives;

@@ -1,0 +1,89 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// Job 4: the lobby's chests: unlock one, open it early for crystals (or keys) or when it is ready, and see the rewards.
+public class ChestTests
+{
+    // the lobby as the login leaves it: chest 0 locked (3 hours), chest 1 ready
+    static LobbyPage FreshLobby()
+    {
+        GameScene.ToTitle();
+        return GameScene.ToLobby();
+    }
+
+    // the server's answer to an unlock: these chests, the first one unlocking since 10.5 minutes
+    static void UnlockReply(string chests)
+    {
+        long since = (long)(DateTime.Now - DateTimeConverter.EPOCH).TotalSeconds - 630;
+        GameScene.server.NextReply("PLAYER_UNLOCK_CHEST", "{\"playerData\":{\"chestList\":[" + string.Format(chests, since) + "]}}");
+    }
+
+    static string LastRequest(string cmd)
+    {
+        return GameScene.server.Requests.FindLast(r => r.cmd == cmd).json;
+    }
+
+    static void AwaitRewardsAndClose(string amount)
+    {
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("RewardWin")));
+        Assert.Equal(amount, RewardWin.instance.original_icon.lbl_amount.text);
+        GameScene.Tap(RewardWin.instance.exit_btn);
+    }
+
+    [Fact]
+    public void AChestUnlocksAndOpensEarlyForCrystalsAndAReadyOneOpens()
+    {
+        Localization.LoadCSV("KEY,English\nhour-minute,{0}h {1}m");
+        LobbyPage lobby = FreshLobby();
+        GameScene.Tap(lobby.chests[1]._button);
+        AwaitRewardsAndClose("100");
+        Assert.Equal("{\"index\":1}", LastRequest("PLAYER_OPEN_CHEST"));
+        Assert.Equal("5400", ResourceBar._instance.gold_lbl.text);
+        Assert.Equal(Chest.ChestState.None, lobby.chests[1].chestState);
+
+        UnlockReply("{{\"level\":1,\"arena\":1,\"unlock\":{0}}}");
+        GameScene.Tap(lobby.chests[0]._button);
+        Assert.Equal("chest-unlock-time", lobby.chest_win.content_txt.text);
+        GameScene.Tap(lobby.chest_win.ok_btn);
+        Assert.True(GameScene.FramesUntil(() => lobby.chests[0].statusLab.text == "2h 49m"));
+        Assert.Equal("{\"index\":0}", LastRequest("PLAYER_UNLOCK_CHEST"));
+
+        GameScene.Tap(lobby.chests[0]._button);
+        GameScene.Tap(lobby.chest_win.ok_btn);
+        OpenChestWin open = lobby.chest_win.openChestWin;
+        // 170 minutes left: 17 crystals, 8 of them paid with the player's crystal stones
+        Assert.Equal("(stone)8+(c)9", open.btn_crystal.transform.Find("lbl_price").GetComponent<UILabel>().text);
+        GameScene.Tap(open.btn_crystal);
+        AwaitRewardsAndClose("180");
+        Assert.Equal("{\"index\":0}", LastRequest("PLAYER_OPEN_CHEST_BY_CRYSTAL"));
+        Assert.Equal(("111", Chest.ChestState.None), (ResourceBar._instance.crystal_lbl.text, lobby.chests[0].chestState));
+    }
+
+    [Fact]
+    public void WhileOneChestUnlocksAnotherOnlyOpensEarlyAndThatNeedsEnoughKeysOrCrystals()
+    {
+        LobbyPage lobby = FreshLobby();
+        UnlockReply("{{\"level\":1,\"arena\":1,\"unlock\":{0}}},{{\"level\":3,\"arena\":1}}");
+        GameScene.Tap(lobby.chests[0]._button);
+        GameScene.Tap(lobby.chest_win.ok_btn);
+        Assert.True(GameScene.FramesUntil(() => lobby.chests[0].chestState == Chest.ChestState.Unlocking));
+
+        int unlocks = GameScene.server.Requests.FindAll(r => r.cmd == "PLAYER_UNLOCK_CHEST").Count;
+        GameScene.Tap(lobby.chests[1]._button);
+        Assert.Equal(("other-chest-unlocking", "open-speed-up"), (lobby.chest_win.content_txt.text, lobby.chest_win.ok_text.text));
+        GameScene.Tap(lobby.chest_win.ok_btn);
+        OpenChestWin open = lobby.chest_win.openChestWin;
+        Assert.True(open.gameObject.activeInHierarchy);
+        Assert.Equal(unlocks, GameScene.server.Requests.FindAll(r => r.cmd == "PLAYER_UNLOCK_CHEST").Count);
+
+        GameScene.Tap(open.btn_key);
+        Assert.Equal(new[] { "not-enough-item" }, GameScene.AwaitAlerts());
+        // 24 hours: 144 crystals, 8 of them in stones; the player has 120
+        GameScene.Tap(open.btn_crystal);
+        Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts());
+        Assert.False(open.gameObject.activeInHierarchy);
+        Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
+        MyPage.RootPopDown();
+    }
+}
