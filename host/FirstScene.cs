@@ -91,6 +91,7 @@ public static class FirstScene
         build.BraneVioID = "elvivia";
         Chest[] chests = Resources.Load<LobbyPage>("LobbyPage").chests; // the lobby's chest slots, numbered
         for (int i = 0; i < chests.Length; i++) chests[i].index = i;
+        Resources.Load<HUD>("HUD").speaker_bar.msg_txt.GetComponent<NoticeMsg>().v = 200; // the speaker bar's text scrolls by
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);

@@ -48,7 +48,7 @@ public class ShopTests
     public void TheVipListMarksTheNextLevelAndHidesTheRightsOfTheLastOnesAndACouponTurnsIntoCrystals()
     {
         GameScene.ToLobby();
-        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"charge\":100,\"package\":[{\"id\":\"c-1\",\"item\":60,\"num\":1,\"expire\":4102444800}]}}");
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"charge\":100,\"package\":[{\"id\":\"c-1\",\"item\":70,\"num\":1,\"expire\":4102444800}]}}");
         Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.charge == 100));
         GameScene.Tap(ResourceBar._instance.crystal_btn);
         ChargeTab charge = (ChargeTab)Shop.tab_views[0];
@@ -61,7 +61,7 @@ public class ShopTests
         GameScene.Tap(charge.option_btn.transform);
         GameScene.Tap(charge.tab_group.btn_tab_array[1]);
         CouponItem coupon = Cells<CouponItem>(charge.couponCell)[0];
-        Assert.Equal(("item-60", "2100-01-01 00:00"), (coupon.name_txt.text, coupon.expire_txt.text));
+        Assert.Equal(("item-70", "2100-01-01 00:00"), (coupon.name_txt.text, coupon.expire_txt.text));
         GameScene.server.NextReply("PLAYER_USE_ITEM", "{\"playerData\":{\"crystal\":180,\"package\":[]}}");
         GameScene.Tap(coupon);
         Assert.Equal(new[] { "coupon-crystal" }, GameScene.AwaitAlerts());

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Job 2: the lobby: the player's board and currencies, its buttons to the other pages, the settings, the speaker bar.
+public class LobbyTests
+{
+    // the exceptions logged while act runs frames
+    static string Exceptions(Action act)
+    {
+        TextWriter was = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { act(); } finally { Console.SetError(was); }
+        return string.Join("\n", Array.FindAll(log.ToString().Split('\n'), l => l.StartsWith("Exception:")));
+    }
+
+    [Fact]
+    public void TheLobbyShowsThePlayerAndEachButtonOpensItsPage()
+    {
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
+        GameScene.ToTitle();
+        LobbyPage lobby = GameScene.ToLobby();
+        Assert.Equal(("Rex", "Lv.10", "troop_1001_circle"), (lobby.playerboard.name_txt.text, lobby.playerboard.lv_txt.text, lobby.spr_player_icon.spriteName));
+        ResourceBar bar = ResourceBar._instance;
+        Assert.Equal(("5300", "120", "8"), (bar.gold_lbl.text, bar.crystal_lbl.text, bar.crystal_chip_lbl.text));
+
+        var pages = new (UIButton button, string page)[] {
+            (lobby.leaderboard_btn, "LeaderboardPage"), (lobby.package_btn, "PackagePage"), (lobby.troop_btn, "TroopTabPage"),
+            (lobby.hero_btn2, "TroopTabPage"), (lobby.live_btn, "LivePage"), (lobby.clan_btn, "ClanListPage"), (lobby.free_btn, "BattlePage"),
+            (lobby.private_btn, "EmbattlePage"), (lobby.embattle_btn, "PveEntrancePage"), (lobby.seasonBonus_btn, "SeasonTaskPage"),
+            (lobby.shop_btn, "ShopWin"),
+        };
+        foreach (var (button, page) in pages)
+        {
+            Func<string> shown = () => MyPage.HasPopup() ? MyPage.root.currentPopup.name : MyPage.root.currentPage.name;
+            Assert.Equal("", Exceptions(() => { GameScene.Tap(button); GameScene.FramesUntil(() => shown() == page, 2); GameScene.Frames(5); }));
+            Assert.Equal(page, shown());
+            MyPage.RootPopClear();
+            MyPage.RootSwitchTo("LobbyPage");
+        }
+    }
+
+    [Fact]
+    public void TheSettingsSwitchTheLanguageShowTheServerAndQuitToTheTitle()
+    {
+        Localization.LoadCSV("KEY,English,Deutsch\nlv-display,Lv.{0},St.{0}");
+        LobbyPage lobby = GameScene.ToLobby();
+        GameScene.Tap(ResourceBar._instance.config_btn);
+        SettingsWin settings = MyPage.root.currentPopup.GetComponent<SettingsWin>();
+        Assert.Equal(("S1", "English"), (settings.servers_btn.GetComponentInChildren<UILabel>().text, settings.language_btn.GetComponentInChildren<UILabel>().text));
+        GameScene.Tap(settings.language_btn);
+        Assert.False(settings.languagesGrid.transform.Find("English").GetComponent<UIButton>().isEnabled);
+        GameScene.Tap(settings.languagesGrid.transform.Find("Deutsch"));
+        Assert.Equal(("Deutsch", "St.10"), (Localization.language, lobby.playerboard.lv_txt.text));
+        GameScene.Tap(settings.language_btn);
+        GameScene.Tap(settings.languagesGrid.transform.Find("English"));
+
+        GameScene.Tap(settings.quit_btn);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "StartPage"));
+        Assert.False(WebSocketClient.instance.IsConnected);
+    }
+
+    [Fact]
+    public void TheSpeakerBarShowsTheServersNotificationsTheirNumberOfTimes()
+    {
+        GameScene.ToLobby();
+        SpeakerWin speaker = HUD.instance.speaker_bar;
+        GameScene.server.Push("NOTICE_UPDATE", "{\"serverData\":{\"notification+\":{\"content\":\"Double gold today\",\"times\":2}}}");
+        for (int shown = 0; shown < 2; shown++)
+        {
+            Assert.True(GameScene.FramesUntil(() => speaker.msg_txt.text == "Double gold today" && speaker.bg_spr.gameObject.activeSelf));
+            Assert.True(GameScene.FramesUntil(() => speaker.msg_txt.text == "", 20));
+        }
+        GameScene.Frames(2);
+        Assert.Equal((true, false), (string.IsNullOrEmpty(speaker.msg_txt.text), speaker.bg_spr.gameObject.activeSelf));
+    }
+}
