@@ -22,7 +22,8 @@ public class LobbyTests
         Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
         GameScene.ToTitle();
         LobbyPage lobby = GameScene.ToLobby();
-        Assert.Equal(("Rex", "Lv.10", "troop_1001_circle"), (lobby.playerboard.name_txt.text, lobby.playerboard.lv_txt.text, lobby.spr_player_icon.spriteName));
+        Assert.Equal(("Rex", "Lv.10", "troop_1001_circle", "hero-1001"), (lobby.playerboard.name_txt.text, lobby.playerboard.lv_txt.text,
+            lobby.spr_player_icon.spriteName, lobby.spr_hero.GetComponent<tk2dSpriteAnimator>().Library.name));
         ResourceBar bar = ResourceBar._instance;
         Assert.Equal(("5300", "120", "8"), (bar.gold_lbl.text, bar.crystal_lbl.text, bar.crystal_chip_lbl.text));
 
@@ -60,6 +61,27 @@ public class LobbyTests
         GameScene.Tap(settings.quit_btn);
         Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "StartPage"));
         Assert.False(WebSocketClient.instance.IsConnected);
+    }
+
+    [Fact]
+    public void APlayerWhoMustRenameNamesThemselvesOnComingBackToTheLobbyAndAShortNameIsRefused()
+    {
+        LobbyPage lobby = GameScene.ToLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"needRename\":true}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.needRename));
+        GameScene.Tap(lobby.shop_btn);
+        MyPage.RootPopDown();
+        PurchaseWin rename = MyPage.root.currentPopup.GetComponent<PurchaseWin>();
+        Assert.Equal(("type-a-name", false), (rename.title_txt.text, rename.btn_close.gameObject.activeSelf));
+        rename.input_txt.value = "Al";
+        GameScene.Tap(rename.btn_ok);
+        Assert.Equal("type-des", rename.info_txt.text);
+        rename.input_txt.value = "Alice";
+        GameScene.server.NextReply("PLAYER_SET_NAME", "{\"playerData\":{\"nickname\":\"Alice\",\"needRename\":false}}");
+        GameScene.Tap(rename.btn_ok);
+        Assert.True(GameScene.FramesUntil(() => !MyPage.HasPopup()));
+        Assert.Equal(("{\"name\":\"Alice\"}", "Alice"), (GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_SET_NAME").json, lobby.playerboard.name_txt.text));
+        GameScene.ToTitle();
     }
 
     [Fact]
