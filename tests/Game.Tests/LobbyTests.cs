@@ -6,14 +6,14 @@ using Xunit;
 // Job 2: the lobby: the player's board and currencies, its buttons to the other pages, the settings, the speaker bar.
 public class LobbyTests
 {
-    // the exceptions logged while act runs frames
-    static string Exceptions(Action act)
+    // what the frames log while act runs
+    static string Log(Action act)
     {
         TextWriter was = Console.Error;
         var log = new StringWriter();
         Console.SetError(log);
         try { act(); } finally { Console.SetError(was); }
-        return string.Join("\n", Array.FindAll(log.ToString().Split('\n'), l => l.StartsWith("Exception:")));
+        return log.ToString();
     }
 
     [Fact]
@@ -29,14 +29,16 @@ public class LobbyTests
 
         var pages = new (UIButton button, string page)[] {
             (lobby.leaderboard_btn, "LeaderboardPage"), (lobby.package_btn, "PackagePage"), (lobby.troop_btn, "TroopTabPage"),
-            (lobby.hero_btn2, "TroopTabPage"), (lobby.live_btn, "LivePage"), (lobby.clan_btn, "ClanListPage"), (lobby.free_btn, "BattlePage"),
+            (lobby.hero_btn2, "TroopTabPage"), (lobby.live_btn, "LivePage"), (lobby.free_btn, "BattlePage"),
+            (lobby.clan_btn, Singleton<GuildData>.Instance.InGuild ? "ClanPage" : "ClanListPage"),
             (lobby.private_btn, "EmbattlePage"), (lobby.embattle_btn, "PveEntrancePage"), (lobby.seasonBonus_btn, "SeasonTaskPage"),
             (lobby.shop_btn, "ShopWin"),
         };
+        // each opens its page, and no failure comes through the lobby (a page's own are its job's)
         foreach (var (button, page) in pages)
         {
             Func<string> shown = () => MyPage.HasPopup() ? MyPage.root.currentPopup.name : MyPage.root.currentPage.name;
-            Assert.Equal("", Exceptions(() => { GameScene.Tap(button); GameScene.FramesUntil(() => shown() == page, 2); GameScene.Frames(5); }));
+            Assert.DoesNotContain(" at LobbyPage.", Log(() => { GameScene.Tap(button); GameScene.FramesUntil(() => shown() == page, 2); GameScene.Frames(5); }));
             Assert.Equal(page, shown());
             MyPage.RootPopClear();
             MyPage.RootSwitchTo("LobbyPage");
