@@ -13,6 +13,7 @@ public static class FirstScene
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
         ("Prefabs/NewbieCell", typeof(NewbiePackCell)), ("mini_icon", typeof(Texture2D)),
+        ("ChestBonusWin", typeof(ChestBonusTabWin)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -56,7 +57,7 @@ public static class FirstScene
         // lobby, chests, shop, tasks
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
         ("FreeBonusWin", "tab_group/spr_tab_array", 5),
-        ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2),
+        ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2), ("ChestBonusWin", "mainView/cells", 4),
     };
 
     // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)

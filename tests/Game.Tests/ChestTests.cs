@@ -86,4 +86,29 @@ public class ChestTests
         Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
         MyPage.RootPopDown();
     }
+
+    [Fact]
+    public void RewardsThatComeWhileTheRewardWindowIsOpenWaitTillItCloses()
+    {
+        LobbyPage lobby = FreshLobby();
+        GameScene.server.NextReply("PLAYER_OPEN_CHEST", "{\"playerData\":{\"showreward\":{\"gold\":100},\"attachreward\":{\"crystal\":7}}}");
+        GameScene.Tap(lobby.chests[1]._button);
+        AwaitRewardsAndClose("100");
+        AwaitRewardsAndClose("7");
+        Assert.False(MyPage.HasPopup("RewardWin"));
+    }
+
+    [Fact]
+    public void TheArenaChestWindowListsAChestsCertainDropsThenItsProbableOnes()
+    {
+        GameScene.Tap(FreshLobby().free_btn);
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"score\":0}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.score == 0));
+        GameScene.Tap(MyPage.root.currentPage.GetComponent<BattlePage>().btnChest);
+        ChestDetailCell[] chests = MyPage.root.currentPopup.GetComponent<ChestBonusTabWin>().mainView.cells;
+        // the first arena's window shows the second arena's chests: their gold is 1.5 times the chest's value, 20 for the first
+        Assert.Equal("drop-certainly\n(g) 24 - 36\ndrop-probably\n(c) 1 - 2\nequipment-from-chest-pr", chests[0].detail_txt.text);
+        Assert.Equal(new[] { "chest1", "chest2", "chest3", "chest4" }, Array.ConvertAll(chests, c => c.icon.spriteName));
+        GameScene.ToTitle();
+    }
 }

@@ -41,6 +41,9 @@ public class ShopTests
         Assert.True(GameScene.FramesUntil(() => ResourceBar._instance.crystal_lbl.text == "70"));
         Assert.Equal("{\"id\":17,\"key\":\"1\",\"value\":50}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_ACTIVITY").json);
         Assert.False(bags[0].buy_btn.isEnabled);
+        // a player who never charged is offered the newbie pack, bought with money
+        GameScene.Tap(((GoodyBagWin)Shop.tab_views[3]).scrollview.GetComponentInChildren<NewbiePackCell>().purchase_btn);
+        Assert.Equal((int)ShopTabPage.TabID.CHARGE, Shop.tab_group.CrtID);
         MyPage.RootPopDown();
     }
 
