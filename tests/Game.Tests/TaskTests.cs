@@ -30,9 +30,9 @@ public class TaskTests
     {
         GameScene.ToTitle();
         DailyTaskPage page = OpenFromLobby(ActivityCell.TopButtonType.TopTask).GetComponent<DailyTaskPage>();
-        // daily: 3 battles of 3 done, 1 win of 2
+        // daily: 3 battles of 3 done, 1 win of 2, a member's task (the player is no member)
         DailyTaskCell[] daily = Cells<DailyTaskCell>(page.tab_views[0], c => c.id);
-        Assert.Equal(new[] { true, false }, Array.ConvertAll(daily, c => c.bonus_btn.isEnabled));
+        Assert.Equal(new[] { true, false, true }, Array.ConvertAll(daily, c => c.bonus_btn.isEnabled));
         GameScene.Tap(daily[0].bonus_btn);
         Assert.True(GameScene.FramesUntil(() => !daily[0].bonus_btn.gameObject.activeSelf));
         Assert.Equal(("{\"id\":\"1\"}", "5400"), (LastRequest("PLAYER_DAILY_BONUS"), ResourceBar._instance.gold_lbl.text));
@@ -60,6 +60,18 @@ public class TaskTests
         GameScene.Tap(title.bonus_btn);
         Assert.True(GameScene.FramesUntil(() => title.process_txt.gameObject.activeSelf));
         Assert.Equal(("{\"id\":1}", "[F0FB31]title1_2[-]", "3/10"), (LastRequest("PLAYER_GET_TITLE"), title.title_txt.text, title.process_txt.text));
+        MyPage.RootPopDown();
+    }
+
+    [Fact]
+    public void AMembersTaskSendsAPlayerWhoIsNoMemberToTheGoodyBags()
+    {
+        DailyTaskPage page = OpenFromLobby(ActivityCell.TopButtonType.TopTask).GetComponent<DailyTaskPage>();
+        DailyTaskCell member = Cells<DailyTaskCell>(page.tab_views[0], c => c.id)[2];
+        Assert.Equal("btn-buy", member.button_txt.text);
+        GameScene.Tap(member.bonus_btn);
+        Assert.Equal((int)ShopTabPage.TabID.GOODY, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
+        Assert.False(MyPage.HasPopup("DailyTaskPage"));
         MyPage.RootPopDown();
     }
 
