@@ -5,11 +5,14 @@ using Xunit;
 // Job 4: the lobby's chests: unlock one, open it early for crystals (or keys) or when it is ready, and see the rewards.
 public class ChestTests
 {
-    // the lobby as the login leaves it: chest 0 locked (3 hours), chest 1 ready
+    // the lobby as the login leaves it: chest 0 locked (3 hours), chest 1 ready; out of any clan (a clan's skill shortens unlocking)
     static LobbyPage FreshLobby()
     {
         GameScene.ToTitle();
-        return GameScene.ToLobby();
+        LobbyPage lobby = GameScene.ToLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"guildId\":0}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.guildId == 0));
+        return lobby;
     }
 
     // the server's answer to an unlock: these chests, the first one unlocking since 10.5 minutes
@@ -58,6 +61,7 @@ public class ChestTests
         AwaitRewardsAndClose("180");
         Assert.Equal("{\"index\":0}", LastRequest("PLAYER_OPEN_CHEST_BY_CRYSTAL"));
         Assert.Equal(("111", Chest.ChestState.None), (ResourceBar._instance.crystal_lbl.text, lobby.chests[0].chestState));
+        GameScene.ToTitle();
     }
 
     [Fact]
@@ -84,7 +88,7 @@ public class ChestTests
         Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts());
         Assert.False(open.gameObject.activeInHierarchy);
         Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
-        MyPage.RootPopDown();
+        GameScene.ToTitle();
     }
 
     [Fact]
@@ -96,6 +100,7 @@ public class ChestTests
         AwaitRewardsAndClose("100");
         AwaitRewardsAndClose("7");
         Assert.False(MyPage.HasPopup("RewardWin"));
+        GameScene.ToTitle();
     }
 
     [Fact]
