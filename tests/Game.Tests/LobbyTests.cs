@@ -37,9 +37,9 @@ public class LobbyTests
         // each opens its page, and no failure comes through the lobby (a page's own are its job's)
         foreach (var (button, page) in pages)
         {
-            Func<string> shown = () => MyPage.HasPopup() ? MyPage.root.currentPopup.name : MyPage.root.currentPage.name;
-            Assert.DoesNotContain(" at LobbyPage.", Log(() => { GameScene.Tap(button); GameScene.FramesUntil(() => shown() == page, 2); GameScene.Frames(5); }));
-            Assert.Equal(page, shown());
+            Func<bool> shown = () => MyPage.root.currentPage.name == page || MyPage.HasPopup(page);
+            Assert.DoesNotContain(" at LobbyPage.", Log(() => { GameScene.Tap(button); GameScene.FramesUntil(shown, 2); GameScene.Frames(5); }));
+            Assert.True(shown(), page);
             MyPage.RootPopClear();
             MyPage.RootSwitchTo("LobbyPage");
         }

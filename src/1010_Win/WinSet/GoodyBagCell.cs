@@ -18,7 +18,7 @@ public class GoodyBagCell : MonoBehaviour
 
 	void Awake()
 	{
-		buy_btn.onClick.Add(new EventDelegate(OnClickBuy));
+		EventDelegate.Add(buy_btn.onClick, OnClickBuy);
 	}
 
 	public void Initial(GoodyBagConfig cfg, string title, Dictionary<string, object> info)
