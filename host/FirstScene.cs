@@ -15,6 +15,8 @@ public static class FirstScene
         ("LivePage", typeof(LiveTabPage)), ("RecordWin", typeof(TabPageBase)),
         // clan, profile, mail
         ("ClanPage", typeof(TabPageBase)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
+        ("Prefabs/NewbieCell", typeof(NewbiePackCell)), ("mini_icon", typeof(Texture2D)),
+        ("ChestBonusWin", typeof(ChestBonusTabWin)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -62,6 +64,16 @@ public static class FirstScene
         ("MailWin", "window/close_btn", new[] { typeof(UIButton) }), ("FriendList", "grid", new[] { typeof(UIScrollView) }),
         ("FriendList", "chatBox", new[] { typeof(UIWidget) }), ("FriendList", "handlerBoard", new[] { typeof(UIWidget) }),
         ("PurchaseWin", "input_txt", new[] { typeof(UISprite) }),
+        // lobby, chests, shop, tasks
+        ("LobbyPage", "chest_win/openChestWin/btn_crystal/lbl_price", new[] { typeof(UILabel) }),
+        ("LobbyPage", "chest_win/openChestWin/btn_key/lbl_price", new[] { typeof(UILabel) }),
+        ("LobbyPage", "chest_win/openChestWin/btn_ads/lbl_time", new[] { typeof(UILabel) }),
+        ("SettingsWin", "language_btn/lbl", new[] { typeof(UILabel) }), ("SettingsWin", "servers_btn/lbl", new[] { typeof(UILabel) }),
+        ("SettingsWin", "upgradeBtn/lbl", new[] { typeof(UILabel) }), ("SettingsWin", "language_template", new[] { typeof(UIButton) }),
+        ("SettingsWin", "language_template/lbl", new[] { typeof(UILabel) }),
+        ("ShopWin", "ChargeTab/gridNode", new[] { typeof(UIScrollView) }), ("ShopWin", "ChargeTab/subGridNode", new[] { typeof(UIScrollView) }),
+        ("HUD", "speaker_bar/msg_txt", new[] { typeof(NoticeMsg) }),
+        ("DailyTaskPage", "DailyTaskWin/cell", new[] { typeof(UISprite) }), ("DailyTaskPage", "CheckInTaskWin/cell", new[] { typeof(UISprite) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -76,6 +88,10 @@ public static class FirstScene
         ("ClanPage", "tab_group/spr_tab_array", 4), ("StatusWin", "tab_group/spr_tab_array", 4),
         ("StatusWin", "MentorRootTab/selfWin/tab_group/spr_tab_array", 3),
         ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_desc_txt", 2), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_process_txt", 2),
+        // lobby, chests, shop, tasks
+        ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
+        ("FreeBonusWin", "tab_group/spr_tab_array", 5),
+        ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2), ("ChestBonusWin", "mainView/cells", 4),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -91,6 +107,10 @@ public static class FirstScene
             typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
         ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(TabSubviewBase) }),
         ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
+        // lobby, chests, shop, tasks
+        ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
+        ("DailyTaskPage", "tab_views", new[] { typeof(DailyTaskWin), typeof(CheckInTaskWin), typeof(UserLevelTaskWin), typeof(TitleTaskWin) }),
+        ("FreeBonusWin", "tab_views", new[] { typeof(TabSubviewBase), typeof(ShareWin), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -117,6 +137,12 @@ public static class FirstScene
             TabPageBase page = Resources.Load<TabPageBase>(t.prefab);
             page.tab_views = t.views.Select(v => page.transform.Find(v).GetComponent<TabSubviewBase>()).ToArray();
         }
+        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version and its id at the game's services
+        build.BundleVersion = "1.0";
+        build.BraneVioID = "elvivia";
+        Chest[] chests = Resources.Load<LobbyPage>("LobbyPage").chests; // the lobby's chest slots, numbered
+        for (int i = 0; i < chests.Length; i++) chests[i].index = i;
+        Resources.Load<HUD>("HUD").speaker_bar.msg_txt.GetComponent<NoticeMsg>().v = 200; // the speaker bar's text scrolls by
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);

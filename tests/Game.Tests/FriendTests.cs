@@ -96,6 +96,7 @@ public class FriendTests
         var alert = (Alert)Object.FindObjectOfType(typeof(Alert));
         Assert.Equal("friend-needmore", alert.info_str);
         UICamera.Tap(alert.btn_close.gameObject);
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"friendsLimit\":5}}");
         Assert.True(GameScene.FramesUntil(() => ClanTests.Sent(mark, "PLAYER_").Length == 6));
         Assert.Equal(new[] { "PLAYER_FRIEND_DECLINE {\"id\":1004}", "PLAYER_FRIEND_ACCEPT {\"id\":1006}", "PLAYER_TEAM_DECLINE {\"id\":1007}",
             "PLAYER_GUILD_MATCH_ACCEPT {}", "PLAYER_MATCHING_JOIN {\"room\":\"r1\"}", "PLAYER_TEAM_ACCEPT {\"id\":1012}" }, ClanTests.Sent(mark, "PLAYER_"));
