@@ -35,12 +35,31 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+        // troops, bag, glyphs
+        ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
+        ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
+        ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
+        ("TroopTabPage", "TroopArrayTab/tab_troop", new[] { typeof(UIPanel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/btn_crystal_purchase/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/btn_gold_purchase/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
     static readonly (string prefab, string field, int count)[] elements = {
         ("StartPage", "selectorView/selectors", 2), // the login selectors Default and DefaultThirdPart
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
+        // troops, bag, glyphs
+        ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
+        ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3),
+    };
+
+    // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
+    static readonly (string prefab, string field, Type[] types)[] views = {
+        // troops
+        ("TroopTabPage", "tab_views", new[] { typeof(TroopArrayTab), typeof(GlyphsTab), typeof(ExploreTabWin), typeof(HaloTab), typeof(PetTab) }),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -48,6 +67,7 @@ public static class FirstScene
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
         typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
         typeof(TutorialCanvas), typeof(ResourceBar),
+        typeof(PreviewManager),
     };
 
     // the pages HUD finds with FindObject<T>
@@ -59,11 +79,19 @@ public static class FirstScene
     public static HUD Load()
     {
         foreach (var p in prefabs) Resources.NameComponent(p.name, p.type);
+        foreach (var v in views) Resources.AddElements(v.prefab, v.field, v.types);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
+        GlyphsTab glyphs = Resources.Load<GameObject>("TroopTabPage").transform.Find("GlyphsTab").GetComponent<GlyphsTab>(); // a seat shows the tab's tips; its bag is set at run time
+        foreach (GlyphsSeat seat in glyphs.seat_list)
+        {
+            UnityEngine.Object.DestroyImmediate(seat.glyphsBagWin.gameObject);
+            UnityEngine.Object.DestroyImmediate(seat.glyphs_tips.gameObject);
+            seat.glyphs_tips = glyphs.glyphs_tips;
+        }
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();

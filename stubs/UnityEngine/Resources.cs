@@ -33,7 +33,12 @@ namespace UnityEngine
         }
 
         // For the host: a prefab's array or list field ("field" or "child/field") holding count elements (the builder gives it one)
-        public static void AddElements(string path, string field, int count)
+        public static void AddElements(string path, string field, int count) { AddElements(path, field, count, null); }
+
+        // For the host: an array field whose elements are of subclasses (tab views): one of each, on a child named after it
+        public static void AddElements(string path, string field, params Type[] types) { AddElements(path, field, types.Length, types); }
+
+        static void AddElements(string path, string field, int count, Type[] types)
         {
             GameObject go = Load<GameObject>(path);
             int slash = field.LastIndexOf('/');
@@ -48,11 +53,17 @@ namespace UnityEngine
                 if (f == null) continue;
                 Type e = Serial.Element(f.FieldType);
                 var list = new List<Object>((IEnumerable<Object>)f.GetValue(c));
+                if (types != null)
+                {
+                    foreach (Object o in list) Object.DestroyImmediate(o is Component oc ? oc.gameObject : o);
+                    list.Clear();
+                }
                 while (list.Count < count)
                 {
-                    var child = new GameObject(field, true);
+                    Type t = types != null ? types[list.Count] : e;
+                    var child = new GameObject(types != null ? t.Name : field, true);
                     child.transform.SetParent(c.transform, false);
-                    list.Add(e == typeof(GameObject) ? child : e == typeof(Transform) ? child.transform : (Object)Build(child, e, new List<Type>()));
+                    list.Add(t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : (Object)Build(child, t, new List<Type>()));
                 }
                 f.SetValue(c, Serial.Copy(list, f.FieldType, null, 0));
             }
