@@ -36,12 +36,19 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
         // troops, bag, glyphs
+        ("LobbyPage", "spr_pet/anim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
         ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
         ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
         ("TroopTabPage", "TroopArrayTab/tab_troop", new[] { typeof(UIPanel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_troop/skill_property/cell_bg", new[] { typeof(UISprite) }),
         ("TroopTabPage", "TroopArrayTab/tab_hero/btn_crystal_purchase/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "TroopArrayTab/tab_hero/btn_gold_purchase/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/heroSkinWin/gridNode", new[] { typeof(UIScrollView), typeof(UIGrid) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_1/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_2/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_3/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "PetTab/gridNode", new[] { typeof(UIScrollView), typeof(UIGrid) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
@@ -53,7 +60,9 @@ public static class FirstScene
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
         // troops, bag, glyphs
         ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
-        ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3),
+        ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
+        ("TroopTabPage", "HaloTab/temp_cell/pins", 3),
     };
 
     // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
@@ -92,6 +101,11 @@ public static class FirstScene
             UnityEngine.Object.DestroyImmediate(seat.glyphs_tips.gameObject);
             seat.glyphs_tips = glyphs.glyphs_tips;
         }
+        HeroInfoTab hero = Resources.Load<GameObject>("TroopTabPage").transform.Find("TroopArrayTab/tab_hero").GetComponent<HeroInfoTab>();
+        foreach (EquipPos[] slots in new[] { hero.equipPosList, hero.equipment_bag.equipPosList }) // a hero's equipment slots
+            for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];
+        Resources.AddPart("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin/skill_root", typeof(ActiveSkillCell));
+        hero.skill_cell.skillDescriptionWin.skill_root = hero.skill_cell.skillDescriptionWin.transform.Find("skill_root").GetComponent<ActiveSkillCell>(); // the description shows its own skill cell
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();

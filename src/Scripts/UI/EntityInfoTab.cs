@@ -30,7 +30,7 @@ public class EntityInfoTab : MonoBehaviour
         parent_page = GetComponentInParent<TroopArrayTab>();
         btn_select.onClick.Add(new EventDelegate(OnClickSelect));
         btn_upgrade.onClick.Add(new EventDelegate(OnClickUpgrade));
-        btn_close.onClick.Add(new EventDelegate(CloseView));
+        btn_close.onClick.Add(new EventDelegate(OnClickClose));
     }
 
     public bool IsOpen()
@@ -56,6 +56,15 @@ public class EntityInfoTab : MonoBehaviour
         if (on_exit != null)
         {
             on_exit(gameObject);
+        }
+    }
+
+    void OnClickClose()
+    {
+        CloseView();
+        if (parent_page != null)
+        {
+            parent_page.ClearID();
         }
     }
 
@@ -101,11 +110,6 @@ public class EntityInfoTab : MonoBehaviour
     protected virtual void OnClose()
     {
         SoundManager.PlaySFX("Sounds/sfx/cancel");
-        crt_id = -1;
-        if (parent_page != null)
-        {
-            parent_page.ClearID();
-        }
     }
 
     protected virtual void OnSuddenClose()
