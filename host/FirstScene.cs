@@ -37,6 +37,7 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
         // troops, bag, glyphs
         ("LobbyPage", "spr_pet/anim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("TroopTabPage", "panFormation", new[] { typeof(UIPanel) }),
         ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
         ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
         ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
@@ -48,6 +49,7 @@ public static class FirstScene
         ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_3/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "HaloTab/temp_cell/heroAnim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("TroopTabPage", "PetTab/gridNode", new[] { typeof(UIScrollView), typeof(UIGrid) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
@@ -106,11 +108,18 @@ public static class FirstScene
             for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];
         Resources.AddPart("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin/skill_root", typeof(ActiveSkillCell));
         hero.skill_cell.skillDescriptionWin.skill_root = hero.skill_cell.skillDescriptionWin.transform.Find("skill_root").GetComponent<ActiveSkillCell>(); // the description shows its own skill cell
+        FormationPan pan = Resources.Load<TroopTabPage>("TroopTabPage").panFormation; // shown by its button: a grid of cells and an unlock row
+        pan.gameObject.SetActive(false);
+        Resources.AddPart("TroopTabPage", "panFormation/grid_bg/unlock", typeof(UIWidget));
+        Resources.AddPart("TroopTabPage", "panFormation/grid_bg", typeof(UIWidget));
+        pan.grid.transform.SetParent(pan.transform.Find("grid_bg"), false);
+        pan.tempCell.transform.SetParent(pan.grid.transform, false);
+        pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
         go.SetActive(false);
-        go = UnityEngine.Object.Instantiate(go);
+        go = UnityEngine.Object.Instantiate(go, UIRoot.list[0].transform); // the interface sits under the UI root
         go.name = "HUD";
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
