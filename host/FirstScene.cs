@@ -12,6 +12,7 @@ public static class FirstScene
         ("Particles/*", typeof(ParticleVector)), ("manaExplodeBase", typeof(SlowdownAura)), ("IceBlast_0", typeof(IceBlastAnim)),
         ("IceBlast_1", typeof(IceBlastAnim)), ("IceBlast_2", typeof(IceBlastAnim)), ("arcaneMissileBase_small", typeof(ShurikenTrail)),
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
+        ("Prefabs/GlyphsIcon", typeof(IconBase)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -36,8 +37,11 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
         // troops, bag, glyphs
+        ("UIRoot", null, new[] { typeof(UIPanel) }),
         ("LobbyPage", "spr_pet/anim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("TroopTabPage", "panFormation", new[] { typeof(UIPanel) }),
+        ("PackagePage", "btn_use", new[] { typeof(UISprite) }), ("PackagePage", "btn_sale", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "GlyphsTab/glyphsBagWin/glyphsTroopCell", new[] { typeof(UIButton) }),
         ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
         ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
         ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
@@ -64,7 +68,7 @@ public static class FirstScene
         ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
         ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
-        ("TroopTabPage", "HaloTab/temp_cell/pins", 3),
+        ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
     };
 
     // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
@@ -103,6 +107,11 @@ public static class FirstScene
             UnityEngine.Object.DestroyImmediate(seat.glyphs_tips.gameObject);
             seat.glyphs_tips = glyphs.glyphs_tips;
         }
+        GlyphsBagWin bag = glyphs.glyphsBagWin; // the bag and the tips show when a seat or a button opens them
+        bag.gameObject.SetActive(false);
+        glyphs.glyphs_tips.gameObject.SetActive(false);
+        bag.glyphsCell.apply_btn.onClick.Add(new EventDelegate(bag.glyphsCell, "OnClickButton"));
+        bag.glyphsTroopCell.GetComponent<UIButton>().onClick.Add(new EventDelegate(bag.glyphsTroopCell, "OnClickSelf"));
         HeroInfoTab hero = Resources.Load<GameObject>("TroopTabPage").transform.Find("TroopArrayTab/tab_hero").GetComponent<HeroInfoTab>();
         foreach (EquipPos[] slots in new[] { hero.equipPosList, hero.equipment_bag.equipPosList }) // a hero's equipment slots
             for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];

@@ -24,6 +24,21 @@ public class UICamera : MonoBehaviour
 		go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
+
+	// For tests: a touch that drags go by delta and lets it go over target, as NGUI delivers it: OnPress(true),
+	// OnDragStart, OnDrag, then OnDragEnd, OnPress(false) to go and OnDrop(go) to the target.
+	public static bool Drag(GameObject go, GameObject target, Vector2 delta)
+	{
+		if (!go.activeInHierarchy) return false;
+		currentTouch = new MouseOrTouch { delta = delta };
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnDragStart", null, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnDragEnd", null, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		target.SendMessage("OnDrop", go, SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
 }
 
 public class UIEventListener : MonoBehaviour
