@@ -45,6 +45,12 @@ public static class FirstScene
         ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
         ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
         ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_hero_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_hero_addition/arrow", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_equipment_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_equipment_addition/arrow", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_glyphs_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_glyphs_addition/arrow", new[] { typeof(UISprite) }),
         ("TroopTabPage", "TroopArrayTab/tab_troop", new[] { typeof(UIPanel) }),
         ("TroopTabPage", "TroopArrayTab/tab_troop/skill_property/cell_bg", new[] { typeof(UISprite) }),
         ("TroopTabPage", "TroopArrayTab/tab_hero/btn_crystal_purchase/Label_txt", new[] { typeof(UILabel) }),
@@ -77,6 +83,14 @@ public static class FirstScene
         ("TroopTabPage", "tab_views", new[] { typeof(TroopArrayTab), typeof(GlyphsTab), typeof(ExploreTabWin), typeof(HaloTab), typeof(PetTab) }),
     };
 
+    // prefab parts kept inactive until the code shows them: (prefab, child)
+    static readonly (string prefab, string child)[] hidden = {
+        // troops, bag, glyphs
+        ("TroopTabPage", "panFormation"), ("TroopTabPage", "GlyphsTab/glyphsBagWin"), ("TroopTabPage", "GlyphsTab/glyphs_tips"),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin"), ("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin"),
+        ("TroopTabPage", "HaloTab/temp_cell/chargeEnergyWin"), ("PackagePage", "equip_upgrade_view"), ("PackagePage", "equip_decompose_list"),
+    };
+
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
@@ -107,9 +121,7 @@ public static class FirstScene
             UnityEngine.Object.DestroyImmediate(seat.glyphs_tips.gameObject);
             seat.glyphs_tips = glyphs.glyphs_tips;
         }
-        GlyphsBagWin bag = glyphs.glyphsBagWin; // the bag and the tips show when a seat or a button opens them
-        bag.gameObject.SetActive(false);
-        glyphs.glyphs_tips.gameObject.SetActive(false);
+        GlyphsBagWin bag = glyphs.glyphsBagWin; // its cells' buttons
         bag.glyphsCell.apply_btn.onClick.Add(new EventDelegate(bag.glyphsCell, "OnClickButton"));
         bag.glyphsTroopCell.GetComponent<UIButton>().onClick.Add(new EventDelegate(bag.glyphsTroopCell, "OnClickSelf"));
         HeroInfoTab hero = Resources.Load<GameObject>("TroopTabPage").transform.Find("TroopArrayTab/tab_hero").GetComponent<HeroInfoTab>();
@@ -117,13 +129,16 @@ public static class FirstScene
             for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];
         Resources.AddPart("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin/skill_root", typeof(ActiveSkillCell));
         hero.skill_cell.skillDescriptionWin.skill_root = hero.skill_cell.skillDescriptionWin.transform.Find("skill_root").GetComponent<ActiveSkillCell>(); // the description shows its own skill cell
-        FormationPan pan = Resources.Load<TroopTabPage>("TroopTabPage").panFormation; // shown by its button: a grid of cells and an unlock row
-        pan.gameObject.SetActive(false);
+        FormationPan pan = Resources.Load<TroopTabPage>("TroopTabPage").panFormation; // a grid of cells and an unlock row
         Resources.AddPart("TroopTabPage", "panFormation/grid_bg/unlock", typeof(UIWidget));
         Resources.AddPart("TroopTabPage", "panFormation/grid_bg", typeof(UIWidget));
         pan.grid.transform.SetParent(pan.transform.Find("grid_bg"), false);
         pan.tempCell.transform.SetParent(pan.grid.transform, false);
         pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
+        BuffDetailView buffs = Resources.Load<TroopTabPage>("TroopTabPage").tab_views[0].GetComponent<TroopArrayTab>().buffView;
+        UnityEngine.Object.DestroyImmediate(buffs.root_go);
+        buffs.root_go = buffs.gameObject; // the view shows and hides itself
+        foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
