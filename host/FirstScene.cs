@@ -114,7 +114,9 @@ public static class FirstScene
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
-        GlyphsTab glyphs = Resources.Load<GameObject>("TroopTabPage").transform.Find("GlyphsTab").GetComponent<GlyphsTab>(); // a seat shows the tab's tips; its bag is set at run time
+        TroopTabPage troops = Resources.Load<TroopTabPage>("TroopTabPage");
+        TroopArrayTab army = (TroopArrayTab)troops.tab_views[0];
+        GlyphsTab glyphs = (GlyphsTab)troops.tab_views[1]; // a seat shows the tab's tips; its bag is set at run time
         foreach (GlyphsSeat seat in glyphs.seat_list)
         {
             UnityEngine.Object.DestroyImmediate(seat.glyphsBagWin.gameObject);
@@ -124,20 +126,19 @@ public static class FirstScene
         GlyphsBagWin bag = glyphs.glyphsBagWin; // its cells' buttons
         bag.glyphsCell.apply_btn.onClick.Add(new EventDelegate(bag.glyphsCell, "OnClickButton"));
         bag.glyphsTroopCell.GetComponent<UIButton>().onClick.Add(new EventDelegate(bag.glyphsTroopCell, "OnClickSelf"));
-        HeroInfoTab hero = Resources.Load<GameObject>("TroopTabPage").transform.Find("TroopArrayTab/tab_hero").GetComponent<HeroInfoTab>();
+        HeroInfoTab hero = army.tab_hero;
         foreach (EquipPos[] slots in new[] { hero.equipPosList, hero.equipment_bag.equipPosList }) // a hero's equipment slots
             for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];
         Resources.AddPart("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin/skill_root", typeof(ActiveSkillCell));
         hero.skill_cell.skillDescriptionWin.skill_root = hero.skill_cell.skillDescriptionWin.transform.Find("skill_root").GetComponent<ActiveSkillCell>(); // the description shows its own skill cell
-        FormationPan pan = Resources.Load<TroopTabPage>("TroopTabPage").panFormation; // a grid of cells and an unlock row
+        FormationPan pan = troops.panFormation; // a grid of cells and an unlock row
         Resources.AddPart("TroopTabPage", "panFormation/grid_bg/unlock", typeof(UIWidget));
         Resources.AddPart("TroopTabPage", "panFormation/grid_bg", typeof(UIWidget));
         pan.grid.transform.SetParent(pan.transform.Find("grid_bg"), false);
         pan.tempCell.transform.SetParent(pan.grid.transform, false);
         pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
-        BuffDetailView buffs = Resources.Load<TroopTabPage>("TroopTabPage").tab_views[0].GetComponent<TroopArrayTab>().buffView;
-        UnityEngine.Object.DestroyImmediate(buffs.root_go);
-        buffs.root_go = buffs.gameObject; // the view shows and hides itself
+        UnityEngine.Object.DestroyImmediate(army.buffView.root_go);
+        army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
