@@ -17,6 +17,7 @@ public static class FirstScene
         ("ClanPage", typeof(TabPageBase)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
         ("Prefabs/NewbieCell", typeof(NewbiePackCell)), ("mini_icon", typeof(Texture2D)),
         ("ChestBonusWin", typeof(ChestBonusTabWin)),
+        ("Prefabs/GlyphsIcon", typeof(IconBase)),
     };
 
     // prefab parts the code gets with GetComponent or GetChild: (prefab, child or null, components)
@@ -74,6 +75,34 @@ public static class FirstScene
         ("ShopWin", "ChargeTab/gridNode", new[] { typeof(UIScrollView) }), ("ShopWin", "ChargeTab/subGridNode", new[] { typeof(UIScrollView) }),
         ("HUD", "speaker_bar/msg_txt", new[] { typeof(NoticeMsg) }),
         ("DailyTaskPage", "DailyTaskWin/cell", new[] { typeof(UISprite) }), ("DailyTaskPage", "CheckInTaskWin/cell", new[] { typeof(UISprite) }),
+        // troops, bag, glyphs
+        ("UIRoot", null, new[] { typeof(UIPanel) }),
+        ("LobbyPage", "spr_pet/anim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("TroopTabPage", "panFormation", new[] { typeof(UIPanel) }),
+        ("PackagePage", "btn_use", new[] { typeof(UISprite) }), ("PackagePage", "btn_sale", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "GlyphsTab/glyphsBagWin/glyphsTroopCell", new[] { typeof(UIButton) }),
+        ("PreviewManager", null, new[] { typeof(PreviewGameManager), typeof(tk2dCamera) }),
+        ("TroopTabPage", "TroopArrayTab/go_troopIcon", new[] { typeof(TroopDetailIcon) }),
+        ("TroopTabPage", "TroopArrayTab/spr_hero_icon", new[] { typeof(TroopIcon) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_hero_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_hero_addition/arrow", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_equipment_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_equipment_addition/arrow", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_glyphs_addition", new[] { typeof(TweenColor) }),
+        ("TroopTabPage", "TroopArrayTab/strengthModule/lbl_glyphs_addition/arrow", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/tab_troop", new[] { typeof(UIPanel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_troop/skill_property/cell_bg", new[] { typeof(UISprite) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/btn_crystal_purchase/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/btn_gold_purchase/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/heroSkinWin/gridNode", new[] { typeof(UIScrollView), typeof(UIGrid) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_1/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_2/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin/btn_skill_3/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "HaloTab/temp_cell/heroAnim", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("TroopTabPage", "PetTab/gridNode", new[] { typeof(UIScrollView), typeof(UIGrid) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
+        ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -92,6 +121,11 @@ public static class FirstScene
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
         ("FreeBonusWin", "tab_group/spr_tab_array", 5),
         ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2), ("ChestBonusWin", "mainView/cells", 4),
+        // troops, bag, glyphs
+        ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
+        ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
+        ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -111,13 +145,23 @@ public static class FirstScene
         ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
         ("DailyTaskPage", "tab_views", new[] { typeof(DailyTaskWin), typeof(CheckInTaskWin), typeof(UserLevelTaskWin), typeof(TitleTaskWin) }),
         ("FreeBonusWin", "tab_views", new[] { typeof(TabSubviewBase), typeof(ShareWin), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin) }),
+        // troops
+        ("TroopTabPage", "tab_views", new[] { typeof(TroopArrayTab), typeof(GlyphsTab), typeof(ExploreTabWin), typeof(HaloTab), typeof(PetTab) }),
+    };
+
+    // prefab parts kept inactive until the code shows them: (prefab, child)
+    static readonly (string prefab, string child)[] hidden = {
+        // troops, bag, glyphs
+        ("TroopTabPage", "panFormation"), ("TroopTabPage", "GlyphsTab/glyphsBagWin"), ("TroopTabPage", "GlyphsTab/glyphs_tips"),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin"), ("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin"),
+        ("TroopTabPage", "HaloTab/temp_cell/chargeEnergyWin"), ("PackagePage", "equip_upgrade_view"), ("PackagePage", "equip_decompose_list"),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
         typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
-        typeof(TutorialCanvas), typeof(ResourceBar), typeof(NetGameManager),
+        typeof(TutorialCanvas), typeof(ResourceBar), typeof(NetGameManager), typeof(PreviewManager),
     };
 
     // the pages HUD finds with FindObject<T>
@@ -153,11 +197,37 @@ public static class FirstScene
         ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
         feed.target_type = ClanChatBox.CellType.ALL_TYPE;
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
+        TroopTabPage troops = Resources.Load<TroopTabPage>("TroopTabPage");
+        TroopArrayTab army = (TroopArrayTab)troops.tab_views[0];
+        GlyphsTab glyphs = (GlyphsTab)troops.tab_views[1]; // a seat shows the tab's tips; its bag is set at run time
+        foreach (GlyphsSeat seat in glyphs.seat_list)
+        {
+            UnityEngine.Object.DestroyImmediate(seat.glyphsBagWin.gameObject);
+            UnityEngine.Object.DestroyImmediate(seat.glyphs_tips.gameObject);
+            seat.glyphs_tips = glyphs.glyphs_tips;
+        }
+        GlyphsBagWin bag = glyphs.glyphsBagWin; // its cells' buttons
+        bag.glyphsCell.apply_btn.onClick.Add(new EventDelegate(bag.glyphsCell, "OnClickButton"));
+        bag.glyphsTroopCell.GetComponent<UIButton>().onClick.Add(new EventDelegate(bag.glyphsTroopCell, "OnClickSelf"));
+        HeroInfoTab hero = army.tab_hero;
+        foreach (EquipPos[] slots in new[] { hero.equipPosList, hero.equipment_bag.equipPosList }) // a hero's equipment slots
+            for (int i = 0; i < slots.Length; i++) slots[i].pos = new[] { "weapon", "armor", "ring" }[i];
+        Resources.AddPart("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin/skill_root", typeof(ActiveSkillCell));
+        hero.skill_cell.skillDescriptionWin.skill_root = hero.skill_cell.skillDescriptionWin.transform.Find("skill_root").GetComponent<ActiveSkillCell>(); // the description shows its own skill cell
+        FormationPan pan = troops.panFormation; // a grid of cells and an unlock row
+        Resources.AddPart("TroopTabPage", "panFormation/grid_bg/unlock", typeof(UIWidget));
+        Resources.AddPart("TroopTabPage", "panFormation/grid_bg", typeof(UIWidget));
+        pan.grid.transform.SetParent(pan.transform.Find("grid_bg"), false);
+        pan.tempCell.transform.SetParent(pan.grid.transform, false);
+        pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
+        UnityEngine.Object.DestroyImmediate(army.buffView.root_go);
+        army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
+        foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
         go.SetActive(false);
-        go = UnityEngine.Object.Instantiate(go);
+        go = UnityEngine.Object.Instantiate(go, UIRoot.list[0].transform); // the interface sits under the UI root
         go.name = "HUD";
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();

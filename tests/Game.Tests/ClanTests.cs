@@ -130,7 +130,7 @@ public class ClanTests
         Assert.True(GameScene.FramesUntil(() => chip.signet_num_txt.text == "(sig)125"));
 
         GameScene.Tap(chip.request_btn);
-        GameScene.Tap(chip.chip_view.GetComponentsInChildren<TroopIcon>().Single());
+        GameScene.Tap(chip.chip_view.GetComponentsInChildren<TroopIcon>().First(i => i.GetTroopID() == 1001));
         Assert.True(GameScene.FramesUntil(() => !chip.chip_view.gameObject.activeSelf));
 
         // Ada asks for chips of a hero the player has chips of; he gives one
