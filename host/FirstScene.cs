@@ -231,6 +231,8 @@ public static class FirstScene
         go.name = "HUD";
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
+        foreach (GameObject page in hud.gameObjectGroup) page.SetActive(false); // the pages wait hidden until shown
+        hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList").ToArray(); // woken once at start: its instance
         // the single-player popup: a button a difficulty, each starting an offline game
         for (int mode = 1; mode <= 4; mode++)
         {
