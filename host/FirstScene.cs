@@ -35,6 +35,8 @@ public static class FirstScene
         ("IngamePage", "resultBar/sprBar/btn_continue/Label_txt", new[] { typeof(UILabel) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus", new[] { typeof(UIButton), typeof(ParticleVector), typeof(BoxCollider) }),
         ("IngamePage", "resultBar/sprBar/btn_extra_bonus/effectNode/text/Label_txt", new[] { typeof(UILabel) }),
+        // embattle
+        ("IngamePage", "time", new Type[0]), ("EmbattleRecordPanel", "scrollView", new[] { typeof(UIPanel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -54,6 +56,8 @@ public static class FirstScene
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle",
+        "IngamePage", // one battle page, its handlers on DFE's events subscribed once
+        "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
     };
 
     public static HUD Load()
@@ -64,6 +68,7 @@ public static class FirstScene
         UnityEngine.Object.DestroyImmediate(Resources.Load<Attack>("Prefabs/Attack").agent.gameObject); // an attack's troop is set at run time
         IngamePage ingame = Resources.Load<IngamePage>("IngamePage"); // the lose result sits in a panel the page shows and hides
         ingame.gameLoseResult.transform.SetParent(ingame.transform.Find("lose"), false);
+        ingame.time_txt.transform.SetParent(ingame.transform.Find("time"), false); // the round time, hidden while troops are set up
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
@@ -77,11 +82,36 @@ public static class FirstScene
         {
             int m = mode;
             UIButton b = new GameObject("mode" + m).AddComponent<UIButton>();
-            b.transform.SetParent(hud.gameObjectGroup.Last().transform, false);
+            b.transform.SetParent(hud.gameObjectGroup.First(p => p.name == "BattleSingle").transform, false);
             b.onClick.Add(new EventDelegate(() => SingleGameManager.instance.StartSingleGame(m)));
         }
+        // the embattle page: a button a building, the enemy search and the records, each popping up its window
+        Transform em = hud.gameObjectGroup.First(p => p.name == "EmbattlePage").transform;
+        for (var bt = BuildingType.BUILDING_TYPE_MINE; bt <= BuildingType.BUILDING_TYPE_MONEY; bt++)
+        {
+            var b = bt;
+            Button(em, b.ToString(), () => { Singleton<PlayerData>.Instance.embattleData.SetCurBuilding(b); MyPage.RootPopUp("EmbattleLevel"); });
+        }
+        Button(em, "btn_search", () => MyPage.RootPopUp("EmbattleSearch"));
+        Button(em, "btn_records", () => MyPage.RootPopUp("EmbattleRecordPanel"));
+        Button(em, "btn_back", () => MyPage.RootSwitchBack());
+        // the PvE entrance: a game against the computer a difficulty
+        Transform pve = hud.gameObjectGroup.First(p => p.name == "PveEntrancePage").transform;
+        for (int mode = 1; mode <= 4; mode++)
+        {
+            int m = mode;
+            Button(pve, "mode" + m, () => SingleGameManager.instance.StartNetSingleGame(m));
+        }
+        Button(pve, "btn_back", () => MyPage.RootSwitchBack());
         go.SetActive(true);
         return hud;
+    }
+
+    static void Button(Transform page, string name, EventDelegate.Callback click)
+    {
+        UIButton b = new GameObject(name).AddComponent<UIButton>();
+        b.transform.SetParent(page, false);
+        b.onClick.Add(new EventDelegate(click));
     }
 
     static GameObject Spawn(string name, Transform parent)

@@ -1007,9 +1007,9 @@ public class DFE : MonoBehaviour
                 if (psd.hp > 0)
                 {
                     if (psd.isLeft)
-                        winZero = false;
-                    else
                         winOne = false;
+                    else
+                        winZero = false;
                 }
             }
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// 布阵战斗的记录: 每条为 [毫秒, 类型, netId, 数值] (类型 0 英雄受伤, 数值为剩余血量; 1 兵种死亡, 数值为兵种id)
+// 布阵战斗的记录: 每条为 {t: 秒, type, id: netId, v: 数值} (type 0 英雄受伤, v 为剩余血量; 1 兵种死亡, v 为兵种id); 回放 (GamePlayback) 读 t
 public class EmbattleRecorder : Singleton<EmbattleRecorder>
 {
     private const int HURT_HERO = 0;
@@ -9,7 +9,7 @@ public class EmbattleRecorder : Singleton<EmbattleRecorder>
 
     private bool recording;
     private float time;
-    private readonly List<int[]> events = new List<int[]>();
+    private readonly List<Dictionary<string, object>> events = new List<Dictionary<string, object>>();
 
     //最近一场战斗的记录(json)
     public string LatestRecord { get; private set; }
@@ -53,7 +53,7 @@ public class EmbattleRecorder : Singleton<EmbattleRecorder>
     {
         if (recording)
         {
-            events.Add(new int[] { Mathf.RoundToInt(time * 1000), type, troop.netId, value });
+            events.Add(new Dictionary<string, object> { { "t", time }, { "type", type }, { "id", (int)troop.netId }, { "v", value } });
         }
     }
 }

@@ -16,9 +16,19 @@ public class EmbattleConfig : Singleton<EmbattleConfig>
         }
     }
 
+    // 布阵字符串 (EmFormationInfo.SaveData): 英雄,等级,人口,金钱 然后每个兵种: ID,数量,坐标...
     public static LevelData ParseLevelData(string data)
     {
-        return DataParser.DeserializeObject<LevelData>(data);
+        float[] v = System.Array.ConvertAll(data.Split(','), s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture));
+        var level = new LevelData { heroInfo = new HeroInfo((int)v[0], (int)v[1], 1), population = (int)v[2], money = (int)v[3] };
+        for (int i = 4; i < v.Length; i += 2 + 2 * (int)v[i + 1])
+        {
+            for (int n = 0; n < v[i + 1]; n++)
+            {
+                level.levelData.Add(new TroopData { id = (byte)v[i], x = v[i + 2 + 2 * n], y = v[i + 3 + 2 * n] });
+            }
+        }
+        return level;
     }
 
     public LevelData GetLevelData(int id)

@@ -220,6 +220,7 @@ public class PlayerSyncData : IPoolable
         good = 0;
         gold = 0;
         crystal = 0;
+        skillTimes = 0;
         morale = 0;
         heroLv = 1;   
         heroSkillLv = 1;

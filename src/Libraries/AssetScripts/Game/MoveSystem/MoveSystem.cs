@@ -8,7 +8,6 @@ namespace Game.MoveSystem
 		private const int FRAME_RATE = 50;
 
 		private readonly MoveEntityNode[] heads = { new MoveEntityNode(), new MoveEntityNode() };
-		private bool simulating;
 
 		public void AddNode(MoveEntityNode node, bool isLeft)
 		{
@@ -32,14 +31,13 @@ namespace Game.MoveSystem
 			Singleton<EntityPool>.Instance.Release(node);
 		}
 
+		// 模拟随运行中的战斗每帧进行 (DFE.Update 调 Test; 回放不调本方法), 开始时无须准备
 		public void StartSimulate()
 		{
-			simulating = true;
 		}
 
 		public void EndSimulate()
 		{
-			simulating = false;
 			for (int i = 0; i < heads.Length; i++)
 			{
 				while (heads[i].next != null)
@@ -52,10 +50,6 @@ namespace Game.MoveSystem
 		// 每帧模拟一步
 		public void Test()
 		{
-			if (!simulating)
-			{
-				return;
-			}
 			float frames = Time.deltaTime * FRAME_RATE;
 			for (int i = 0; i < heads.Length; i++)
 			{

@@ -1106,7 +1106,7 @@ public class EmbattlePveModel
 		else
 		{
 			// morale_restore：每分钟恢复的士气值
-			_morale.speed = Grid.morale_restore() / 60.0f;
+			_morale.speed = Grid.morale_restore();
 		}
 
 		Singleton<NotificationCenter>.Instance.Notify(NotificationID.EMBATTLE_MORALE_CHANGE, null);
