@@ -1,0 +1,183 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 15: the embattle page (buildings, enemy search and fight, morale, records) and the PvE entrance.
+public class EmbattleTests
+{
+    static EmbattlePveModel Model { get { return Singleton<PlayerData>.Instance.embattleData; } }
+
+    // the embattle page as the player opens it from the lobby, its manor data from the server (or the reply given)
+    static Transform OpenEmbattle(string data = null)
+    {
+        LobbyPage lobby = GameScene.ToLobby();
+        if (data != null) GameScene.server.NextReply("PLAYER_EMBATTLE_DATA", data);
+        int sent = Count("PLAYER_EMBATTLE_DATA");
+        GameScene.Tap(lobby.private_btn);
+        Await("PLAYER_EMBATTLE_DATA", sent, () => MyPage.root.currentPage.name == "EmbattlePage");
+        GameScene.Frames(1);
+        return MyPage.root.currentPage.transform;
+    }
+
+    static T Open<T>(Transform page, string button) where T : Component
+    {
+        GameScene.Tap(page.Find(button).GetComponent<UIButton>());
+        return MyPage.root.currentPopup.GetComponent<T>();
+    }
+
+    static string Last(string cmd)
+    {
+        var r = GameScene.server.Requests.FindLast(q => q.cmd == cmd);
+        return r.cmd == null ? null : r.json;
+    }
+
+    // the request sent after count others of its command, once the page shows its reply
+    static string Await(string cmd, int count, System.Func<bool> shown)
+    {
+        Assert.True(GameScene.FramesUntil(() => GameScene.server.Requests.Count(r => r.cmd == cmd) > count && shown()));
+        return Last(cmd);
+    }
+
+    static int Count(string cmd) { return GameScene.server.Requests.Count(r => r.cmd == cmd); }
+
+    static string Building(string name, int level, int cost, int max, int cur = 0)
+    {
+        return "\"" + name + "\": {\"level\": " + level + ", \"cost\": " + cost + ", \"time\": 600, \"max\": " + max + ", \"cur\": " + cur + ", \"speed\": 30}";
+    }
+
+    [Fact]
+    public void TheManorShowsTheServersDataAndAMineUpgradesSpeedsUpAndIsCollected()
+    {
+        Localization.LoadCSV("KEY,English\nembatlle_mine_brief,Lv{0} max{1} {2} +{3}\nminute-second,{0}m{1}s\nembatlle_upgrade_lefttime,left {0}");
+        Transform page = OpenEmbattle();
+        ResourceBar bar = ResourceBar._instance;
+        Assert.Equal(new[] { "800", "5", "100" }, new[] { bar.money_lbl.text, bar.glory_lbl.text, bar.morale_lbl.text });
+
+        EmbattleLevel level = Open<EmbattleLevel>(page, "BUILDING_TYPE_MINE");
+        Assert.StartsWith("Lv2 max500 12", level.lblInfo.text);
+        Assert.True(level.btnCollect.gameObject.activeSelf);
+        int sent = Count("PLAYER_EMBATTLE_UPGRADE");
+        GameScene.Tap(level.btn_upgrade_speedup);
+        Assert.Equal("{\"glorysignet\":0,\"type\":1}", Await("PLAYER_EMBATTLE_UPGRADE", sent, () => bar.money_lbl.text == "300"));
+        Assert.Equal("embatlle_upgrade_speedup", level.lblUpgrade_cost.text); // the mine is building: its button speeds it up
+        Assert.StartsWith("left 10m", level.lblProgress.text);
+
+        sent = Count("PLAYER_EMBATTLE_SPEEDUP");
+        GameScene.Tap(level.btn_upgrade_speedup);
+        Assert.EndsWith("(medal)3", GameScene.AwaitAlerts().Single()); // 601 s left, a signet a 300 s
+        Assert.Equal("{\"num\":3,\"type\":1}", Await("PLAYER_EMBATTLE_SPEEDUP", sent, () => bar.glory_lbl.text == "0"));
+        Assert.StartsWith("Lv3 max800", level.lblInfo.text);
+
+        sent = Count("PLAYER_EMBATTLE_COLLECT_MINE");
+        GameScene.Tap(level.btnCollect);
+        Assert.Equal("{}", Await("PLAYER_EMBATTLE_COLLECT_MINE", sent, () => !level.gameObject.activeSelf));
+        Assert.Equal("920", bar.money_lbl.text);
+        GameScene.Tap(page.Find("btn_back").GetComponent<UIButton>());
+        Assert.Equal("LobbyPage", MyPage.root.currentPage.name);
+    }
+
+    [Fact]
+    public void AnEnemyFoundIsLockedThenFoughtOnTheFieldAndTheResultReachesTheServer()
+    {
+        Transform page = OpenEmbattle();
+        GameScene.FramesUntil(() => Time.realtimeSinceStartup > EmbattleSearch.SEARCH_WAIT_TIME); // a search result shows after its wait
+        EmbattleSearch search = Open<EmbattleSearch>(page, "btn_search");
+        int sent = Count("PLAYER_EMBATTLE_FIND_ENEMY");
+        GameScene.Tap(search.btnSearch);
+        Assert.Equal("{\"cost\":0}", Await("PLAYER_EMBATTLE_FIND_ENEMY", sent, () => search.btnFight.gameObject.activeSelf));
+        Assert.Equal("Ivo\nOak", search.lblNickname.text);
+        Assert.Equal("(score)embattle_score_level_high", search.lblScore.text); // 1300 against 1000
+        Assert.Equal("(silver)embattle_silver_level_3", search.lblSilver.text); // 1500 * 0.2 against a money limit of 300
+        Assert.InRange(Model.target.LeftWaitTime, 55, 60); // locked for embatlle_search_wait
+
+        sent = Count("PLAYER_EMBATTLE_START_GAME");
+        GameScene.Tap(search.btnFight);
+        var start = JObject.Parse(Await("PLAYER_EMBATTLE_START_GAME", sent, () => MyPage.root.currentPage.name == "IngamePage"));
+        Assert.Equal(2002, (int)start["id"]);
+        Assert.Equal(2, (int)start["target_hero_level"]);
+        Assert.True(DFE.instance.editMode && DFE.instance.embattleBattle);
+        Assert.Equal(3, DFE.instance.teamB.Count); // the enemy's hero and its formation's two troops
+        Assert.Equal(300, PlayerSyncData.self.money);
+
+        IngamePage ingame = IngamePage.Instance;
+        for (int i = 0; i < 3; i++) // the player sets three troops on the field
+        {
+            Troop t = DFE.instance.CreateUnit(PlayerSyncData.self, 50 + i, 3);
+            t.x = -4f;
+            t.y = i * 0.3f;
+        }
+        sent = Count("PLAYER_EMBATTLE_GAME_RESULT");
+        GameScene.Tap(ingame.start_game_btn);
+        Assert.True(DFE.instance.gameRunning);
+        DFE.instance.teamB.Find(t => t.isBoss).hp = 40;
+        var result = JObject.Parse(Await("PLAYER_EMBATTLE_GAME_RESULT", sent, () => ingame.gameWinResult.gameObject.activeInHierarchy));
+        Assert.True((bool)result["win"]);
+        Assert.Equal("Ivo", (string)result["nickname"]);
+        Assert.Equal(240 - DFE.instance.GetTeamCost(true), (int)result["silver"]); // the cost of the troops lost
+        Assert.NotEmpty((string)result["record"]);
+
+        GameScene.Tap(ingame.gameWinResult);
+        Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+        Assert.Equal(new[] { "900", "80" }, new[] { ResourceBar._instance.money_lbl.text, ResourceBar._instance.morale_lbl.text });
+    }
+
+    [Fact]
+    public void MoraleIsFilledWithGlorySignetsFromTheResourceBar()
+    {
+        OpenEmbattle("{\"data\": {\"morale\": {\"morale\": 97}, \"glorysignet\": 5}}");
+        ResourceBar bar = ResourceBar._instance;
+        Assert.Equal("97", bar.morale_lbl.text);
+        int sent = Count("PLAYER_EMBATTLE_FULL_MORALE");
+        GameScene.Tap(bar.morale_btn);
+        Assert.EndsWith("(medal)3", GameScene.AwaitAlerts().Single());
+        Assert.Equal("{\"glorysignet\":3}", Await("PLAYER_EMBATTLE_FULL_MORALE", sent, () => bar.morale_lbl.text == "100"));
+        Assert.Equal("2", bar.glory_lbl.text);
+    }
+
+    [Fact]
+    public void TheRecordsListTheFightsAndALostDefenceIsReplayed()
+    {
+        Transform page = OpenEmbattle();
+        EmbattleRecordPanel panel = Open<EmbattleRecordPanel>(page, "btn_records");
+        Assert.True(GameScene.FramesUntil(() => panel.GetComponentsInChildren<EmbattleRecordCell>().Length == 2));
+        EmbattleRecordCell[] cells = panel.GetComponentsInChildren<EmbattleRecordCell>();
+        Assert.Equal(new[] { "Ivo\nOak", "Una\n" }, cells.Select(c => c.lblName.text));
+        Assert.Equal(new[] { "embattle_defence", "embattle_attack" }, cells.Select(c => c.lblAttackDefence.text));
+        Assert.Equal(new[] { "(silver)[FF6969]-150", "(silver)[78D6F8]240" }, cells.Select(c => c.lblGold.text));
+        Assert.Equal(new[] { true, false }, cells.Select(c => c.btnView.gameObject.activeSelf)); // a lost defence can be watched
+
+        int sent = Count("PLAYER_EMBATTLE_RECORD");
+        GameScene.Tap(cells[0].btnView);
+        Assert.Equal("{\"id\":7}", Await("PLAYER_EMBATTLE_RECORD", sent, () => MyPage.root.currentPage.name == "IngamePage"));
+        Assert.True(GamePlayback.IsPlayback());
+        Assert.Equal(new[] { "Ivo", "Rex" }, new[] { 1, 2 }.Select(p => DFE.instance.GetPlayerSyncDataByPos(p).playerNickName));
+        Assert.Equal(new[] { 3, 3 }, new[] { DFE.instance.teamA.Count, DFE.instance.teamB.Count });
+        DFE.instance.LeaveGame(true);
+        Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+    }
+
+    [Fact]
+    public void APvEGameStartsFromTheEntranceALostOneRestartsAndAWonOneIsRecorded()
+    {
+        GameScene.Tap(GameScene.ToLobby().embattle_btn);
+        GameScene.Tap(MyPage.root.currentPage.transform.Find("mode2").GetComponent<UIButton>());
+        Assert.Equal(DFE.RoomType.Difficult_2, DFE.instance.roomType);
+        IngamePage ingame = IngamePage.Instance;
+        Troop own = PlayerSyncData.self.boss;
+        own.hurt(own.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
+        Assert.True(GameScene.FramesUntil(() => ingame.resultBar.gameObject.activeInHierarchy));
+        Assert.False(DFE.instance.isWin);
+        GameScene.Tap(ingame.resultBar.transform.Find("sprBar/btn_continue").GetComponent<UIButton>()); // restart
+        Assert.True(DFE.instance.gameRunning && PlayerSyncData.self.boss != own);
+        Assert.Equal(DFE.RoomType.Difficult_2, DFE.instance.roomType);
+
+        Troop enemy = DFE.instance.teamB.Find(t => t.isBoss);
+        enemy.hurt(enemy.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
+        Assert.True(GameScene.FramesUntil(() => ingame.gameWinResult.gameObject.activeInHierarchy));
+        GameScene.Tap(ingame.gameWinResult);
+        Assert.Equal("PveEntrancePage", MyPage.root.currentPage.name);
+        Assert.Equal(2, PlayerPrefs.GetInt("pve_level_record"));
+        GameScene.Tap(MyPage.root.currentPage.transform.Find("btn_back").GetComponent<UIButton>());
+    }
+}
