@@ -41,9 +41,10 @@ public class EmbattleTests
 
     static int Count(string cmd) { return GameScene.server.Requests.Count(r => r.cmd == cmd); }
 
-    static string Building(string name, int level, int cost, int max, int cur = 0)
+    static void Back(Transform page)
     {
-        return "\"" + name + "\": {\"level\": " + level + ", \"cost\": " + cost + ", \"time\": 600, \"max\": " + max + ", \"cur\": " + cur + ", \"speed\": 30}";
+        MyPage.RootPopClear();
+        GameScene.Tap(page.Find("btn_back").GetComponent<UIButton>());
     }
 
     [Fact]
@@ -179,5 +180,95 @@ public class EmbattleTests
         Assert.Equal("PveEntrancePage", MyPage.root.currentPage.name);
         Assert.Equal(2, PlayerPrefs.GetInt("pve_level_record"));
         GameScene.Tap(MyPage.root.currentPage.transform.Find("btn_back").GetComponent<UIButton>());
+    }
+
+    [Fact]
+    public void TheLobbyUnlocksTheManorFirstAndNotBelowItsLevel()
+    {
+        LobbyPage lobby = GameScene.ToLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\": {\"exp\": 0}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.lv == 1));
+        GameScene.Tap(lobby.private_btn);
+        Assert.Equal(new[] { "feature-limit-level" }, GameScene.AwaitAlerts()); // open_embattle_level 5
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\": {\"exp\": 50, \"effect\": {}}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.lv == 10));
+        int sent = Count("PLAYER_EMBATTLE_UNLOCK");
+        GameScene.Tap(lobby.private_btn);
+        Await("PLAYER_EMBATTLE_UNLOCK", sent, () => MyPage.root.currentPage.name == "EmbattlePage");
+        Assert.True(Model.IsUnlockOpenEmbattle());
+        Back(MyPage.root.currentPage.transform);
+    }
+
+    [Fact]
+    public void AnUpgradeAboveTheSilverCostsSignetsAndIsRefusedAtTheTopAboveTheHallAndWhileAnotherBuilds()
+    {
+        Transform page = OpenEmbattle("{\"data\": {\"storage\": {\"level\": 2, \"cost\": 500, \"time\": 60, \"max\": 2000, \"cur\": 100}, " +
+            "\"mine\": {\"level\": 2, \"cost\": 300, \"time\": 60, \"max\": 500, \"cur\": 0, \"speed\": 30}, " +
+            "\"population\": {\"level\": 1, \"cost\": 400, \"time\": 60, \"max\": 40}, \"hall\": {\"level\": 2, \"cost\": 0, \"time\": 0, \"max\": 2}, \"glorysignet\": 5, \"build\": {\"type\": 0, \"left\": 0}}}");
+        GameScene.Tap(Open<EmbattleLevel>(page, "BUILDING_TYPE_HALL").btn_upgrade_speedup);
+        Assert.Equal(new[] { "embattle_level_max_alert" }, GameScene.AwaitAlerts()); // no cost: the hall is at its top
+        GameScene.Tap(Open<EmbattleLevel>(page, "BUILDING_TYPE_MINE").btn_upgrade_speedup);
+        Assert.Equal(new[] { "embattle_level_limit_hall" }, GameScene.AwaitAlerts()); // a level 3 mine needs a level 3 hall
+
+        int sent = Count("PLAYER_EMBATTLE_UPGRADE");
+        GameScene.server.NextReply("PLAYER_EMBATTLE_UPGRADE", "{\"data\": {\"build\": {\"type\": 3, \"left\": 900}, \"glorysignet\": 3}}");
+        EmbattleLevel barracks = Open<EmbattleLevel>(page, "BUILDING_TYPE_POPULATION");
+        GameScene.Tap(barracks.btn_upgrade_speedup);
+        Assert.EndsWith("(medal)3", GameScene.AwaitAlerts().Single()); // 400 silver, 100 in store, 100 a signet
+        Assert.Equal("{\"glorysignet\":3,\"type\":3}", Await("PLAYER_EMBATTLE_UPGRADE", sent, () => Model.BuildType == 3));
+        GameScene.Tap(barracks.btn_upgrade_speedup);
+        Assert.EndsWith("(medal)4", GameScene.AwaitAlerts().Single()); // 901 s left
+        Assert.Equal(new[] { "embattle_less_glorysignet" }, GameScene.AwaitAlerts());
+        GameScene.Tap(barracks.btnClose);
+        GameScene.Tap(Open<EmbattleLevel>(page, "BUILDING_TYPE_STORAGE").btn_upgrade_speedup);
+        Assert.Equal(new[] { "embattle_othter_is_building" }, GameScene.AwaitAlerts());
+        Assert.Equal(sent + 1, Count("PLAYER_EMBATTLE_UPGRADE"));
+        Back(page);
+    }
+
+    [Fact]
+    public void TheMineFillsToItsMaxMoraleRestoresAtItsRateAndABuildCountsDown()
+    {
+        GameScene.ToLobby();
+        Model.InitData(JObject.Parse("{\"mine\": {\"level\": 1, \"cost\": 1, \"time\": 1, \"max\": 100, \"cur\": 10, \"speed\": 600}, " +
+            "\"morale\": {\"morale\": 40}, \"build\": {\"type\": 1, \"left\": 600, \"total\": 1201}}").ToObject<System.Collections.Generic.Dictionary<string, object>>());
+        GameScene.Frames(90); // 3 s
+        Assert.Equal(40, Model.silverInMine); // 600 a minute
+        Assert.Equal(43, Model.Morale); // embattle_morale_restore: 60 a minute
+        Assert.Equal(57, Model.MoraleLeftSeconds);
+        Assert.Equal(598, Model.BuildLeft);
+        Assert.Equal(2, Model._build.SpeedupCost()); // a signet a 300 s begun
+        Assert.Equal(0.5f, Model._build.FillAmount(), 2);
+        GameScene.Frames(1800);
+        Assert.Equal(100, Model.silverInMine);
+        Assert.Equal(100, Model.Morale);
+        Assert.Equal(538, Model.BuildLeft);
+    }
+
+    [Fact]
+    public void ASearchNeedsSilverMayFindNoneAndALockedEnemyIsReleasedWhenItsTimeRunsOut()
+    {
+        Transform page = OpenEmbattle("{\"data\": {\"storage\": {\"level\": 2, \"cost\": 500, \"time\": 60, \"max\": 2000, \"cur\": 40}}}");
+        GameScene.FramesUntil(() => Time.realtimeSinceStartup > EmbattleSearch.SEARCH_WAIT_TIME);
+        int sent = Count("PLAYER_EMBATTLE_FIND_ENEMY");
+        GameScene.Tap(Open<EmbattleSearch>(page, "btn_search").btnSearch);
+        Assert.Equal(new[] { "embattle_less_silver_alert" }, GameScene.AwaitAlerts()); // a search costs 50
+        Assert.Equal(sent, Count("PLAYER_EMBATTLE_FIND_ENEMY"));
+        Back(page);
+
+        page = OpenEmbattle();
+        EmbattleSearch search = Open<EmbattleSearch>(page, "btn_search");
+        GameScene.server.NextReply("PLAYER_EMBATTLE_FIND_ENEMY", "{\"data\": {\"success\": false}}");
+        GameScene.Tap(search.btnSearch);
+        Assert.Equal(new[] { "embattle_search_result_empty" }, GameScene.AwaitAlerts());
+        Assert.True(search.btnSearch.gameObject.activeSelf && !search.btnFight.gameObject.activeSelf);
+
+        sent = Count("PLAYER_EMBATTLE_RELEASE_ENEMY");
+        GameScene.Tap(search.btnSearch);
+        Assert.True(GameScene.FramesUntil(() => search.btnFight.gameObject.activeSelf));
+        GameScene.Frames(60 * 30);
+        Await("PLAYER_EMBATTLE_RELEASE_ENEMY", sent, () => Model.target == null);
+        Assert.False(search.gameObject.activeSelf);
+        Back(page);
     }
 }

@@ -463,7 +463,7 @@ public class Morale
 			morale += dis;
 			if (morale > 100)
 			{
-				_morale = 100;
+				morale = _morale = 100;
 				
 				Singleton<NotificationCenter>.Instance.Notify(NotificationID.EMBATTLE_MORALE_CHANGE, null);
 			}
