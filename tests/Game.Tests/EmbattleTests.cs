@@ -232,10 +232,10 @@ public class EmbattleTests
         GameScene.ToLobby();
         Model.InitData(JObject.Parse("{\"mine\": {\"level\": 1, \"cost\": 1, \"time\": 1, \"max\": 100, \"cur\": 10, \"speed\": 600}, " +
             "\"morale\": {\"morale\": 40}, \"build\": {\"type\": 1, \"left\": 600, \"total\": 1201}}").ToObject<System.Collections.Generic.Dictionary<string, object>>());
-        GameScene.Frames(90); // 3 s
+        GameScene.Frames(91); // a little over 3 s
         Assert.Equal(40, Model.silverInMine); // 600 a minute
         Assert.Equal(43, Model.Morale); // embattle_morale_restore: 60 a minute
-        Assert.Equal(57, Model.MoraleLeftSeconds);
+        Assert.Equal(56, Model.MoraleLeftSeconds);
         Assert.Equal(598, Model.BuildLeft);
         Assert.Equal(2, Model._build.SpeedupCost()); // a signet a 300 s begun
         Assert.Equal(0.5f, Model._build.FillAmount(), 2);

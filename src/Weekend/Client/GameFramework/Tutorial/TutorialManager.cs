@@ -86,7 +86,7 @@ public class TutorialManager : MonoBehaviour {
             {
                 tutorial_t = GetUnfinishedTutorial(CONDITION_IN_GAME);
                 _check_tutorial = false;
-                _check_condition = 0;
+                _check_condition &= ~CONDITION_IN_GAME;
             }
             if (tutorial_t == null && CheckEnvironment())
             {
