@@ -103,6 +103,8 @@ public static class FirstScene
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
+        // embattle
+        ("IngamePage", "time", new Type[0]), ("EmbattleRecordPanel", "scrollView", new[] { typeof(UIPanel) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -168,6 +170,8 @@ public static class FirstScene
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
+        "IngamePage", // one battle page, its handlers on DFE's events subscribed once
+        "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
     };
 
     public static HUD Load()
@@ -223,6 +227,7 @@ public static class FirstScene
         UnityEngine.Object.DestroyImmediate(army.buffView.root_go);
         army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
+        ingame.time_txt.transform.SetParent(ingame.transform.Find("time"), false); // the round time, hidden while troops are set up
         foreach (Type t in roots) Spawn(t.Name, null);
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
@@ -248,8 +253,33 @@ public static class FirstScene
             b.transform.SetParent(hud.gameObjectGroup.First(p => p.name == "BattlePrivate").transform, false);
             b.onClick.Add(new EventDelegate(() => LobbyPage.instance.CreatePrivateGame(mode)));
         }
+        // the embattle page: a button a building, the enemy search and the records, each popping up its window
+        Transform em = hud.gameObjectGroup.First(p => p.name == "EmbattlePage").transform;
+        for (var bt = BuildingType.BUILDING_TYPE_MINE; bt <= BuildingType.BUILDING_TYPE_MONEY; bt++)
+        {
+            var b = bt;
+            Button(em, b.ToString(), () => { Singleton<PlayerData>.Instance.embattleData.SetCurBuilding(b); MyPage.RootPopUp("EmbattleLevel"); });
+        }
+        Button(em, "btn_search", () => MyPage.RootPopUp("EmbattleSearch"));
+        Button(em, "btn_records", () => MyPage.RootPopUp("EmbattleRecordPanel"));
+        Button(em, "btn_back", () => MyPage.RootSwitchBack());
+        // the PvE entrance: a game against the computer a difficulty
+        Transform pve = hud.gameObjectGroup.First(p => p.name == "PveEntrancePage").transform;
+        for (int mode = 1; mode <= 4; mode++)
+        {
+            int m = mode;
+            Button(pve, "mode" + m, () => SingleGameManager.instance.StartNetSingleGame(m));
+        }
+        Button(pve, "btn_back", () => MyPage.RootSwitchBack());
         go.SetActive(true);
         return hud;
+    }
+
+    static void Button(Transform page, string name, EventDelegate.Callback click)
+    {
+        UIButton b = new GameObject(name).AddComponent<UIButton>();
+        b.transform.SetParent(page, false);
+        b.onClick.Add(new EventDelegate(click));
     }
 
     static GameObject Spawn(string name, Transform parent)
