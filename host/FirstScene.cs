@@ -103,6 +103,9 @@ public static class FirstScene
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
+        // account: the code request button's countdown
+        ("VerifyCodeWin", "requestSmsCode_btn/label", new[] { typeof(UILabel) }),
+        ("RegisterWin", "loginByAccount/password_input", new[] { typeof(BoxCollider) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -168,6 +171,8 @@ public static class FirstScene
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
+        // account
+        "VerifyCodeWin",
     };
 
     public static HUD Load()
@@ -224,6 +229,7 @@ public static class FirstScene
         army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
+        UnityEngine.Object.DestroyImmediate(Resources.Load<HUD>("HUD").verifyCodeWin.gameObject); // the code window is a page of the scene
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
         go.SetActive(false);
@@ -233,6 +239,7 @@ public static class FirstScene
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
         foreach (GameObject page in hud.gameObjectGroup) page.SetActive(false); // the pages wait hidden until shown
         hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList").ToArray(); // woken once at start: its instance
+        hud.verifyCodeWin = hud.FindObject<VerifyCodeWin>();
         // the single-player popup: a button a difficulty, each starting an offline game
         for (int mode = 1; mode <= 4; mode++)
         {

@@ -1,8 +1,9 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
-// "$server" for its own address, accounts.json) and computes no game rules. It prints each request; a line
-// "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
+// "$server" for its own address, accounts.json, codes.json: the verification code each address receives) and computes
+// no game rules. It prints each request; a line "CMD {json}" on its input pushes that message to the client,
+// "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,7 @@ public class GameServer
     readonly HttpListener listener = new HttpListener();
     readonly string data, address;
     readonly List<JObject> accounts;
+    readonly JObject codes;
     WebSocket client;
     readonly List<(string cmd, int cid, string json)> requests = new List<(string, int, string)>();
     readonly Dictionary<string, string> nextReply = new Dictionary<string, string>();
@@ -46,6 +48,7 @@ public class GameServer
         this.data = data;
         address = "127.0.0.1:" + port;
         accounts = JArray.Parse(File.ReadAllText(Path.Combine(data, "accounts.json"))).Cast<JObject>().ToList();
+        codes = JObject.Parse(File.ReadAllText(Path.Combine(data, "codes.json")));
         listener.Prefixes.Add("http://" + address + "/");
     }
 
@@ -179,6 +182,7 @@ public class GameServer
         JObject known = accounts.FirstOrDefault(a => (string)a["account"] == account);
         int status = 200;
         string body = "";
+        bool wrongCode = account != null && form["code"] != (string)codes[account];
         switch (path)
         {
             case "serverpath":
@@ -196,8 +200,13 @@ public class GameServer
             case "account/login":
             case "account/reset-email":
             case "account/reset-phone":
+            case "account/trust":
                 if (known == null) { status = 404; body = "account-not-exist"; }
                 else if (path == "account/login" && (string)known["password"] != form["password"]) { status = 403; body = "password-is-error"; }
+                else if (path != "account/login" && wrongCode) { status = 403; body = "verified-code-error"; }
+                // an account whose data names a trusted device asks any other device for a code first
+                else if (path == "account/login" && known["trust_device"] != null && (string)known["trust_device"] != form["trust"])
+                    body = new JObject { ["id"] = known["id"], ["need_verify"] = true }.ToString(Formatting.None);
                 else
                 {
                     if (form["password"] != null) known["password"] = form["password"];
@@ -207,6 +216,7 @@ public class GameServer
             case "account/register-email":
             case "account/register-phone":
                 if (known != null) { status = 409; body = path.EndsWith("email") ? "email-bound" : "phone-bound"; }
+                else if (wrongCode) { status = 403; body = "verified-code-error"; }
                 else
                 {
                     known = new JObject { ["account"] = account, ["password"] = form["password"], ["id"] = account, ["session"] = Guid.NewGuid().ToString("N") };

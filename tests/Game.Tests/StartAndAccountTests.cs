@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -56,6 +59,36 @@ public class StartAndAccountTests
         login.password_input.value = "secret2";
         GameScene.Tap(login.ok_btn);
         Assert.Equal(new[] { "password-error-out" }, GameScene.AwaitAlerts());
+    }
+
+    [Fact]
+    public void ANewAccountRegistersByEmailWithTheCodeItReceives()
+    {
+        StartPageRoot title = GameScene.ToTitle();
+        GameScene.Tap(title.selectorView.selectors[1].btn_login);
+        RegisterWin choices = HUD.instance.FindObject<RegisterWin>();
+        GameScene.Tap(choices.btn_register);
+        LoginByAccount form = choices.loginByAccount;
+        form.phone_input.value = "new@example.com";
+        form.password_input.value = form.password_reinput.value = "hello9";
+        GameScene.Tap(form.ok_btn);
+        VerifyCodeWin code = HUD.instance.verifyCodeWin;
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("VerifyCodeWin")));
+        code.smsCode_input.value = "000000";
+        GameScene.Tap(code.ok_btn);
+        Assert.Equal(new[] { "verified-code-error" }, GameScene.AwaitAlerts());
+        code.smsCode_input.value = Code("new@example.com");
+        GameScene.Tap(code.ok_btn);
+        Assert.True(GameScene.FramesUntil(() => title.loggedView.gameObject.activeSelf));
+        GameScene.Tap(title.loggedView.btn_start);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage"));
+        Assert.Contains("\"account\":\"new@example.com\"", GameScene.server.Requests.FindLast(r => r.cmd == "connect").json);
+    }
+
+    // the code the account service sends to an address, as its owner reads it
+    static string Code(string address)
+    {
+        return (string)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "codes.json")))[address];
     }
 
     static LoginByAccount OpenAccountLogin(StartPageRoot title)
