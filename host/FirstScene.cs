@@ -103,9 +103,10 @@ public static class FirstScene
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
-        // account: the code request button's countdown
+        // account: the code request button's countdown, password input, the notice's scroll view
         ("VerifyCodeWin", "requestSmsCode_btn/label", new[] { typeof(UILabel) }),
         ("RegisterWin", "loginByAccount/password_input", new[] { typeof(BoxCollider) }),
+        ("StartWin", "scroll_view", new[] { typeof(UIScrollView) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -227,6 +228,9 @@ public static class FirstScene
         pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
         UnityEngine.Object.DestroyImmediate(army.buffView.root_go);
         army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
+        GameServerListWin servers = Resources.Load<GameServerListWin>("GameServerListWin"); // servers and regions listed in the scroll view
+        servers.templateCell.transform.SetParent(servers.scroll_view.transform, false);
+        servers.tempContinentLbl.transform.SetParent(servers.scroll_view.transform, false);
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
         UnityEngine.Object.DestroyImmediate(Resources.Load<HUD>("HUD").verifyCodeWin.gameObject); // the code window is a page of the scene

@@ -1,9 +1,9 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
-// "$server" for its own address, accounts.json, codes.json: the verification code each address receives) and computes
-// no game rules. It prints each request; a line "CMD {json}" on its input pushes that message to the client,
-// "CLOSE code reason" closes the connection with that code.
+// "$server" for its own address and "$port" for its port, accounts.json, codes.json: the verification code each address
+// receives) and computes no game rules. It prints each request; a line "CMD {json}" on its input pushes that message to
+// the client, "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 public class GameServer
 {
     readonly HttpListener listener = new HttpListener();
-    readonly string data, address;
+    readonly string data, address, port;
     readonly List<JObject> accounts;
     readonly JObject codes;
     WebSocket client;
@@ -46,10 +46,12 @@ public class GameServer
     GameServer(int port, string data)
     {
         this.data = data;
+        this.port = port.ToString();
         address = "127.0.0.1:" + port;
         accounts = JArray.Parse(File.ReadAllText(Path.Combine(data, "accounts.json"))).Cast<JObject>().ToList();
         codes = JObject.Parse(File.ReadAllText(Path.Combine(data, "codes.json")));
         listener.Prefixes.Add("http://" + address + "/");
+        listener.Prefixes.Add("http://localhost:" + port + "/"); // the server list's second server
     }
 
     public static GameServer Start(int port, string dataFolder)
@@ -68,7 +70,7 @@ public class GameServer
         get { lock (requests) return new List<(string, int, string)>(requests); }
     }
 
-    // for a test: the reply body to the next request of a command, instead of its data file
+    // for a test: the reply body to the next request of a command, instead of its data file (PLAYER_LOGIN: a part of the next login)
     public void NextReply(string cmd, string json)
     {
         lock (requests) nextReply[cmd] = json;
@@ -169,6 +171,7 @@ public class GameServer
         var state = new JObject();
         foreach (string file in Directory.GetFiles(Path.Combine(data, "login"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
             state.Merge(JObject.Parse(File.ReadAllText(file)), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Concat });
+        lock (requests) if (nextReply.Remove("PLAYER_LOGIN", out string part)) state.Merge(JObject.Parse(part));
         return state.ToString(Formatting.None);
     }
 
@@ -186,7 +189,7 @@ public class GameServer
         switch (path)
         {
             case "serverpath":
-                body = File.ReadAllText(Path.Combine(data, "serverpath.json")).Replace("$server", address);
+                body = File.ReadAllText(Path.Combine(data, "serverpath.json")).Replace("$server", address).Replace("$port", port);
                 break;
             case "account/find":
                 known = accounts.FirstOrDefault(a => (string)a["device"] == form["device"]);

@@ -72,23 +72,87 @@ public class StartAndAccountTests
         form.phone_input.value = "new@example.com";
         form.password_input.value = form.password_reinput.value = "hello9";
         GameScene.Tap(form.ok_btn);
-        VerifyCodeWin code = HUD.instance.verifyCodeWin;
         Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("VerifyCodeWin")));
-        code.smsCode_input.value = "000000";
-        GameScene.Tap(code.ok_btn);
+        HUD.instance.verifyCodeWin.smsCode_input.value = "000000";
+        GameScene.Tap(HUD.instance.verifyCodeWin.ok_btn);
         Assert.Equal(new[] { "verified-code-error" }, GameScene.AwaitAlerts());
-        code.smsCode_input.value = Code("new@example.com");
-        GameScene.Tap(code.ok_btn);
+        EnterCode("new@example.com");
         Assert.True(GameScene.FramesUntil(() => title.loggedView.gameObject.activeSelf));
         GameScene.Tap(title.loggedView.btn_start);
         Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage"));
         Assert.Contains("\"account\":\"new@example.com\"", GameScene.server.Requests.FindLast(r => r.cmd == "connect").json);
     }
 
-    // the code the account service sends to an address, as its owner reads it
-    static string Code(string address)
+    // Kim's account trusts a device of its data: this one is asked for a code once, then Kim resets the password
+    [Fact]
+    public void ANewDeviceIsTrustedWithACodeAndAForgottenPasswordIsResetWithAnother()
     {
-        return (string)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "codes.json")))[address];
+        StartPageRoot title = GameScene.ToTitle();
+        LoginWith(title, "secret3");
+        EnterCode("kim@example.com");
+        Assert.True(GameScene.FramesUntil(() => title.loggedView.gameObject.activeSelf));
+
+        GameScene.Tap(title.loggedView.btn_logout);
+        LoginByAccount login = OpenAccountLogin(title);
+        GameScene.Tap(login.forgotPass_btn);
+        login.phone_input.value = "kim@example.com";
+        login.password_input.value = "secret4";
+        GameScene.Tap(login.ok_btn);
+        EnterCode("kim@example.com");
+        Assert.True(GameScene.FramesUntil(() => title.loggedView.gameObject.activeSelf));
+
+        GameScene.Tap(title.loggedView.btn_logout);
+        LoginWith(title, "secret4");
+        Assert.True(GameScene.FramesUntil(() => title.loggedView.gameObject.activeSelf));
+        Assert.False(MyPage.HasPopup("VerifyCodeWin"));
+    }
+
+    // the settings' server list: the chosen server is saved, the client leaves the other and connects to it; its login notice
+    // shows before the lobby
+    [Fact]
+    public void APlayerChoosesTheOtherServerAndReadsItsNoticeOnComingIn()
+    {
+        try
+        {
+            GameScene.ToLobby();
+            GameScene.Tap(ResourceBar._instance.config_btn);
+            GameScene.Tap(MyPage.root.currentPopup.GetComponent<SettingsWin>().servers_btn);
+            GameServerListWin list = MyPage.root.currentPopup.GetComponent<GameServerListWin>();
+            ServerCell[] cells = list.scroll_view.GetComponentsInChildren<ServerCell>();
+            Assert.Equal(new[] { "city-1", "city-2" }, Array.ConvertAll(cells, c => c.name_txt.text));
+            GameScene.Tap(cells[1]);
+            Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "StartPage" && !WebSocketClient.instance.IsConnected));
+
+            GameScene.server.NextReply("PLAYER_LOGIN", "{\"serverData\": {\"notice\": [\"Welcome to S2\", \"Maintenance at 5\"]}}");
+            GameScene.Tap(MyPage.root.currentPage.GetComponent<StartPageRoot>().loggedView.btn_start);
+            StartWin notice = HUD.instance.FindObject<StartWin>();
+            Assert.True(GameScene.FramesUntil(() => notice.gameObject.activeSelf));
+            Assert.Equal("Welcome to S2\n\nMaintenance at 5", notice.msg.text);
+            Assert.Contains("\"serverTag\":\"S2\"", GameScene.server.Requests.FindLast(r => r.cmd == "connect").json);
+            UICamera.Tap(notice.btn_ok);
+            Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage"));
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey("GameServer"); // the other tests start on the first server
+            GameScene.ToTitle();
+        }
+    }
+
+    static void LoginWith(StartPageRoot title, string password)
+    {
+        LoginByAccount login = OpenAccountLogin(title);
+        login.phone_input.value = "kim@example.com";
+        login.password_input.value = password;
+        GameScene.Tap(login.ok_btn);
+    }
+
+    // the code the account service sent to the address, as its owner reads it and types it in
+    static void EnterCode(string address)
+    {
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("VerifyCodeWin")));
+        HUD.instance.verifyCodeWin.smsCode_input.value = (string)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "codes.json")))[address];
+        GameScene.Tap(HUD.instance.verifyCodeWin.ok_btn);
     }
 
     static LoginByAccount OpenAccountLogin(StartPageRoot title)

@@ -274,7 +274,7 @@ public class VerifyCodeWin : MonoBehaviour
     IEnumerator SmsTimer(int t)
     {
         time = t;
-        UILabel label = requestSmsCode_btn.GetComponentInChildren<UILabel>();
+        UILabel label = requestSmsCode_btn.GetComponentInChildren<UILabel>(true);
         string strRequest = Localization.Get("request-verified-code");
         while (time > 0)
         {
