@@ -103,10 +103,14 @@ public static class FirstScene
         ("TroopTabPage", "ExploreTabWin/btn_explore_1/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_2/Label_txt", new[] { typeof(UILabel) }),
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
-        // account: the code request button's countdown, password input, the notice's scroll view
+        // account: the code request button's countdown, inputs' colliders, the notice's scroll view, the account tab's buttons,
+        // the activity window's bind cell
         ("VerifyCodeWin", "requestSmsCode_btn/label", new[] { typeof(UILabel) }),
         ("RegisterWin", "loginByAccount/password_input", new[] { typeof(BoxCollider) }),
         ("StartWin", "scroll_view", new[] { typeof(UIScrollView) }),
+        ("BindAccountWin", "account_txt", new[] { typeof(BoxCollider) }), ("BindAccountWin", "password_txt", new[] { typeof(BoxCollider) }),
+        ("StatusWin", "BindAccountTab/BindEmail", new[] { typeof(UIButton) }), ("StatusWin", "BindAccountTab/BindPhone", new[] { typeof(UIButton) }),
+        ("StatusWin", "BindAccountTab/SetSafetyCode", new[] { typeof(UIButton) }), ("ActivityWin", null, new[] { typeof(BindAccountCom) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -143,7 +147,7 @@ public static class FirstScene
         ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
         ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
             typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
-        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(TabSubviewBase) }),
+        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(BindAccountTab) }),
         ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
         // lobby, chests, shop, tasks
         ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
@@ -187,9 +191,9 @@ public static class FirstScene
             TabPageBase page = Resources.Load<TabPageBase>(t.prefab);
             page.tab_views = t.views.Select(v => page.transform.Find(v).GetComponent<TabSubviewBase>()).ToArray();
         }
-        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version and its id at the game's services
+        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version, id at the game's services, channel
         build.BundleVersion = "1.0";
-        build.BraneVioID = "elvivia";
+        build.BraneVioID = build.Channel = "elvivia"; // the studio's own build: players sign on with its accounts
         Chest[] chests = Resources.Load<LobbyPage>("LobbyPage").chests; // the lobby's chest slots, numbered
         for (int i = 0; i < chests.Length; i++) chests[i].index = i;
         Resources.Load<HUD>("HUD").speaker_bar.msg_txt.GetComponent<NoticeMsg>().v = 200; // the speaker bar's text scrolls by
@@ -231,6 +235,8 @@ public static class FirstScene
         GameServerListWin servers = Resources.Load<GameServerListWin>("GameServerListWin"); // servers and regions listed in the scroll view
         servers.templateCell.transform.SetParent(servers.scroll_view.transform, false);
         servers.tempContinentLbl.transform.SetParent(servers.scroll_view.transform, false);
+        BindAccountTab bind = Resources.Load<GameObject>("StatusWin").GetComponentInChildren<BindAccountTab>(true); // each button calls its method
+        foreach (UIButton b in bind.GetComponentsInChildren<UIButton>(true)) b.onClick.Add(new EventDelegate(bind, b.name));
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         foreach (Type t in roots) Spawn(t.Name, null);
         UnityEngine.Object.DestroyImmediate(Resources.Load<HUD>("HUD").verifyCodeWin.gameObject); // the code window is a page of the scene

@@ -139,6 +139,35 @@ public class StartAndAccountTests
         }
     }
 
+    // a guest binds a phone from the activity window's bind cell (the profile's account tab), then sets a safety code
+    [Fact]
+    public void AGuestBindsAPhoneWithACodeAndSetsASafetyCode()
+    {
+        GameScene.ToTitle();
+        LobbyPage lobby = GameScene.ToLobby();
+        GameScene.Tap(Array.Find(lobby.GetComponentsInChildren<ActivityCell>(), c => c.GetButtonType() == ActivityCell.TopButtonType.TopActivity).icon_btn);
+        GameScene.Tap(MyPage.root.currentPopup.GetComponent<BindAccountCom>().bind_account_cell.icon_btn);
+        Transform tab = MyPage.root.currentPopup.GetComponentInChildren<BindAccountTab>().transform;
+        GameScene.Tap(tab.Find("BindPhone"));
+        BindAccountWin win = HUD.instance.FindObject<BindAccountWin>();
+        win.account_txt.value = "13912345678";
+        win.password_txt.value = "pw1234";
+        GameScene.server.NextReply("PLAYER_BIND_ACCOUNT", "{\"accountData\": {\"phone\": \"13912345678\"}}");
+        GameScene.Tap(win.btn.transform);
+        EnterCode("13912345678");
+        Assert.True(GameScene.FramesUntil(() => !win.gameObject.activeSelf));
+        Assert.Contains("\"account\":\"13912345678\"", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_BIND_ACCOUNT").json);
+        Assert.True(AccountData.IsBinded);
+
+        GameScene.Tap(tab.Find("SetSafetyCode"));
+        GameScene.Tap(win.btn.transform);
+        win.account_txt.value = "2468";
+        EnterCode("13912345678");
+        Assert.True(GameScene.FramesUntil(() => !win.gameObject.activeSelf));
+        Assert.Equal("{\"safetyCode\":\"2468\",\"code\":\"375140\"}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_OPEN_SAFETY_CODE").json);
+        GameScene.ToTitle();
+    }
+
     static void LoginWith(StartPageRoot title, string password)
     {
         LoginByAccount login = OpenAccountLogin(title);
