@@ -150,8 +150,11 @@ public class StartAndAccountTests
         Transform tab = MyPage.root.currentPopup.GetComponentInChildren<BindAccountTab>().transform;
         GameScene.Tap(tab.Find("BindPhone"));
         BindAccountWin win = HUD.instance.FindObject<BindAccountWin>();
-        win.account_txt.value = "13912345678";
+        win.account_txt.value = "1391234567";
         win.password_txt.value = "pw1234";
+        GameScene.Tap(win.btn.transform);
+        Assert.Equal(new[] { "phone-error" }, GameScene.AwaitAlerts());
+        win.account_txt.value = "13912345678";
         GameScene.server.NextReply("PLAYER_BIND_ACCOUNT", "{\"accountData\": {\"phone\": \"13912345678\"}}");
         GameScene.Tap(win.btn.transform);
         EnterCode("13912345678");
@@ -161,11 +164,55 @@ public class StartAndAccountTests
 
         GameScene.Tap(tab.Find("SetSafetyCode"));
         GameScene.Tap(win.btn.transform);
-        win.account_txt.value = "2468";
+        win.account_txt.value = "123456789";
         EnterCode("13912345678");
+        Assert.Equal(new[] { "safety-code-length-limit" }, GameScene.AwaitAlerts());
+        win.account_txt.value = "2468";
+        GameScene.Tap(HUD.instance.verifyCodeWin.ok_btn);
         Assert.True(GameScene.FramesUntil(() => !win.gameObject.activeSelf));
         Assert.Equal("{\"safetyCode\":\"2468\",\"code\":\"375140\"}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_OPEN_SAFETY_CODE").json);
         GameScene.ToTitle();
+    }
+
+    // the forms' checks: an address's shape, the password rules, an account that exists, an empty code, the real-name id
+    [Fact]
+    public void TheFormsRefuseABadAddressPasswordOrCodeAndAShortId()
+    {
+        StartPageRoot title = GameScene.ToTitle();
+        GameScene.Tap(title.selectorView.selectors[1].btn_login);
+        RegisterWin choices = HUD.instance.FindObject<RegisterWin>();
+        GameScene.Tap(choices.btn_register);
+        LoginByAccount form = choices.loginByAccount;
+        foreach (var (account, password, again, alert) in new[] {
+            ("ann@example", "hello9", "hello9", "email-error"), ("ann@example.com", "hello9", "hello8", "entered-password-differ"),
+            ("ann@example.com", "", "", "password-error"), ("ann@example.com", "密码9", "密码9", "password-error-2"),
+            ("kim@example.com", "hello9", "hello9", "email-bound") })
+        {
+            form.phone_input.value = account;
+            form.password_input.value = password;
+            form.password_reinput.value = again;
+            GameScene.Tap(form.ok_btn);
+            Assert.Equal(new[] { alert }, GameScene.AwaitAlerts());
+        }
+        form.phone_input.value = "ann@example.com";
+        GameScene.Tap(form.ok_btn);
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("VerifyCodeWin")));
+        GameScene.Tap(HUD.instance.verifyCodeWin.ok_btn);
+        Assert.Equal(new[] { "verified-code-empty" }, GameScene.AwaitAlerts());
+
+        // the real-name form, asked for once before a single game by this build's version (an earlier game may have passed it)
+        title = GameScene.ToTitle();
+        RealnameWin.isDone = false;
+        GameScene.Tap(title.btn_single_game);
+        RealnameWin realname = MyPage.root.currentPopup.GetComponent<RealnameWin>();
+        realname.realname_txt.text = "Li Lei";
+        realname.id_txt.text = "11010119900307001";
+        GameScene.Tap(realname.btnOK);
+        Assert.Equal("RealnameWin", MyPage.root.currentPopup.name);
+        realname.id_txt.text = "110101199003070011";
+        GameScene.Tap(realname.btnOK);
+        Assert.Equal("BattleSingle", MyPage.root.currentPopup.name);
+        MyPage.RootPopDown();
     }
 
     static void LoginWith(StartPageRoot title, string password)
