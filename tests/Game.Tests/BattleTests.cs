@@ -46,7 +46,7 @@ public class BattleTests : System.IDisposable
     public void Dispose()
     {
         SingleGame.Leave();
-        BuildSettings.instance.Channel = "";
+        BuildSettings.instance.Channel = "elvivia"; // the host's build
     }
 
     [Fact]

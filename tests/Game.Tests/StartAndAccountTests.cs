@@ -65,10 +65,7 @@ public class StartAndAccountTests
     public void ANewAccountRegistersByEmailWithTheCodeItReceives()
     {
         StartPageRoot title = GameScene.ToTitle();
-        GameScene.Tap(title.selectorView.selectors[1].btn_login);
-        RegisterWin choices = HUD.instance.FindObject<RegisterWin>();
-        GameScene.Tap(choices.btn_register);
-        LoginByAccount form = choices.loginByAccount;
+        LoginByAccount form = OpenAccountLogin(title, true);
         form.phone_input.value = "new@example.com";
         form.password_input.value = form.password_reinput.value = "hello9";
         GameScene.Tap(form.ok_btn);
@@ -179,10 +176,7 @@ public class StartAndAccountTests
     public void TheFormsRefuseABadAddressPasswordOrCodeAndAShortId()
     {
         StartPageRoot title = GameScene.ToTitle();
-        GameScene.Tap(title.selectorView.selectors[1].btn_login);
-        RegisterWin choices = HUD.instance.FindObject<RegisterWin>();
-        GameScene.Tap(choices.btn_register);
-        LoginByAccount form = choices.loginByAccount;
+        LoginByAccount form = OpenAccountLogin(title, true);
         foreach (var (account, password, again, alert) in new[] {
             ("ann@example", "hello9", "hello9", "email-error"), ("ann@example.com", "hello9", "hello8", "entered-password-differ"),
             ("ann@example.com", "", "", "password-error"), ("ann@example.com", "密码9", "密码9", "password-error-2"),
@@ -227,15 +221,17 @@ public class StartAndAccountTests
     static void EnterCode(string address)
     {
         Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("VerifyCodeWin")));
-        HUD.instance.verifyCodeWin.smsCode_input.value = (string)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "codes.json")))[address];
+        JObject codes = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "codes.json")));
+        HUD.instance.verifyCodeWin.smsCode_input.value = (string)codes[address];
         GameScene.Tap(HUD.instance.verifyCodeWin.ok_btn);
     }
 
-    static LoginByAccount OpenAccountLogin(StartPageRoot title)
+    // the login form, or the registration form (by e-mail: this device's language is no Chinese)
+    static LoginByAccount OpenAccountLogin(StartPageRoot title, bool register = false)
     {
         GameScene.Tap(title.selectorView.selectors[1].btn_login);
         RegisterWin choices = HUD.instance.FindObject<RegisterWin>();
-        GameScene.Tap(choices.btn_login);
+        GameScene.Tap(register ? choices.btn_register : choices.btn_login);
         return choices.loginByAccount;
     }
 }
