@@ -105,6 +105,14 @@ public static class FirstScene
         ("TroopTabPage", "ExploreTabWin/btn_explore_3/Label_txt", new[] { typeof(UILabel) }),
         // embattle
         ("IngamePage", "time", new Type[0]), ("EmbattleRecordPanel", "scrollView", new[] { typeof(UIPanel) }),
+        // account: the code request button's countdown, inputs' colliders, the notice's scroll view, the account tab's buttons,
+        // the activity window's bind cell
+        ("VerifyCodeWin", "requestSmsCode_btn/label", new[] { typeof(UILabel) }),
+        ("RegisterWin", "loginByAccount/password_input", new[] { typeof(BoxCollider) }),
+        ("StartWin", "scroll_view", new[] { typeof(UIScrollView) }),
+        ("BindAccountWin", "account_txt", new[] { typeof(BoxCollider) }), ("BindAccountWin", "password_txt", new[] { typeof(BoxCollider) }),
+        ("StatusWin", "BindAccountTab/BindEmail", new[] { typeof(UIButton) }), ("StatusWin", "BindAccountTab/BindPhone", new[] { typeof(UIButton) }),
+        ("StatusWin", "BindAccountTab/SetSafetyCode", new[] { typeof(UIButton) }), ("ActivityWin", null, new[] { typeof(BindAccountCom) }),
     };
 
     // prefab array fields of more than one element: (prefab, [child/]field, count)
@@ -141,7 +149,7 @@ public static class FirstScene
         ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
         ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
             typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
-        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(TabSubviewBase) }),
+        ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(BindAccountTab) }),
         ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
         // lobby, chests, shop, tasks
         ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
@@ -172,6 +180,8 @@ public static class FirstScene
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
         "IngamePage", // one battle page, its handlers on DFE's events subscribed once
         "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
+        // account
+        "VerifyCodeWin",
     };
 
     public static HUD Load()
@@ -185,9 +195,9 @@ public static class FirstScene
             TabPageBase page = Resources.Load<TabPageBase>(t.prefab);
             page.tab_views = t.views.Select(v => page.transform.Find(v).GetComponent<TabSubviewBase>()).ToArray();
         }
-        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version and its id at the game's services
+        BuildSettings build = Resources.Load<BuildSettings>("BuildSettings"); // the build's version, id at the game's services, channel
         build.BundleVersion = "1.0";
-        build.BraneVioID = "elvivia";
+        build.BraneVioID = build.Channel = "elvivia"; // the studio's own build: players sign on with its accounts
         Chest[] chests = Resources.Load<LobbyPage>("LobbyPage").chests; // the lobby's chest slots, numbered
         for (int i = 0; i < chests.Length; i++) chests[i].index = i;
         Resources.Load<HUD>("HUD").speaker_bar.msg_txt.GetComponent<NoticeMsg>().v = 200; // the speaker bar's text scrolls by
@@ -226,9 +236,15 @@ public static class FirstScene
         pan.btnUnlockFormation.transform.SetParent(pan.grid.transform.parent.Find("unlock"), false);
         UnityEngine.Object.DestroyImmediate(army.buffView.root_go);
         army.buffView.root_go = army.buffView.gameObject; // the view shows and hides itself
+        GameServerListWin servers = Resources.Load<GameServerListWin>("GameServerListWin"); // servers and regions listed in the scroll view
+        servers.templateCell.transform.SetParent(servers.scroll_view.transform, false);
+        servers.tempContinentLbl.transform.SetParent(servers.scroll_view.transform, false);
+        BindAccountTab bind = Resources.Load<GameObject>("StatusWin").GetComponentInChildren<BindAccountTab>(true); // each button calls its method
+        foreach (UIButton b in bind.GetComponentsInChildren<UIButton>(true)) b.onClick.Add(new EventDelegate(bind, b.name));
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         ingame.time_txt.transform.SetParent(ingame.transform.Find("time"), false); // the round time, hidden while troops are set up
         foreach (Type t in roots) Spawn(t.Name, null);
+        UnityEngine.Object.DestroyImmediate(Resources.Load<HUD>("HUD").verifyCodeWin.gameObject); // the code window is a page of the scene
         GameObject go = Resources.Load<GameObject>("HUD");
         go.AddComponent<MyPage>();
         go.SetActive(false);
@@ -238,6 +254,7 @@ public static class FirstScene
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
         foreach (GameObject page in hud.gameObjectGroup) page.SetActive(false); // the pages wait hidden until shown
         hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList").ToArray(); // woken once at start: its instance
+        hud.verifyCodeWin = hud.FindObject<VerifyCodeWin>();
         // the single-player popup: a button a difficulty, each starting an offline game
         for (int mode = 1; mode <= 4; mode++)
         {

@@ -1,8 +1,9 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
-// "$server" for its own address, accounts.json) and computes no game rules. It prints each request; a line
-// "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
+// "$server" for its own address and "$port" for its port, accounts.json, codes.json: the verification code each address
+// receives) and computes no game rules. It prints each request; a line "CMD {json}" on its input pushes that message to
+// the client, "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,8 +20,9 @@ using Newtonsoft.Json.Linq;
 public class GameServer
 {
     readonly HttpListener listener = new HttpListener();
-    readonly string data, address;
+    readonly string data, address, port;
     readonly List<JObject> accounts;
+    readonly JObject codes;
     WebSocket client;
     readonly List<(string cmd, int cid, string json)> requests = new List<(string, int, string)>();
     readonly Dictionary<string, string> nextReply = new Dictionary<string, string>();
@@ -44,9 +46,12 @@ public class GameServer
     GameServer(int port, string data)
     {
         this.data = data;
+        this.port = port.ToString();
         address = "127.0.0.1:" + port;
         accounts = JArray.Parse(File.ReadAllText(Path.Combine(data, "accounts.json"))).Cast<JObject>().ToList();
+        codes = JObject.Parse(File.ReadAllText(Path.Combine(data, "codes.json")));
         listener.Prefixes.Add("http://" + address + "/");
+        listener.Prefixes.Add("http://localhost:" + port + "/"); // the server list's second server
     }
 
     public static GameServer Start(int port, string dataFolder)
@@ -65,7 +70,7 @@ public class GameServer
         get { lock (requests) return new List<(string, int, string)>(requests); }
     }
 
-    // for a test: the reply body to the next request of a command, instead of its data file
+    // for a test: the reply body to the next request of a command, instead of its data file (PLAYER_LOGIN: a part of the next login)
     public void NextReply(string cmd, string json)
     {
         lock (requests) nextReply[cmd] = json;
@@ -166,6 +171,7 @@ public class GameServer
         var state = new JObject();
         foreach (string file in Directory.GetFiles(Path.Combine(data, "login"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
             state.Merge(JObject.Parse(File.ReadAllText(file)), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Concat });
+        lock (requests) if (nextReply.Remove("PLAYER_LOGIN", out string part)) state.Merge(JObject.Parse(part));
         return state.ToString(Formatting.None);
     }
 
@@ -179,10 +185,11 @@ public class GameServer
         JObject known = accounts.FirstOrDefault(a => (string)a["account"] == account);
         int status = 200;
         string body = "";
+        bool wrongCode = account != null && form["code"] != (string)codes[account];
         switch (path)
         {
             case "serverpath":
-                body = File.ReadAllText(Path.Combine(data, "serverpath.json")).Replace("$server", address);
+                body = File.ReadAllText(Path.Combine(data, "serverpath.json")).Replace("$server", address).Replace("$port", port);
                 break;
             case "account/find":
                 known = accounts.FirstOrDefault(a => (string)a["device"] == form["device"]);
@@ -196,8 +203,13 @@ public class GameServer
             case "account/login":
             case "account/reset-email":
             case "account/reset-phone":
+            case "account/trust":
                 if (known == null) { status = 404; body = "account-not-exist"; }
                 else if (path == "account/login" && (string)known["password"] != form["password"]) { status = 403; body = "password-is-error"; }
+                else if (path != "account/login" && wrongCode) { status = 403; body = "verified-code-error"; }
+                // an account whose data names a trusted device asks any other device for a code first
+                else if (path == "account/login" && known["trust_device"] != null && (string)known["trust_device"] != form["trust"])
+                    body = new JObject { ["id"] = known["id"], ["need_verify"] = true }.ToString(Formatting.None);
                 else
                 {
                     if (form["password"] != null) known["password"] = form["password"];
@@ -207,6 +219,7 @@ public class GameServer
             case "account/register-email":
             case "account/register-phone":
                 if (known != null) { status = 409; body = path.EndsWith("email") ? "email-bound" : "phone-bound"; }
+                else if (wrongCode) { status = 403; body = "verified-code-error"; }
                 else
                 {
                     known = new JObject { ["account"] = account, ["password"] = form["password"], ["id"] = account, ["session"] = Guid.NewGuid().ToString("N") };

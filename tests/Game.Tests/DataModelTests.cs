@@ -41,9 +41,6 @@ public class DataModelTests
         Assert.Equal(new[] { NotificationID.GUILD_NOTICE_CHANGED, NotificationID.GUILD_ADD_MEMBER, NotificationID.GOLD_CHANGED }, heard.ConvertAll(n => n.id));
         Assert.Equal(8, ((GuildMember)heard[1].GetInfo(0)).id);
 
-        // the title page it returns to needs its button's sprite, as in the game's prefab (the stand-in prefab lacks it)
-        GameObject button = MyPage.root.pages["StartPage"].GetComponent<StartPageRoot>().btn_single_game.gameObject;
-        if (button.GetComponent<UISprite>() == null) button.AddComponent<UISprite>();
         // 4005: the session is no longer valid; the client logs out and forgets the state
         typeof(MyWebSocket).GetMethod("OnDisconnect", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(WebSocketClient.instance, new object[] { (ushort)4005, string.Empty });
@@ -54,6 +51,7 @@ public class DataModelTests
     [Fact]
     public void GuildRightsFollowTheTableAndTheRanks()
     {
+        GameScene.ToLobby(); // a logged-in player's clan
         var saved = ConfigTests.Saved("guildpermissionconfig");
         GuildData guild = Singleton<GuildData>.Instance;
         try
@@ -70,7 +68,7 @@ public class DataModelTests
         finally
         {
             Singleton<ConfigManager>.Instance.Update(saved);
-            guild.Reset();
+            GameScene.ToTitle(); // logged out: the models it changed are emptied
         }
     }
 }
