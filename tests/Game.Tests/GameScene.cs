@@ -61,6 +61,9 @@ public static class GameScene
         Load();
         TakeAlerts();
         MyPage.RootPopClear();
+        // the client pings every 5 s of frame time and drops a line silent for 12 s of real time: tests run fewer frames
+        // than real time, so a kept connection is first pinged
+        FramesUntil(() => DateTime.Now.Ticks - WebSocketClient.instance.lastPong < 6 * TimeSpan.TicksPerSecond);
         if (!WebSocketClient.instance.IsConnected || MyPage.root.currentPage.name != "LobbyPage")
         {
             BackToTitle();
