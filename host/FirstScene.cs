@@ -168,6 +168,8 @@ public static class FirstScene
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
+        // the battle page, woken at start (its instance): the skill preview plays on it before any battle
+        "IngamePage",
     };
 
     public static HUD Load()
@@ -197,6 +199,8 @@ public static class FirstScene
         ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
         feed.target_type = ClanChatBox.CellType.ALL_TYPE;
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
+        StatusWin status = (StatusWin)Resources.Load<PlayerInfoWin>("StatusWin").tab_views[0]; // the profile's record button
+        status.playback_btn.onClick.Add(new EventDelegate(status, "PlayBack"));
         TroopTabPage troops = Resources.Load<TroopTabPage>("TroopTabPage");
         TroopArrayTab army = (TroopArrayTab)troops.tab_views[0];
         GlyphsTab glyphs = (GlyphsTab)troops.tab_views[1]; // a seat shows the tab's tips; its bag is set at run time
@@ -232,7 +236,7 @@ public static class FirstScene
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
         foreach (GameObject page in hud.gameObjectGroup) page.SetActive(false); // the pages wait hidden until shown
-        hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList").ToArray(); // woken once at start: its instance
+        hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList" || p.name == "IngamePage").ToArray(); // woken once at start: their instances
         // the single-player popup: a button a difficulty, each starting an offline game
         for (int mode = 1; mode <= 4; mode++)
         {

@@ -146,4 +146,22 @@ public class ArmyTests : System.IDisposable
         GameScene.Frames(10);
         Assert.Equal("{\"heroId\":1001,\"equips\":{\"weapon\":\"eq-1\",\"armor\":\"eq-3\"}}", Army.Send("PLAYER_EQUIP_SET", null, () => GameScene.Tap(bag.btn_exit)));
     }
+
+    [Fact]
+    public void TheSkillPreviewPlaysTheHerosSkillAtTheChosenEvolutionUntilClosed()
+    {
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
+        TroopArrayTab army = (TroopArrayTab)Army.TroopPage().tab_views[0];
+        GameScene.Tap(army.spr_hero_icon);
+        SkillPreviewWin preview = army.tab_hero.skillPreviewWin;
+        GameScene.Tap(army.tab_hero.btn_preview);
+        // the hero against the enemy hero and three troops of the preview's row, casting at its third evolution, then the first
+        Assert.Equal(4, DFE.instance.teamB.Count);
+        Assert.True(GameScene.FramesUntil(() => IngamePage.Instance.skill_hud.lv_txt.text == "Lv.18"));
+        GameScene.Tap(preview.btn_skill_1);
+        Assert.False(preview.btn_skill_1.isEnabled);
+        Assert.True(GameScene.FramesUntil(() => IngamePage.Instance.skill_hud.lv_txt.text == "Lv.6"));
+        GameScene.Tap(preview.btn_exit);
+        Assert.False(DFE.instance.gameRunning || PreviewManager.Instance.gameObject.activeSelf);
+    }
 }

@@ -84,7 +84,7 @@ public class LeaderboardTests
         LobbyPage lobby = GameScene.ToLobby();
         int mark = GameScene.server.Requests.Count;
         UICamera.Tap(lobby.flag);
-        MyPage.root.currentPopup.GetComponentInChildren<StatusWin>(true).PlayBack(); // the playback button's call
+        GameScene.Tap(MyPage.root.currentPopup.GetComponentInChildren<StatusWin>().playback_btn);
         ArenaTests.Sent("PLAYER_RECORD", mark);
         RecordWin records = MyPage.root.currentPopup.GetComponentInChildren<RecordWin>();
         RecordItem item = null;
