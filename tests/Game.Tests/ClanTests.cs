@@ -211,4 +211,63 @@ public class ClanTests
         Assert.Equal(("Lv.2", "+0.1 chest", Color.white), (skills[0].lv_txt.text, skills[0].desc_txt.text, skills[0].icon_spr.color));
         Assert.Equal(("Lv.0", Color.gray), (skills[1].lv_txt.text, skills[1].icon_spr.color));
     }
+
+    // out of any clan (the server says so), the lobby's clan button opens the list of clans to join
+    static ClanListPage ClanList()
+    {
+        LobbyPage lobby = FreshLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"guildId\":0}}");
+        Assert.True(GameScene.FramesUntil(() => !Singleton<GuildData>.Instance.InGuild));
+        GameScene.Tap(lobby.clan_btn);
+        return MyPage.root.currentPage.GetComponent<ClanListPage>();
+    }
+
+    static string ClanName()
+    {
+        return ((ClanChipTab)MyPage.root.currentPage.GetComponent<TabPageBase>().tab_views[0]).clan_name_txt.text;
+    }
+
+    [Fact]
+    public void APlayerOutOfAnyClanJoinsOneFromTheListOfClans()
+    {
+        ClanListPage list = ClanList();
+        Assert.True(GameScene.FramesUntil(() => list.grid.GetComponentsInChildren<ClanInfoCell>().Length == 3));
+        ClanInfoCell[] clans = list.grid.GetComponentsInChildren<ClanInfoCell>();
+        // a full clan and one above the player's score offer no button; the latter shows its limit
+        Assert.Equal(new[] { true, false, false }, clans.Select(c => c.apply_btn.gameObject.activeSelf));
+        Assert.Equal(("Wolves", "12/30", "(score)5000"), (clans[0].name_txt.text, clans[0].member_num_txt.text, clans[2].limit_txt.text));
+        GameScene.Tap(clans[0].apply_btn);
+        Assert.Equal(new[] { "join-clan-success" }, GameScene.AwaitAlerts());
+        Assert.Equal("ClanPage", MyPage.root.currentPage.name);
+        Assert.Contains("Wolves", ClanName());
+        Assert.Equal("{\"id\":8}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_GUILD_JOIN").json);
+    }
+
+    [Fact]
+    public void APlayerOutOfAnyClanCreatesOneForCrystalsOnceHeHasEnough()
+    {
+        Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
+        ClanListPage list = ClanList();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"crystal\":50}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.crystal == 50));
+        GameScene.Tap(list.create_btn);
+        PurchaseWin create = Army.Purchase;
+        Assert.Equal(("create-clan", "(c)100"), (create.title_txt.text, create.info_txt.text));
+        create.input_txt.value = "Dusk";
+        // 50 crystals and 8 stones are too few: the shop's charge tab instead
+        GameScene.Tap(create.btn_ok);
+        Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts());
+        Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
+        MyPage.RootPopDown();
+
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"crystal\":120}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.crystal == 120));
+        GameScene.Tap(list.create_btn);
+        Army.Purchase.input_txt.value = " Dusk ";
+        GameScene.server.NextReply("PLAYER_GUILD_CREATE", "{\"playerData\":{\"guildId\":12},\"guildData\":{\"id\":12,\"name\":\"Dusk\"}}");
+        GameScene.Tap(Army.Purchase.btn_ok);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "ClanPage"));
+        Assert.Contains("Dusk", ClanName());
+        Assert.Equal("{\"name\":\"Dusk\"}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_GUILD_CREATE").json);
+    }
 }

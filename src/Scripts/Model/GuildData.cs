@@ -24,6 +24,7 @@ public class GuildData : Singleton<GuildData>
     public List<GuildMessage> messageList = new List<GuildMessage>();
     public List<GuildMessage> donateList = new List<GuildMessage>();
     public List<GuildSkill> skillList = new List<GuildSkill>();
+    public List<GuildInfo> guildList = new List<GuildInfo>(); // 可加入的公会 (ClanListPage)
 
     private DateTime lastDonateCheck;
 
@@ -184,6 +185,11 @@ public class GuildData : Singleton<GuildData>
         if (data.ContainsKey("skillList"))
         {
             skillList = DataParser.ToObject<List<GuildSkill>>(data["skillList"]);
+        }
+
+        if (data.ContainsKey("guildList"))
+        {
+            guildList = DataParser.ToObject<List<GuildInfo>>(data["guildList"]);
         }
 
         if (data.ContainsKey("playerList"))

@@ -147,6 +147,7 @@ public enum SocketCmd : ushort
     PLAYER_GUILD_MATCH_ACCEPT,
     PLAYER_GUILD_ROOM_INVITE,
     PLAYER_GUILD_DONATE_REQUEST,
+    PLAYER_GUILD_LIST,
 
     // 领地 (Embattle)
     PLAYER_EMBATTLE_DATA = 900,

@@ -882,6 +882,11 @@ public class WebSocketClient : MyWebSocket
         Request(SocketCmd.PLAYER_GUILD_ROOM_INVITE, null, "room", room);
     }
 
+    public void GuildList(Func<bool, bool> callback)
+    {
+        Request(SocketCmd.PLAYER_GUILD_LIST, callback);
+    }
+
     #endregion
 
     #region embattle
