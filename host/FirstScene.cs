@@ -126,6 +126,8 @@ public static class FirstScene
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
         ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
         ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
+        // the bag's chest crasher: a slot a lobby chest
+        ("PackagePage", "chest_view/chest_arr", 5), ("PackagePage", "chest_view/drop_arr", 5), ("PackagePage", "chest_view/btn_text", 5),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -201,6 +203,14 @@ public static class FirstScene
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
         StatusWin status = (StatusWin)Resources.Load<PlayerInfoWin>("StatusWin").tab_views[0]; // the profile's record button
         status.playback_btn.onClick.Add(new EventDelegate(status, "PlayBack"));
+        ChestCrasherWin crasher = Resources.Load<PackagePage>("PackagePage").chest_view; // a slot a chest: the chest, numbered, and its button
+        for (int i = 0; i < crasher.chest_arr.Length; i++)
+        {
+            Resources.AddPart("PackagePage", "chest_view/slot" + i);
+            crasher.chest_arr[i].index = i;
+            crasher.chest_arr[i].transform.SetParent(crasher.transform.Find("slot" + i), false);
+            crasher.drop_arr[i].transform.SetParent(crasher.transform.Find("slot" + i), false);
+        }
         TroopTabPage troops = Resources.Load<TroopTabPage>("TroopTabPage");
         TroopArrayTab army = (TroopArrayTab)troops.tab_views[0];
         GlyphsTab glyphs = (GlyphsTab)troops.tab_views[1]; // a seat shows the tab's tips; its bag is set at run time

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -114,6 +115,33 @@ public class ChestTests
         // the first arena's window shows the second arena's chests: their gold is 1.5 times the chest's value, 20 for the first
         Assert.Equal("drop-certainly\n(g) 24 - 36\ndrop-probably\n(c) 1 - 2\nequipment-from-chest-pr", chests[0].detail_txt.text);
         Assert.Equal(new[] { "chest1", "chest2", "chest3", "chest4" }, Array.ConvertAll(chests, c => c.icon.spriteName));
+        GameScene.ToTitle();
+    }
+
+    [Fact]
+    public void FromTheBagACrasherDropsAChestAndAKeyOpensALockedOneEarly()
+    {
+        GameScene.Tap(FreshLobby().package_btn);
+        PackagePage bag = MyPage.root.currentPage.GetComponent<PackagePage>();
+        Army.Update("{\"items\":[{\"id\":\"it-12\",\"item\":12,\"num\":1},{\"id\":\"it-52\",\"item\":52,\"num\":1}]}", () => Singleton<PlayerData>.Instance.GetItemNum((ItemID)52) == 1);
+        GameScene.Tap(Army.Cells(bag.icon_cell).First(c => c.lbl_name.text == "item-name-12"));
+        GameScene.Tap(bag.btn_use);
+        ChestCrasherWin win = bag.chest_view;
+        // the two chests may be dropped; four slots without the VIP's fifth
+        Assert.Equal(new[] { true, true, false, false }, win.drop_arr.Take(4).Select(d => d.isEnabled));
+        Assert.False(win.drop_arr[4].gameObject.activeInHierarchy);
+        Assert.Equal("{\"id\":\"it-12\",\"param\":\"1\",\"num\":1}", Army.Send("PLAYER_USE_ITEM",
+            "{\"playerData\":{\"chestList\":[{\"level\":1,\"arena\":1}],\"items\":[{\"id\":\"it-12\",\"item\":12,\"num\":0}]}}", () => GameScene.Tap(win.drop_arr[1])));
+        Assert.Equal("chest-crash-no-item", win.lbl_title.text);
+        Assert.DoesNotContain(win.drop_arr, d => d.isEnabled);
+        GameScene.Tap(win.btn_exit);
+
+        // the locked 3-hour chest takes one key (3 hours a key)
+        GameScene.Tap(Army.Cells(bag.icon_cell).First(c => c.lbl_name.text == "item-52"));
+        GameScene.Tap(bag.btn_use);
+        Assert.Equal(("(key)1", true), (win.btn_text[0].text, win.drop_arr[0].isEnabled));
+        Assert.Equal("{\"id\":\"it-52\",\"param\":\"0\",\"num\":1}", Army.Send("PLAYER_USE_ITEM", "{\"playerData\":{\"chestList\":[]}}", () => GameScene.Tap(win.drop_arr[0])));
+        GameScene.Tap(win.btn_exit);
         GameScene.ToTitle();
     }
 }
