@@ -164,4 +164,21 @@ public class ArmyTests : System.IDisposable
         GameScene.Tap(preview.btn_exit);
         Assert.False(DFE.instance.gameRunning || PreviewManager.Instance.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void AHalosChargeOffersWhatItTakesAndTheBarShowsTheEnergyAfterTheCharge()
+    {
+        TroopTabPage page = Army.TroopPage();
+        GameScene.Tap(page.tab_group.btn_tab_array[(int)TroopTabPage.TabID.HALO]);
+        HaloCell halo = Army.Cells(((HaloTab)page.tab_views[3]).temp_cell)[0];
+        GameScene.Tap(halo.btn_charge);
+        ChargeEnergyWin charge = halo.chargeEnergyWin;
+        // 500 energy owned, the halo at 150 of 600 takes 450: all of it at first, and no more
+        GameScene.Tap(charge.add_btn);
+        Assert.Equal("(item51)450", charge.num2_txt.text);
+        GameScene.Tap(charge.dec_btn);
+        GameScene.Frames(10);
+        Assert.Equal(("(item51)449", 0.998f), (charge.num2_txt.text, (float)System.Math.Round(charge.target_process_bar.fillAmount, 3)));
+        Assert.Equal("{\"id\":1,\"num\":449}", Army.Send("PLAYER_ENERGY_HALO", null, () => GameScene.Tap(charge.confrim_btn)));
+    }
 }

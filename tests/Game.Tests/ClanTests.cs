@@ -47,6 +47,7 @@ public class ClanTests
     [Fact]
     public void TheClanPageShowsTheClanAndItsFeedAndItsSettingsReachTheServer()
     {
+        Localization.LoadCSV("KEY,English"); // texts show their keys
         TabPageBase page = ClanPage();
         int mark = GameScene.server.Requests.Count;
         var chip = (ClanChipTab)page.tab_views[0];

@@ -79,6 +79,7 @@ public class FriendTests
     [Fact]
     public void InvitesAreAcceptedOrDeclinedFromTheNoticeBar()
     {
+        Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
         ClanTests.FreshLobby();
         int mark = GameScene.server.Requests.Count;
         UICamera.Tap(Notice(0, 1004, "Dee").btn_close);
@@ -95,11 +96,15 @@ public class FriendTests
         Assert.True(GameScene.FramesUntil(() => Object.FindObjectOfType(typeof(Alert)) != null));
         var alert = (Alert)Object.FindObjectOfType(typeof(Alert));
         Assert.Equal("friend-needmore", alert.info_str);
-        UICamera.Tap(alert.btn_close.gameObject);
-        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"friendsLimit\":5}}");
-        Assert.True(GameScene.FramesUntil(() => ClanTests.Sent(mark, "PLAYER_").Length == 6));
+        // he buys one for gold, and the friend is accepted
+        GameScene.Tap(alert.btn_ok);
+        Assert.Equal("(g)500", Army.Purchase.info_txt.text);
+        GameScene.server.NextReply("PLAYER_PURCHASE", "{\"playerData\":{\"gold\":4800,\"friendsLimit\":5}}");
+        GameScene.Tap(Army.Purchase.btn_ok);
+        Assert.True(GameScene.FramesUntil(() => ClanTests.Sent(mark, "PLAYER_").Length == 8));
         Assert.Equal(new[] { "PLAYER_FRIEND_DECLINE {\"id\":1004}", "PLAYER_FRIEND_ACCEPT {\"id\":1006}", "PLAYER_TEAM_DECLINE {\"id\":1007}",
-            "PLAYER_GUILD_MATCH_ACCEPT {}", "PLAYER_MATCHING_JOIN {\"room\":\"r1\"}", "PLAYER_TEAM_ACCEPT {\"id\":1012}" }, ClanTests.Sent(mark, "PLAYER_"));
+            "PLAYER_GUILD_MATCH_ACCEPT {}", "PLAYER_MATCHING_JOIN {\"room\":\"r1\"}", "PLAYER_TEAM_ACCEPT {\"id\":1012}",
+            "PLAYER_PURCHASE {\"id\":2,\"currency\":\"(g)\"}", "PLAYER_FRIEND_ACCEPT {\"id\":1013}" }, ClanTests.Sent(mark, "PLAYER_"));
     }
 
     [Fact]

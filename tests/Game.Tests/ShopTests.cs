@@ -17,6 +17,7 @@ public class ShopTests
     [Fact]
     public void CrystalsGoThroughBillingWhichAnswersUnpaidAndGoodyBagsSellForCrystals()
     {
+        Localization.LoadCSV("KEY,English"); // texts show their keys
         GameScene.ToTitle();
         GameScene.Tap(GameScene.ToLobby().shop_btn);
         Assert.Equal((int)ShopTabPage.TabID.SHOP, Shop.tab_group.CrtID);
@@ -70,5 +71,25 @@ public class ShopTests
         Assert.Equal(new[] { "coupon-crystal" }, GameScene.AwaitAlerts());
         Assert.Equal("{\"id\":\"c-1\",\"param\":\"\",\"num\":1}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_USE_ITEM").json);
         GameScene.ToTitle();
+    }
+
+    [Fact]
+    public void ExploringAndAFormationSlotAreBoughtWithCrystalsThroughThePurchaseWindow()
+    {
+        Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
+        GameScene.ToTitle(); // the login's 120 crystals
+        TroopTabPage page = Army.TroopPage();
+        GameScene.Tap(page.tab_group.btn_tab_array[2]); // explore
+        GameScene.Tap(((ExploreTabWin)page.tab_views[2]).btn_explore_2);
+        Assert.Equal("(c)100", Army.Purchase.info_txt.text);
+        Assert.Equal("{\"id\":2,\"free\":false}", Army.Send("PLAYER_EXPLORE", null, () => GameScene.Tap(Army.Purchase.btn_ok)));
+        Assert.False(MyPage.HasPopup("PurchaseWin"));
+
+        GameScene.Tap(page.tab_group.btn_tab_array[0]);
+        GameScene.Tap(page.btnFormation);
+        GameScene.Tap(page.panFormation.btnUnlockFormation);
+        Assert.Equal("(c)100", Army.Purchase.info_txt.text); // the third formation's price
+        Assert.Equal("{\"index\":2}", Army.Send("PLAYER_UNLOCK_FORMATION", null, () => GameScene.Tap(Army.Purchase.btn_ok)));
+        Assert.False(MyPage.HasPopup("PurchaseWin"));
     }
 }
