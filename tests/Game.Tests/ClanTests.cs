@@ -129,6 +129,13 @@ public class ClanTests
         GameScene.Tap(donate.confrim_btn);
         GameScene.Tap(MyPage.root.currentPopup.GetComponent<PurchaseWin>().btn_ok);
         Assert.True(GameScene.FramesUntil(() => chip.signet_num_txt.text == "(sig)125"));
+        // with three of his own he gives two, for gold
+        Army.Update("{\"items\":[{\"id\":\"it-3\",\"item\":3,\"num\":3}]}", () => Singleton<PlayerData>.Instance.guildSignet == 3);
+        GameScene.Tap(chip.donate_btn);
+        donate = MyPage.root.currentPopup.GetComponent<DonateWin>();
+        GameScene.Tap(donate.dec_btn);
+        Assert.Equal("(sig)2 = (g)20", donate.num2_txt.text);
+        GameScene.Tap(donate.confrim_btn);
 
         GameScene.Tap(chip.request_btn);
         GameScene.Tap(chip.chip_view.GetComponentsInChildren<TroopIcon>().First(i => i.GetTroopID() == 1001));
@@ -145,7 +152,7 @@ public class ClanTests
         GameScene.server.NextReply("PLAYER_GUILD_DONATE", "{\"guildData\":{\"message\":" + ask + "1,\"donate\":{\"1001\":{\"name\":\"Rex\",\"amt\":1}}}}}");
         GameScene.Tap(request.donate_btn);
         Assert.True(GameScene.FramesUntil(() => request.donate_txt.text == "1/3" && !request.donate_btn.isEnabled));
-        Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
+        Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_SIGNET {\"buy\":false,\"num\":2}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
             "PLAYER_GUILD_DONATE {\"id\":1002}" }, Sent(mark, "PLAYER_GUILD_"));
     }
 
