@@ -1,7 +1,7 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
-// "$server" for its own address, accounts.json) and computes no game rules. It prints each request; a line
+// "$server" for its own address, accounts.json, files/ served as they are) and computes no game rules. It prints each request; a line
 // "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
@@ -179,6 +179,7 @@ public class GameServer
         JObject known = accounts.FirstOrDefault(a => (string)a["account"] == account);
         int status = 200;
         string body = "";
+        byte[] bytes = null;
         switch (path)
         {
             case "serverpath":
@@ -218,11 +219,13 @@ public class GameServer
             case "code/email":
             case "tracking":
                 break;
-            default:
-                status = 404;
+            default: // a file of the data folder's files/ (the promotion's picture)
+                string file = Path.Combine(data, "files", path);
+                if (File.Exists(file)) bytes = File.ReadAllBytes(file);
+                else status = 404;
                 break;
         }
-        byte[] bytes = Encoding.UTF8.GetBytes(body);
+        bytes = bytes ?? Encoding.UTF8.GetBytes(body);
         context.Response.StatusCode = status;
         context.Response.OutputStream.Write(bytes);
         context.Response.Close();

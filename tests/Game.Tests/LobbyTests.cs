@@ -100,4 +100,12 @@ public class LobbyTests
         GameScene.Frames(2);
         Assert.Equal((true, false), (string.IsNullOrEmpty(speaker.msg_txt.text), speaker.bg_spr.gameObject.activeSelf));
     }
+
+    // the server path's config names an ad (data/serverpath.json): its picture comes from the ad's source and the promotion shows
+    [Fact]
+    public void TheServerPathsAdShowsThePromotionWithItsPicture()
+    {
+        GameScene.ToLobby();
+        Assert.True(GameScene.FramesUntil(() => Promotion.instance != null && Promotion.instance.isReady));
+    }
 }
