@@ -9,6 +9,8 @@ public class TutorialTests : System.IDisposable
     public void ABattleTutorialIsSkippedByItsButtonAndItsStepsAdvanceOnTheirNotifications()
     {
         IngamePage page = SingleGame.Start();
+        // the game's clock (real time) past the skill's cool down, which the tutorial's last step waits for
+        Assert.True(GameScene.FramesUntil(() => DFE.instance.gametimeSinceStartup > Grid.GetGameConfig("skill_cool_down")));
         Assert.False(TutorialManager.Instance.InTutorial); // the game's TUTORIAL_CHECK starts none: they all need the server
         TutorialCanvas canvas = Object.FindObjectOfType<TutorialCanvas>();
         ITutorial tutorial = TutorialManager.Instance.FindTutorial(TutorialSimpleBattle_v2.TUTORIALID);
