@@ -1,8 +1,8 @@
 // Stand-in for the game's server and account service, on one port of 127.0.0.1: the WebSocket that WebSocketClient
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
-// "$server" for its own address, accounts.json, files/ served as they are) and computes no game rules. It prints each request; a line
-// "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
+// "$server" for its own address, accounts.json, files/ served as they are) and computes no game rules. It prints each
+// request; a line "CMD {json}" on its input pushes that message to the client, "CLOSE code reason" closes the connection.
 using System;
 using System.Collections.Generic;
 using System.IO;
