@@ -136,6 +136,8 @@ public static class FirstScene
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
         ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
         ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
+        // the bag's chest crasher: a slot a lobby chest
+        ("PackagePage", "chest_view/chest_arr", 5), ("PackagePage", "chest_view/drop_arr", 5), ("PackagePage", "chest_view/btn_text", 5),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -178,7 +180,7 @@ public static class FirstScene
     static readonly string[] pages = {
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
-        "IngamePage", // one battle page, its handlers on DFE's events subscribed once
+        "IngamePage", // one battle page, its handlers on DFE's events subscribed once; woken at start for the skill preview
         "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
         // account
         "VerifyCodeWin",
@@ -211,6 +213,16 @@ public static class FirstScene
         ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
         feed.target_type = ClanChatBox.CellType.ALL_TYPE;
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
+        StatusWin status = (StatusWin)Resources.Load<PlayerInfoWin>("StatusWin").tab_views[0]; // the profile's record button
+        status.playback_btn.onClick.Add(new EventDelegate(status, "PlayBack"));
+        ChestCrasherWin crasher = Resources.Load<PackagePage>("PackagePage").chest_view; // a slot a chest: the chest, numbered, and its button
+        for (int i = 0; i < crasher.chest_arr.Length; i++)
+        {
+            Resources.AddPart("PackagePage", "chest_view/slot" + i);
+            crasher.chest_arr[i].index = i;
+            crasher.chest_arr[i].transform.SetParent(crasher.transform.Find("slot" + i), false);
+            crasher.drop_arr[i].transform.SetParent(crasher.transform.Find("slot" + i), false);
+        }
         TroopTabPage troops = Resources.Load<TroopTabPage>("TroopTabPage");
         TroopArrayTab army = (TroopArrayTab)troops.tab_views[0];
         GlyphsTab glyphs = (GlyphsTab)troops.tab_views[1]; // a seat shows the tab's tips; its bag is set at run time
@@ -253,8 +265,8 @@ public static class FirstScene
         HUD hud = go.GetComponent<HUD>();
         hud.gameObjectGroup = pages.Select(p => Spawn(p, go.transform)).ToArray();
         foreach (GameObject page in hud.gameObjectGroup) page.SetActive(false); // the pages wait hidden until shown
-        hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList").ToArray(); // woken once at start: its instance
         hud.verifyCodeWin = hud.FindObject<VerifyCodeWin>();
+        hud.gameObjectInitial = hud.gameObjectGroup.Where(p => p.name == "FriendList" || p.name == "IngamePage").ToArray(); // woken once at start: their instances
         // the single-player popup: a button a difficulty, each starting an offline game
         for (int mode = 1; mode <= 4; mode++)
         {

@@ -2,8 +2,8 @@
 // and RoomClient talk through (SocketMsg frames, MsgData replies) and the account service's HTTP calls (CloudNet).
 // It answers from its data folder (login/*.json merged into the login reply, replies/<CMD>.json, serverpath.json with
 // "$server" for its own address and "$port" for its port, accounts.json, codes.json: the verification code each address
-// receives) and computes no game rules. It prints each request; a line "CMD {json}" on its input pushes that message to
-// the client, "CLOSE code reason" closes the connection with that code.
+// receives, files/ served as they are) and computes no game rules. It prints each request; a line "CMD {json}" on its
+// input pushes that message to the client, "CLOSE code reason" closes the connection with that code.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -186,6 +186,7 @@ public class GameServer
         int status = 200;
         string body = "";
         bool wrongCode = account != null && form["code"] != (string)codes[account];
+        byte[] bytes = null;
         switch (path)
         {
             case "serverpath":
@@ -231,11 +232,13 @@ public class GameServer
             case "code/email":
             case "tracking":
                 break;
-            default:
-                status = 404;
+            default: // a file of the data folder's files/ (the promotion's picture)
+                string file = Path.Combine(data, "files", path);
+                if (File.Exists(file)) bytes = File.ReadAllBytes(file);
+                else status = 404;
                 break;
         }
-        byte[] bytes = Encoding.UTF8.GetBytes(body);
+        bytes = bytes ?? Encoding.UTF8.GetBytes(body);
         context.Response.StatusCode = status;
         context.Response.OutputStream.Write(bytes);
         context.Response.Close();

@@ -146,4 +146,39 @@ public class ArmyTests : System.IDisposable
         GameScene.Frames(10);
         Assert.Equal("{\"heroId\":1001,\"equips\":{\"weapon\":\"eq-1\",\"armor\":\"eq-3\"}}", Army.Send("PLAYER_EQUIP_SET", null, () => GameScene.Tap(bag.btn_exit)));
     }
+
+    [Fact]
+    public void TheSkillPreviewPlaysTheHerosSkillAtTheChosenEvolutionUntilClosed()
+    {
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
+        TroopArrayTab army = (TroopArrayTab)Army.TroopPage().tab_views[0];
+        GameScene.Tap(army.spr_hero_icon);
+        SkillPreviewWin preview = army.tab_hero.skillPreviewWin;
+        GameScene.Tap(army.tab_hero.btn_preview);
+        // the hero against the enemy hero and three troops of the preview's row, casting at its third evolution, then the first
+        Assert.Equal(4, DFE.instance.teamB.Count);
+        Assert.True(GameScene.FramesUntil(() => IngamePage.Instance.skill_hud.lv_txt.text == "Lv.18"));
+        GameScene.Tap(preview.btn_skill_1);
+        Assert.False(preview.btn_skill_1.isEnabled);
+        Assert.True(GameScene.FramesUntil(() => IngamePage.Instance.skill_hud.lv_txt.text == "Lv.6"));
+        GameScene.Tap(preview.btn_exit);
+        Assert.False(DFE.instance.gameRunning || PreviewManager.Instance.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AHalosChargeOffersWhatItTakesAndTheBarShowsTheEnergyAfterTheCharge()
+    {
+        TroopTabPage page = Army.TroopPage();
+        GameScene.Tap(page.tab_group.btn_tab_array[(int)TroopTabPage.TabID.HALO]);
+        HaloCell halo = Army.Cells(((HaloTab)page.tab_views[3]).temp_cell)[0];
+        GameScene.Tap(halo.btn_charge);
+        ChargeEnergyWin charge = halo.chargeEnergyWin;
+        // 500 energy owned, the halo at 150 of 600 takes 450: all of it at first, and no more
+        GameScene.Tap(charge.add_btn);
+        Assert.Equal("(item51)450", charge.num2_txt.text);
+        GameScene.Tap(charge.dec_btn);
+        GameScene.Frames(10);
+        Assert.Equal(("(item51)449", 0.998f), (charge.num2_txt.text, (float)System.Math.Round(charge.target_process_bar.fillAmount, 3)));
+        Assert.Equal("{\"id\":1,\"num\":449}", Army.Send("PLAYER_ENERGY_HALO", null, () => GameScene.Tap(charge.confrim_btn)));
+    }
 }

@@ -47,6 +47,7 @@ public class ClanTests
     [Fact]
     public void TheClanPageShowsTheClanAndItsFeedAndItsSettingsReachTheServer()
     {
+        Localization.LoadCSV("KEY,English"); // texts show their keys
         TabPageBase page = ClanPage();
         int mark = GameScene.server.Requests.Count;
         var chip = (ClanChipTab)page.tab_views[0];
@@ -128,6 +129,13 @@ public class ClanTests
         GameScene.Tap(donate.confrim_btn);
         GameScene.Tap(MyPage.root.currentPopup.GetComponent<PurchaseWin>().btn_ok);
         Assert.True(GameScene.FramesUntil(() => chip.signet_num_txt.text == "(sig)125"));
+        // with three of his own he gives two, for gold
+        Army.Update("{\"items\":[{\"id\":\"it-3\",\"item\":3,\"num\":3}]}", () => Singleton<PlayerData>.Instance.guildSignet == 3);
+        GameScene.Tap(chip.donate_btn);
+        donate = MyPage.root.currentPopup.GetComponent<DonateWin>();
+        GameScene.Tap(donate.dec_btn);
+        Assert.Equal("(sig)2 = (g)20", donate.num2_txt.text);
+        GameScene.Tap(donate.confrim_btn);
 
         GameScene.Tap(chip.request_btn);
         GameScene.Tap(chip.chip_view.GetComponentsInChildren<TroopIcon>().First(i => i.GetTroopID() == 1001));
@@ -144,7 +152,7 @@ public class ClanTests
         GameScene.server.NextReply("PLAYER_GUILD_DONATE", "{\"guildData\":{\"message\":" + ask + "1,\"donate\":{\"1001\":{\"name\":\"Rex\",\"amt\":1}}}}}");
         GameScene.Tap(request.donate_btn);
         Assert.True(GameScene.FramesUntil(() => request.donate_txt.text == "1/3" && !request.donate_btn.isEnabled));
-        Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
+        Assert.Equal(new[] { "PLAYER_GUILD_SIGNET {\"buy\":true,\"num\":5}", "PLAYER_GUILD_SIGNET {\"buy\":false,\"num\":2}", "PLAYER_GUILD_DONATE_REQUEST {\"heroId\":1001}",
             "PLAYER_GUILD_DONATE {\"id\":1002}" }, Sent(mark, "PLAYER_GUILD_"));
     }
 
@@ -210,5 +218,64 @@ public class ClanTests
         var skills = Tab<ClanSkillWin>(page, 3).GetComponentsInChildren<ClanSkillCell>().OrderBy(c => c.icon_spr.spriteName).ToArray();
         Assert.Equal(("Lv.2", "+0.1 chest", Color.white), (skills[0].lv_txt.text, skills[0].desc_txt.text, skills[0].icon_spr.color));
         Assert.Equal(("Lv.0", Color.gray), (skills[1].lv_txt.text, skills[1].icon_spr.color));
+    }
+
+    // out of any clan (the server says so), the lobby's clan button opens the list of clans to join
+    static ClanListPage ClanList()
+    {
+        LobbyPage lobby = FreshLobby();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"guildId\":0}}");
+        Assert.True(GameScene.FramesUntil(() => !Singleton<GuildData>.Instance.InGuild));
+        GameScene.Tap(lobby.clan_btn);
+        return MyPage.root.currentPage.GetComponent<ClanListPage>();
+    }
+
+    static string ClanName()
+    {
+        return ((ClanChipTab)MyPage.root.currentPage.GetComponent<TabPageBase>().tab_views[0]).clan_name_txt.text;
+    }
+
+    [Fact]
+    public void APlayerOutOfAnyClanJoinsOneFromTheListOfClans()
+    {
+        ClanListPage list = ClanList();
+        Assert.True(GameScene.FramesUntil(() => list.grid.GetComponentsInChildren<ClanInfoCell>().Length == 3));
+        ClanInfoCell[] clans = list.grid.GetComponentsInChildren<ClanInfoCell>();
+        // a full clan and one above the player's score offer no button; the latter shows its limit
+        Assert.Equal(new[] { true, false, false }, clans.Select(c => c.apply_btn.gameObject.activeSelf));
+        Assert.Equal(("Wolves", "12/30", "(score)5000"), (clans[0].name_txt.text, clans[0].member_num_txt.text, clans[2].limit_txt.text));
+        GameScene.Tap(clans[0].apply_btn);
+        Assert.Equal(new[] { "join-clan-success" }, GameScene.AwaitAlerts());
+        Assert.Equal("ClanPage", MyPage.root.currentPage.name);
+        Assert.Contains("Wolves", ClanName());
+        Assert.Equal("{\"id\":8}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_GUILD_JOIN").json);
+    }
+
+    [Fact]
+    public void APlayerOutOfAnyClanCreatesOneForCrystalsOnceHeHasEnough()
+    {
+        Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
+        ClanListPage list = ClanList();
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"crystal\":50}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.crystal == 50));
+        GameScene.Tap(list.create_btn);
+        PurchaseWin create = Army.Purchase;
+        Assert.Equal(("create-clan", "(c)100"), (create.title_txt.text, create.info_txt.text));
+        create.input_txt.value = "Dusk";
+        // 50 crystals and 8 stones are too few: the shop's charge tab instead
+        GameScene.Tap(create.btn_ok);
+        Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts());
+        Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
+        MyPage.RootPopDown();
+
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"crystal\":120}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.crystal == 120));
+        GameScene.Tap(list.create_btn);
+        Army.Purchase.input_txt.value = " Dusk ";
+        GameScene.server.NextReply("PLAYER_GUILD_CREATE", "{\"playerData\":{\"guildId\":12},\"guildData\":{\"id\":12,\"name\":\"Dusk\"}}");
+        GameScene.Tap(Army.Purchase.btn_ok);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "ClanPage"));
+        Assert.Contains("Dusk", ClanName());
+        Assert.Equal("{\"name\":\"Dusk\"}", GameScene.server.Requests.FindLast(r => r.cmd == "PLAYER_GUILD_CREATE").json);
     }
 }
