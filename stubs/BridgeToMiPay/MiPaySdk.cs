@@ -1,11 +1,9 @@
 // Stand-in for the Xiaomi payment SDK behind the game's BridgeToMiPay: it initialises, but no payment is made on this
-// machine, so every purchase answers unpaid. Only a test may set willPay to have the next purchases answer paid.
+// machine, so every purchase answers unpaid.
 using System;
 
 public static class MiPaySdk
 {
-    public static bool willPay;
-
     public static void Init(string appId, string appKey, Action<bool> onInit)
     {
         onInit(true);
@@ -13,6 +11,6 @@ public static class MiPaySdk
 
     public static void Pay(string userId, string productId, float price, Action<bool, string> onResult)
     {
-        onResult(willPay, willPay ? string.Format("{0}:{1}", userId, productId) : "Unpaid");
+        onResult(false, "Unpaid");
     }
 }

@@ -7,10 +7,6 @@ using UnityEngine;
 
 public class UIGrid : UIWidgetContainer
 {
-	public enum Arrangement { Horizontal, Vertical }
-
-	public Arrangement arrangement;
-	public int maxPerLine;
 	public float cellWidth = 200f, cellHeight = 200f;
 	public Comparison<Transform> onCustomSort;
 
@@ -26,15 +22,13 @@ public class UIGrid : UIWidgetContainer
 		return list;
 	}
 
-	// cells from the top left, maxPerLine to a line (0: one line)
+	// cells in one line from the left
 	public void Reposition()
 	{
 		var list = GetChildList();
 		for (int i = 0; i < list.Count; ++i)
 		{
-			int a = maxPerLine > 0 ? i % maxPerLine : i, b = maxPerLine > 0 ? i / maxPerLine : 0;
-			if (arrangement == Arrangement.Vertical) { int c = a; a = b; b = c; }
-			list[i].localPosition = new Vector3(cellWidth * a, -cellHeight * b, list[i].localPosition.z);
+			list[i].localPosition = new Vector3(cellWidth * i, 0f, list[i].localPosition.z);
 		}
 	}
 }
