@@ -55,6 +55,8 @@ public static class FirstScene
         ("ResultPage", "btn_extra_bonus", new[] { typeof(TweenScale) }), ("RewardWin", "original_icon", new[] { typeof(UIWidget) }),
         ("IngamePage", "icon_gift", new[] { typeof(IngameGiftBtn), typeof(UIButton) }),
         ("ReportView", "report_cell", new[] { typeof(BoxCollider) }), ("ReportView", "report_cell/label", new[] { typeof(UILabel) }),
+        ("BattlePage", "btnLeft", new[] { typeof(TweenAlpha) }), ("BattlePage", "btnRight", new[] { typeof(TweenAlpha) }),
+        ("BattlePrivate", "room_cell/label", new[] { typeof(UILabel) }), ("ResultPage", "pan_strengthen", new[] { typeof(StrengthenWin) }),
         // clan, friends, notices, profile, mail
         ("LobbyPage", null, new[] { typeof(UIPanel) }), ("NoticeWin", null, new[] { typeof(UIPanel) }),
         ("ClanPage", "ClanChipTab/chat_box", new[] { typeof(UIPanel) }), ("ClanPage", "ClanMemberListWin/scrollview", new[] { typeof(UIPanel) }),
@@ -255,6 +257,10 @@ public static class FirstScene
         foreach (UIButton b in bind.GetComponentsInChildren<UIButton>(true)) b.onClick.Add(new EventDelegate(bind, b.name));
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         ingame.time_txt.transform.SetParent(ingame.transform.Find("time"), false); // the round time, hidden while troops are set up
+        BattlePrivate rooms = Resources.Load<BattlePrivate>("BattlePrivate"); // the room list's and the rewards' cells are laid out by their grids
+        rooms.room_cell.transform.SetParent(rooms.grid.transform, false);
+        ResultPage result = Resources.Load<ResultPage>("ResultPage");
+        result.tempRewardIcon.transform.SetParent(result.grid.transform, false);
         foreach (Type t in roots) Spawn(t.Name, null);
         UnityEngine.Object.DestroyImmediate(Resources.Load<HUD>("HUD").verifyCodeWin.gameObject); // the code window is a page of the scene
         GameObject go = Resources.Load<GameObject>("HUD");

@@ -140,6 +140,7 @@ public class GameServer
             Send(cmd, cid, null, frame);
             return;
         }
+        if (cmd == (ushort)SocketCmd.NOTICE_PING) return; // the client's pong to the server's ping
         string name = ((SocketCmd)cmd).ToString();
         Console.WriteLine(name + " " + json);
         string reply, file = Path.Combine(data, "replies", name + ".json");
@@ -172,6 +173,10 @@ public class GameServer
         foreach (string file in Directory.GetFiles(Path.Combine(data, "login"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
             state.Merge(JObject.Parse(File.ReadAllText(file)), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Concat });
         lock (requests) if (nextReply.Remove("PLAYER_LOGIN", out string part)) state.Merge(JObject.Parse(part));
+        // a table's rows in the order of their ids, as the game indexes them (arenaConfigs[arena - 1])
+        foreach (JProperty table in (state["configData"] as JObject)?.Properties().ToList() ?? new List<JProperty>())
+            if (table.Value is JArray rows && rows.All(r => r is JObject && r["id"]?.Type == JTokenType.Integer))
+                table.Value = new JArray(rows.OrderBy(r => (long)r["id"]));
         return state.ToString(Formatting.None);
     }
 

@@ -29,6 +29,12 @@ public class ArenaTests
         Assert.Equal("btn-unfinished", season.lbl_hasGot.text); // on arena 2 now; arena 3 is not reached
         GameScene.Tap(page.btnLeft);
         Assert.Equal("has-get", season.lbl_hasGot.text);
+        GameScene.Tap(page.btnRight);
+        GameScene.Tap(page.btnRight); // the top arena: no right arrow; back to arena 2, the arrows fade alike
+        Assert.False(page.btnRight.gameObject.activeSelf);
+        GameScene.Tap(page.btnLeft);
+        Assert.True(page.btnRight.gameObject.activeSelf);
+        Assert.Equal("btn-unfinished", season.lbl_hasGot.text);
 
         GameScene.server.NextReply("PLAYER_LIVE_OPEN", "{\"playerData\": {\"effect\": {\"live\": false}}}");
         GameScene.Tap(season.toggle_live);
@@ -52,6 +58,17 @@ public class ArenaTests
         GameScene.server.NextReply("PLAYER_MATCHING_LIST", "{\"serverData\": {\"privateMatchDic\": {\"r7\": {\"name\": \"r7\", \"master\": \"Ada\", \"num\": 1, \"max\": 2}}}}");
         GameScene.Tap(page.btnPrivate);
         Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("BattlePrivate")));
-        Assert.Equal("Ada", Singleton<ServerData>.Instance.privateMatchDic["r7"].master);
+        BattlePrivate rooms = MyPage.root.currentPopup.GetComponent<BattlePrivate>();
+        UIButton cell = rooms.grid.GetComponentInChildren<UIButton>();
+        Assert.Equal("r7  Ada    normal-mode  1/2  ", cell.GetComponentInChildren<UILabel>().text);
+        GameScene.server.NextReply("PLAYER_MATCHING_JOIN", "{\"error\": \"room-full\"}"); // refused: the list comes again
+        GameScene.server.NextReply("PLAYER_MATCHING_LIST", "{\"serverData\": {\"privateMatchDic\": {\"r8\": {\"name\": \"r8\", \"master\": \"Bo\", "
+            + "\"arena\": 2, \"mode\": 11, \"num\": 3, \"max\": 4, \"bet\": 2}, \"r9\": {\"name\": \"r9\", \"master\": \"Cy\"}}}}");
+        GameScene.Tap(cell);
+        Assert.Equal("{\"room\":\"r7\"}", Sent("PLAYER_MATCHING_JOIN", mark));
+        Assert.Equal(new[] { "room-full" }, GameScene.AwaitAlerts());
+        UILabel[] labels = rooms.grid.GetComponentsInChildren<UILabel>();
+        Assert.True(GameScene.FramesUntil(() => (labels = rooms.grid.GetComponentsInChildren<UILabel>())[0].text == "r8  Bo  arena-2  manual-mode  3/4  (g)500"));
+        Assert.Equal(new[] { 0f, 200f }, Array.ConvertAll(labels, l => l.transform.parent.localPosition.x));
     }
 }

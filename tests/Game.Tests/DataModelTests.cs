@@ -26,7 +26,7 @@ public class DataModelTests
         Receive(@"{accountData: {email: 'a@b.cn'},
             playerData: {id: 7, nickname: 'Ann', gold: 120, guildId: 3},
             guildData: {id: 3, name: 'Owls', notice: 'hi', playerList: [{id: 7, name: 'Ann', pe: 5}], 'member+': {id: 8, name: 'Bo', pe: 1}},
-            matchingData: {name: 'r', master: 7, max: 2, players: [{id: 7, ready: true}, {id: 8}]},
+            matchingData: {name: 'r', master: 7, max: 2, bet: 1, players: [{id: 7, ready: true}, {id: 8}]},
             otherPlayer: {id: 9, nickname: 'Cy', score: 40}}");
         foreach (NotificationID id in ids) Singleton<NotificationCenter>.Instance.RemoveListener(id, listener);
 

@@ -12,6 +12,7 @@ public class NetworkTests
     public void ARequestGoesOutAsItsFrameAndItsCallbackRunsOnTheReply()
     {
         GameScene.ToLobby();
+        GameScene.server.Push("NOTICE_PING", "[1]"); // the client answers the server's ping: no request of it
         bool? answered = null;
         WebSocketClient.instance.Report(7, ok => { answered = ok; return false; });
         WebSocketClient.instance.Report(8, null);
@@ -22,6 +23,7 @@ public class NetworkTests
         Assert.Equal("{\"id\":7}", sent[sent.Count - 2].json);
         Assert.NotEqual(0, sent[sent.Count - 2].cid);
         Assert.Equal(("PLAYER_REPORT", 0, "{\"id\":8}"), sent[sent.Count - 1]);
+        Assert.DoesNotContain(GameScene.server.Requests, r => r.cmd == "NOTICE_PING");
     }
 
     [Fact]

@@ -19,13 +19,14 @@ public static class OnlineGame
         return IngamePage.Instance;
     }
 
-    // Foe's hero falls, the server sends the result, the player taps it
-    public static ResultPage Finish(IngamePage page)
+    // Foe's hero falls (or the player's), the server sends the result, the player taps it
+    public static ResultPage Finish(IngamePage page, bool win = true)
     {
-        GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"gamers\": {\"2002\": {\"hp\": 0}}}}");
-        GameScene.server.Push("NOTICE_ROOM_RESULT", "{\"roomData\": {\"gameResult\": {\"isWin\": true, \"gold\": 30, \"score\": 25, \"exp\": 10}}}");
-        Assert.True(GameScene.FramesUntil(() => page.gameWinResult.gameObject.activeInHierarchy));
-        GameScene.Tap(page.gameWinResult);
+        GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"gamers\": {\"" + (win ? 2002 : 1001) + "\": {\"hp\": 0}}}}");
+        GameScene.server.Push("NOTICE_ROOM_RESULT", "{\"roomData\": {\"gameResult\": {\"isWin\": " + (win ? "true" : "false") + ", \"gold\": 30, \"score\": 25, \"exp\": 10}}}");
+        UIButton shown = win ? page.gameWinResult : page.gameLoseResult;
+        Assert.True(GameScene.FramesUntil(() => shown.gameObject.activeInHierarchy));
+        GameScene.Tap(shown);
         return MyPage.root.currentPage.GetComponent<ResultPage>();
     }
 }
@@ -61,6 +62,9 @@ public class RoomTests
         GameScene.Tap(room.ai_btn);
         Assert.True(GameScene.FramesUntil(() => room.playerIcon2.label.text == "ai-1"));
         Assert.True(room.start_btn.isEnabled); // a computer player is always ready
+        GameScene.server.Push("NOTICE_MATCHING_INFO", Matching(1001, "", Self + "}", "{\"id\": 2002, \"name\": \"Ada\"}", "{}", "{}"));
+        Assert.True(GameScene.FramesUntil(() => room.playerIcon2.label.text == "Ada"));
+        Assert.True(room.start_btn.isEnabled); // a guest has no ready button in a room without a bet
         GameScene.Tap(room.playerIcon2);
         GameScene.Tap(room.kick_btn);
         Assert.Equal("{\"index\":1}", ArenaTests.Sent("PLAYER_MATCHING_KICK", mark));
@@ -83,6 +87,7 @@ public class RoomTests
             + "\"players\": [" + Self + "}, " + Ai + ", {}, {}]}, \"data\": {}}");
         Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "IngamePage"));
         Assert.Equal("normal-mode", IngamePage.Instance.arena_txt.text);
+        Assert.Equal(12, DFE.instance.incomeLimit); // arena 2's income cap
     }
 
     [Fact]
@@ -146,7 +151,8 @@ public class RoomTests
         ResultPage result = OnlineGame.Finish(OnlineGame.Join());
         int mark = GameScene.server.Requests.Count;
         Assert.True(result.node_win.gameObject.activeSelf);
-        Assert.Equal(3, Array.FindAll(result.GetComponentsInChildren<IconBase>(), i => !(i is TroopIcon)).Length); // score, gold, exp
+        IconBase[] rewards = Array.FindAll(result.grid.GetComponentsInChildren<IconBase>(), i => !(i is TroopIcon)); // score, gold, exp in a row
+        Assert.Equal(new[] { 0f, 200f, 400f }, Array.ConvertAll(rewards, i => i.transform.localPosition.x));
         Assert.Equal("Foe", result.player2.name_txt.text);
         Assert.False(result.player1.btn_like.isEnabled);
         Assert.False(result.btn_extra_bonus.gameObject.activeSelf); // no ad to show
@@ -169,5 +175,19 @@ public class RoomTests
         GameScene.Tap(result.btn_continue);
         ArenaTests.Sent("PLAYER_ROOM_LEAVE", mark);
         Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "LobbyPage"));
+    }
+
+    [Fact]
+    public void ALostGamesResultOffersStrengthenShortcutsThatLeaveTheRoomForTheTroopPage()
+    {
+        ResultPage result = OnlineGame.Finish(OnlineGame.Join(), false);
+        int mark = GameScene.server.Requests.Count;
+        Assert.True(result.node_lose.gameObject.activeSelf);
+        GameScene.Tap(result.btn_strengthen);
+        StrengthenWin strengthen = result.pan_strengthen.GetComponent<StrengthenWin>();
+        GameScene.Tap(strengthen.btn_glyphs);
+        ArenaTests.Sent("PLAYER_ROOM_LEAVE", mark);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "TroopTabPage"));
+        Assert.True(MyPage.root.currentPage.GetComponent<TroopTabPage>().tab_views[1].gameObject.activeSelf); // the glyphs tab
     }
 }

@@ -41,7 +41,7 @@ public class MatchingData : Singleton<MatchingData>
         get { return Array.Exists(players, p => p.id == Singleton<PlayerData>.Instance.id && p.ready); }
     }
 
-    //除房主外都已准备
+    //除房主外都已准备 (没有门票的房间没有准备按钮: 有人即可)
     public bool isReady
     {
         get
@@ -50,7 +50,7 @@ public class MatchingData : Singleton<MatchingData>
             foreach (ServerRoomPlayer p in players)
             {
                 if (p.id == 0 || p.id == master) continue;
-                if (!p.ready && !p.ai) return false;
+                if (bet > 0 && !p.ready && !p.ai) return false;
                 others++;
             }
             return others > 0;
