@@ -131,6 +131,14 @@ public static class FirstScene
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
         ("FreeBonusWin", "tab_group/spr_tab_array", 5),
         ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2), ("ChestBonusWin", "mainView/cells", 4),
+        ("ShopWin", "ChargeTab/item/lblCharges", 3), // the first charge offer: its label, the times left, its label
+        // reward strips, four icons each (a title task's shows one reward a level: its one icon)
+        ("NewhandPackWin", "newbieCell/goods/icons", 4), ("Prefabs/NewbieCell", "goods/icons", 4),
+        ("Prefabs/GoodyBagCell", "rewardCom/icons", 4), ("OfflineRewardWin", "rewardCom/icons", 4),
+        ("MailWin", "mailContent/rewards/icons", 4), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/rewardCom/icons", 4),
+        ("DailyTaskPage", "DailyTaskWin/cell/rewardCom/icons", 4), ("DailyTaskPage", "CheckInTaskWin/cell/rewardCom/icons", 4),
+        ("DailyTaskPage", "UserLevelTaskWin/cell/rewardCom/icons", 4),
+        ("BattlePage", "moduleSeason/rewards/icons", 4), ("BattlePage", "moduleSeason/riseRewards/icons", 4),
         // troops, bag, glyphs
         ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
@@ -154,7 +162,7 @@ public static class FirstScene
         ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(BindAccountTab) }),
         ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
         // lobby, chests, shop, tasks
-        ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
+        ("ShopWin", "tab_views", new[] { typeof(ChargeTab), typeof(ShopTab), typeof(ShopTab), typeof(GoodyBagWin), typeof(TabSubviewBase) }),
         ("DailyTaskPage", "tab_views", new[] { typeof(DailyTaskWin), typeof(CheckInTaskWin), typeof(UserLevelTaskWin), typeof(TitleTaskWin) }),
         ("FreeBonusWin", "tab_views", new[] { typeof(TabSubviewBase), typeof(ShareWin), typeof(TabSubviewBase), typeof(TabSubviewBase), typeof(GoodyBagWin) }),
         // troops
@@ -210,6 +218,12 @@ public static class FirstScene
         ingame.icon_gift[0].GetComponent<IngameGiftBtn>().id = (ItemID)60; // the gift a spectator sends: its icon is its button
         ingame.btn_gift = new[] { ingame.icon_gift[0].GetComponent<UIButton>() };
         UnityEngine.Object.DestroyImmediate(Resources.Load<ResourceBar>("ResourceBar").friend_list_panel.gameObject); // a copy of the scene's, made at Start
+        ShopTabPage shop = Resources.Load<ShopTabPage>("ShopWin"); // the exchange and shop tabs: each lists the products shown on it (its tab id)
+        for (int i = (int)ShopTabPage.TabID.EXCHANGE; i <= (int)ShopTabPage.TabID.SHOP; i++)
+        {
+            ((ShopTab)shop.tab_views[i]).display = i;
+            ((ShopTab)shop.tab_views[i]).item.gameObject.AddComponent<BoxCollider>(); // a product cell is tapped
+        }
         ClanChatBox feed = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanChatBox>(true); // the clan's feed shows all kinds
         feed.target_type = ClanChatBox.CellType.ALL_TYPE;
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +44,23 @@ public class LobbyTests
             MyPage.RootPopClear();
             MyPage.RootSwitchTo("LobbyPage");
         }
+
+        // the new player's pack from its activity cell, and the rewards that came while the player was away: every reward shown
+        GameScene.Tap(lobby.GetComponentsInChildren<ActivityCell>().Single(c => c.GetButtonType() == ActivityCell.TopButtonType.TopNewbiePack).icon_btn);
+        Assert.Equal(new[] { "icon_gold2 500", "icon_crystal 20", "chest2 " }, Shown(MyPage.root.currentPopup.GetComponent<NewhandPackWin>().newbieCell.goods));
+        MyPage.RootPopClear();
+        GameScene.server.Push("NOTICE_REWARD_LIST", "{\"playerData\":{\"rewardList\":[{\"name\":\"Away\",\"desc\":\"Gold kept\",\"value\":\"gold|300#crystal|5\"}]}}");
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("OfflineRewardWin")));
+        OfflineRewardWin away = MyPage.root.currentPopup.GetComponent<OfflineRewardWin>();
+        Assert.Equal(("Away", "Gold kept"), (away.name_txt.text, away.desc_txt.text));
+        Assert.Equal(new[] { "icon_gold2 300", "icon_crystal 5" }, Shown(away.rewardCom));
+        GameScene.Tap(away.btn_ok);
+        Assert.False(MyPage.HasPopup());
+    }
+
+    static string[] Shown(RewardCom rewards)
+    {
+        return rewards.icons.Where(i => i.spr_icon.gameObject.activeSelf).Select(i => i.spr_icon.spriteName + " " + i.lbl_amount.text).ToArray();
     }
 
     [Fact]

@@ -21,9 +21,16 @@ public class ShopTests
         GameScene.ToTitle();
         GameScene.Tap(GameScene.ToLobby().shop_btn);
         Assert.Equal((int)ShopTabPage.TabID.SHOP, Shop.tab_group.CrtID);
+        ShopItem[] products = ((ShopTab)Shop.tab_views[2]).grid.GetComponentsInChildren<ShopItem>(); // the shop's own, not the exchange's
+        Assert.Equal(new[] { "rename-card (c)60" }, Array.ConvertAll(products, c => c.itemName_txt.text + " " + c.price_txt.text));
+        GameScene.Tap(products[0]);
+        Assert.Equal("{\"id\":1,\"currency\":\"(c)\"}", Army.Send("PLAYER_PURCHASE", null, () => GameScene.Tap(Army.Purchase.btn_ok)));
+        Assert.False(MyPage.HasPopup("PurchaseWin"));
+
         GameScene.Tap(Shop.tab_group.btn_tab_array[0]);
         ChargeItem[] offers = Array.FindAll(Cells<ChargeItem>(((ChargeTab)Shop.tab_views[0]).item), c => c.product != null);
         Assert.Equal(new[] { "6元", "30元" }, Array.ConvertAll(offers, c => c.price_txt.text));
+        Assert.Equal(("[b]2", true), (offers[0].lblCharges[1].text, offers[0].firstCharge.gameObject.activeSelf)); // a first charge doubled twice
         GameScene.Tap(offers[1]);
         Assert.Equal(new[] { "purchase-error\nUnpaid" }, GameScene.AwaitAlerts());
 
