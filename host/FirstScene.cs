@@ -131,11 +131,14 @@ public static class FirstScene
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
         ("FreeBonusWin", "tab_group/spr_tab_array", 5),
         ("ShopWin", "ChargeTab/tab_group/btn_tab_array", 2), ("ChestBonusWin", "mainView/cells", 4),
+        ("ChestBonusWin", "tab_group/spr_tab_array", 3), // a tab an arena
         // troops, bag, glyphs
         ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
         ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
         ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
+        ("PackagePage", "chat_paint_view/spr_color_arr", 2), ("PackagePage", "chat_paint_view/lbl_cost_arr", 2), // a paint each
+        ("PackagePage", "chat_paint_view/btn_use_arr", 2),
         // the bag's chest crasher: a slot a lobby chest
         ("PackagePage", "chest_view/chest_arr", 5), ("PackagePage", "chest_view/drop_arr", 5), ("PackagePage", "chest_view/btn_text", 5),
     };
@@ -167,6 +170,14 @@ public static class FirstScene
         ("TroopTabPage", "panFormation"), ("TroopTabPage", "GlyphsTab/glyphsBagWin"), ("TroopTabPage", "GlyphsTab/glyphs_tips"),
         ("TroopTabPage", "TroopArrayTab/tab_hero/skillPreviewWin"), ("TroopTabPage", "TroopArrayTab/tab_hero/skill_cell/skillDescriptionWin"),
         ("TroopTabPage", "HaloTab/temp_cell/chargeEnergyWin"), ("PackagePage", "equip_upgrade_view"), ("PackagePage", "equip_decompose_list"),
+    };
+
+    // list templates, each under the grid that lays out its copies: (prefab, template, grid)
+    static readonly (string prefab, string cell, string grid)[] templates = {
+        // lobby, chests, shop, tasks
+        ("LobbyPage", "activityCell", "gridActivity"), ("DailyTaskPage", "DailyTaskWin/cell", "DailyTaskWin/grid"),
+        ("DailyTaskPage", "CheckInTaskWin/cell", "CheckInTaskWin/grid"), ("DailyTaskPage", "UserLevelTaskWin/cell", "UserLevelTaskWin/grid"),
+        ("DailyTaskPage", "TitleTaskWin/titleCell", "TitleTaskWin/grid"),
     };
 
     // the scene's objects that the code finds with FindObjectOfType or that set their instance in Awake
@@ -253,6 +264,17 @@ public static class FirstScene
         servers.tempContinentLbl.transform.SetParent(servers.scroll_view.transform, false);
         BindAccountTab bind = Resources.Load<GameObject>("StatusWin").GetComponentInChildren<BindAccountTab>(true); // each button calls its method
         foreach (UIButton b in bind.GetComponentsInChildren<UIButton>(true)) b.onClick.Add(new EventDelegate(bind, b.name));
+        foreach (var t in templates)
+        {
+            Transform page = Resources.Load<GameObject>(t.prefab).transform;
+            page.Find(t.cell).SetParent(page.Find(t.grid), false);
+        }
+        foreach (string p in new[] { "ShopWin", "FreeBonusWin" }) // the goody bags' scroll view is their grid: their cells go under it
+        {
+            GoodyBagWin goody = Resources.Load<GameObject>(p).GetComponentInChildren<GoodyBagWin>(true);
+            UnityEngine.Object.DestroyImmediate(goody.grid.gameObject);
+            goody.grid = goody.scrollview.gameObject.AddComponent<UIGrid>();
+        }
         foreach (var h in hidden) Resources.Load<GameObject>(h.prefab).transform.Find(h.child).gameObject.SetActive(false);
         ingame.time_txt.transform.SetParent(ingame.transform.Find("time"), false); // the round time, hidden while troops are set up
         foreach (Type t in roots) Spawn(t.Name, null);

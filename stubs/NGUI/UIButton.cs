@@ -12,11 +12,12 @@ public class UICamera : MonoBehaviour
 	public static MouseOrTouch currentTouch;
 
 	// For the host and tests: a touch that hits go, as NGUI delivers it: OnPress(true), OnPress(false), OnClick,
-	// sent to the object's components. An inactive object or one whose collider is off is not hit: false.
+	// sent to the object's components. An inactive object, one whose collider is off or a disabled button is not hit: false.
 	public static bool Tap(GameObject go)
 	{
 		var col = go.GetComponent<Collider>();
-		if (!go.activeInHierarchy || (col != null && !col.enabled)) return false;
+		var btn = go.GetComponent<UIButton>();
+		if (!go.activeInHierarchy || (col != null && !col.enabled) || (btn != null && !btn.isEnabled)) return false;
 		lastWorldPosition = go.transform.position;
 		currentTouch = new MouseOrTouch();
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);

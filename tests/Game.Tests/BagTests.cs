@@ -21,6 +21,17 @@ public class BagTests
     {
         Localization.LoadCSV("KEY,English\nequipment-confirm-decompose,{0}");
         PackagePage bag = Bag();
+        // a chat paint a row of the paint table; with 2 paints the dearer one's button is off and takes no tap
+        Army.Update("{\"items\":[{\"id\":\"it-40\",\"item\":40,\"num\":2}]}", () => Singleton<PlayerData>.Instance.GetItemNum((ItemID)40) == 2);
+        GameScene.Tap(Item(bag, "item-name-40"));
+        GameScene.Tap(bag.btn_use);
+        ChatPaintWin paint = bag.chat_paint_view;
+        Assert.Equal(new[] { "(msg)1", "(msg)3" }, paint.lbl_cost_arr.Select(l => l.text));
+        int sent = GameScene.server.Requests.Count;
+        Army.Send("PLAYER_USE_ITEM", null, () => { GameScene.Tap(paint.btn_use_arr[1]); GameScene.Tap(paint.btn_use_arr[0]); });
+        Assert.Equal("{\"id\":\"it-40\",\"param\":\"1\",\"num\":1}", GameScene.server.Requests.Skip(sent).Single(r => r.cmd == "PLAYER_USE_ITEM").json);
+        GameScene.Tap(paint.btn_exit);
+
         Army.Update("{\"safetyCode\":true}", () => Singleton<PlayerData>.Instance.safetyCode);
         GameScene.Tap(Item(bag, "item-name-40"));
         GameScene.Tap(bag.btn_sale);

@@ -6,7 +6,7 @@ using Xunit;
 // Job 4: the lobby's chests: unlock one, open it early for crystals (or keys) or when it is ready, and see the rewards.
 public class ChestTests
 {
-    // the lobby as the login leaves it: chest 0 locked (3 hours), chest 1 ready; out of any clan (a clan's skill shortens unlocking)
+    // the lobby as the login leaves it: chest 0 locked (8 hours), chest 1 ready; out of any clan (a clan's skill shortens unlocking)
     static LobbyPage FreshLobby()
     {
         GameScene.ToTitle();
@@ -38,7 +38,7 @@ public class ChestTests
     [Fact]
     public void AChestUnlocksAndOpensEarlyForCrystalsAndAReadyOneOpens()
     {
-        Localization.LoadCSV("KEY,English\nhour-minute,{0}h {1}m");
+        Localization.LoadCSV("KEY,English\nhour-minute,{0}h {1}m\nhours,{0}h\nchest-unlock-time,unlocks in {0}");
         LobbyPage lobby = FreshLobby();
         GameScene.Tap(lobby.chests[1]._button);
         AwaitRewardsAndClose("100");
@@ -48,7 +48,7 @@ public class ChestTests
 
         UnlockReply("{{\"level\":1,\"arena\":1,\"unlock\":{0}}}");
         GameScene.Tap(lobby.chests[0]._button);
-        Assert.Equal("chest-unlock-time", lobby.chest_win.content_txt.text);
+        Assert.Equal("unlocks in 8h", lobby.chest_win.content_txt.text);
         GameScene.Tap(lobby.chest_win.ok_btn);
         Assert.True(GameScene.FramesUntil(() => lobby.chests[0].statusLab.text == "2h 49m"));
         Assert.Equal("{\"index\":0}", LastRequest("PLAYER_UNLOCK_CHEST"));
@@ -108,13 +108,16 @@ public class ChestTests
     public void TheArenaChestWindowListsAChestsCertainDropsThenItsProbableOnes()
     {
         GameScene.Tap(FreshLobby().free_btn);
-        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"score\":0}}");
-        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.score == 0));
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"score\":1000}}");
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.score == 1000));
         GameScene.Tap(MyPage.root.currentPage.GetComponent<BattlePage>().btnChest);
-        ChestDetailCell[] chests = MyPage.root.currentPopup.GetComponent<ChestBonusTabWin>().mainView.cells;
-        // the first arena's window shows the second arena's chests: their gold is 1.5 times the chest's value, 20 for the first
-        Assert.Equal("drop-certainly\n(g) 24 - 36\ndrop-probably\n(c) 1 - 2\nequipment-from-chest-pr", chests[0].detail_txt.text);
+        ChestBonusTabWin win = MyPage.root.currentPopup.GetComponent<ChestBonusTabWin>();
+        ChestDetailCell[] chests = win.mainView.cells;
+        // the top arena's tab shows its chests: their gold is 1.5 times the chest's value, 30 for the first
+        Assert.Equal(("tab_select", "drop-certainly\n(g) 36 - 54\ndrop-probably\n(c) 2 - 3\nequipment-from-chest-pr"), (win.tab_group.spr_tab_array[2].spriteName, chests[0].detail_txt.text));
         Assert.Equal(new[] { "chest1", "chest2", "chest3", "chest4" }, Array.ConvertAll(chests, c => c.icon.spriteName));
+        GameScene.Tap(win.tab_group.spr_tab_array[0]); // the first arena's: 10 for the first
+        Assert.Equal("drop-certainly\n(g) 12 - 18\ndrop-probably\n(c) 1\nequipment-from-chest-pr", chests[0].detail_txt.text);
         GameScene.ToTitle();
     }
 

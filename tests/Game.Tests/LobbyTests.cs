@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +27,9 @@ public class LobbyTests
             lobby.spr_player_icon.spriteName, lobby.spr_hero.GetComponent<tk2dSpriteAnimator>().Library.name));
         ResourceBar bar = ResourceBar._instance;
         Assert.Equal(("5300", "120", "8"), (bar.gold_lbl.text, bar.crystal_lbl.text, bar.crystal_chip_lbl.text));
+        // the activity buttons, the activities' first, laid out one after another by their grid
+        ActivityCell[] row = lobby.gridActivity.GetComponentsInChildren<ActivityCell>();
+        Assert.Equal((ActivityCell.TopButtonType.TopActivity, row.Length), (row[0].GetButtonType(), row.Select(c => c.transform.localPosition.x).Distinct().Count()));
 
         var pages = new (UIButton button, string page)[] {
             (lobby.leaderboard_btn, "LeaderboardPage"), (lobby.package_btn, "PackagePage"), (lobby.troop_btn, "TroopTabPage"),

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -12,11 +13,11 @@ public class TaskTests
         return MyPage.root.currentPopup;
     }
 
-    // the active cells of a view's list, by id
-    static T[] Cells<T>(Component view, Func<T, int> id) where T : Component
+    // the active cells of a view's list, in the order its grid lays them out (each in its place)
+    static T[] Cells<T>(Component view) where T : Component
     {
-        T[] cells = view.GetComponentsInChildren<T>();
-        Array.Sort(cells, (a, b) => id(a) - id(b));
+        T[] cells = view.GetComponentsInChildren<T>().OrderBy(c => c.transform.localPosition.x).ToArray();
+        Assert.Equal(cells.Length, cells.Select(c => c.transform.localPosition.x).Distinct().Count());
         return cells;
     }
 
@@ -30,33 +31,33 @@ public class TaskTests
     {
         GameScene.ToTitle();
         DailyTaskPage page = OpenFromLobby(ActivityCell.TopButtonType.TopTask).GetComponent<DailyTaskPage>();
-        // daily: 3 battles of 3 done, 1 win of 2, a member's task (the player is no member)
-        DailyTaskCell[] daily = Cells<DailyTaskCell>(page.tab_views[0], c => c.id);
-        Assert.Equal(new[] { true, false, true }, Array.ConvertAll(daily, c => c.bonus_btn.isEnabled));
-        GameScene.Tap(daily[0].bonus_btn);
-        Assert.True(GameScene.FramesUntil(() => !daily[0].bonus_btn.gameObject.activeSelf));
+        // daily: a member's task first (the player is no member), 3 battles of 3 done, 1 win of 2
+        DailyTaskCell[] daily = Cells<DailyTaskCell>(page.tab_views[0]);
+        Assert.Equal(new[] { "3 True", "1 True", "2 False" }, daily.Select(c => c.id + " " + c.bonus_btn.isEnabled));
+        GameScene.Tap(daily[1].bonus_btn);
+        Assert.True(GameScene.FramesUntil(() => !daily[1].bonus_btn.gameObject.activeSelf));
         Assert.Equal(("{\"id\":\"1\"}", "5400"), (LastRequest("PLAYER_DAILY_BONUS"), ResourceBar._instance.gold_lbl.text));
 
         // check-in: 3 days of 3, then of 7
         GameScene.Tap(page.tab_group.spr_tab_array[1]);
-        CheckinTaskCell[] checkin = Cells<CheckinTaskCell>(page.tab_views[1], c => c.id);
+        CheckinTaskCell[] checkin = Cells<CheckinTaskCell>(page.tab_views[1]);
         Assert.Equal(new[] { true, false }, Array.ConvertAll(checkin, c => c.bonus_btn.isEnabled));
         GameScene.Tap(checkin[0].bonus_btn);
-        Assert.True(GameScene.FramesUntil(() => Cells<CheckinTaskCell>(page.tab_views[1], c => c.id).Length == 1));
+        Assert.True(GameScene.FramesUntil(() => Cells<CheckinTaskCell>(page.tab_views[1]).Length == 1));
         Assert.Equal("{\"id\":\"1\"}", LastRequest("PLAYER_CHECKIN_TASK"));
 
         // level: level 10 reached level 5, not level 20
         GameScene.Tap(page.tab_group.spr_tab_array[2]);
-        UserLevelTaskCell[] level = Cells<UserLevelTaskCell>(page.tab_views[2], c => c.id);
+        UserLevelTaskCell[] level = Cells<UserLevelTaskCell>(page.tab_views[2]);
         Assert.Equal(new[] { true, false }, Array.ConvertAll(level, c => c.bonus_btn.isEnabled));
         GameScene.server.NextReply("PLAYER_ACTIVITY", "{\"playerData\":{\"activity\":{\"15\":{\"1\":{\"ra\":1}}}}}");
         GameScene.Tap(level[0].bonus_btn);
-        Assert.True(GameScene.FramesUntil(() => Cells<UserLevelTaskCell>(page.tab_views[2], c => c.id).Length == 1));
+        Assert.True(GameScene.FramesUntil(() => Cells<UserLevelTaskCell>(page.tab_views[2]).Length == 1));
         Assert.Equal("{\"id\":15,\"key\":\"1\",\"value\":0}", LastRequest("PLAYER_ACTIVITY"));
 
-        // title: the first level at 3 check-ins, then the next at 10
+        // title: the first level at 3 check-ins, then the next at 10; listed before the charge title (its levels all reached)
         GameScene.Tap(page.tab_group.spr_tab_array[3]);
-        TitleTaskCell title = page.tab_views[3].GetComponentInChildren<TitleTaskCell>();
+        TitleTaskCell title = Cells<TitleTaskCell>(page.tab_views[3])[0];
         GameScene.Tap(title.bonus_btn);
         Assert.True(GameScene.FramesUntil(() => title.process_txt.gameObject.activeSelf));
         Assert.Equal(("{\"id\":1}", "[F0FB31]title1_2[-]", "3/10"), (LastRequest("PLAYER_GET_TITLE"), title.title_txt.text, title.process_txt.text));
@@ -66,12 +67,18 @@ public class TaskTests
     [Fact]
     public void AMembersTaskSendsAPlayerWhoIsNoMemberToTheGoodyBags()
     {
+        GameScene.ToTitle();
         DailyTaskPage page = OpenFromLobby(ActivityCell.TopButtonType.TopTask).GetComponent<DailyTaskPage>();
-        DailyTaskCell member = Cells<DailyTaskCell>(page.tab_views[0], c => c.id)[2];
+        DailyTaskCell member = Cells<DailyTaskCell>(page.tab_views[0])[0];
         Assert.Equal("btn-buy", member.button_txt.text);
         GameScene.Tap(member.bonus_btn);
-        Assert.Equal((int)ShopTabPage.TabID.GOODY, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
+        ShopTabPage shop = MyPage.root.currentPopup.GetComponent<ShopTabPage>();
+        Assert.Equal((int)ShopTabPage.TabID.GOODY, shop.tab_group.CrtID);
         Assert.False(MyPage.HasPopup("DailyTaskPage"));
+        // the bags by id, after the newbie pack of a player who never charged
+        GoodyBagCell[] bags = Cells<GoodyBagCell>(shop.tab_views[3]);
+        Assert.Equal(new[] { 1, 2 }, bags.Select(b => b.id));
+        Assert.True(shop.tab_views[3].GetComponentInChildren<NewbiePackCell>().transform.localPosition.x < bags[0].transform.localPosition.x);
         MyPage.RootPopDown();
     }
 
@@ -98,9 +105,9 @@ public class TaskTests
         Assert.Equal(new[] { "[49B449]season-task-1[-]", "[FFFFFF]season-task-2[-]" },
             Array.ConvertAll(season.task_txt.transform.parent.GetComponentsInChildren<UILabel>(), l => l.text)[3..]);
 
-        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"activity\":{\"20\":{\"exp\":320,\"draw\":3,\"pass\":0,\"bonus\":\"000000000000000000000000000000\",\"bonus_ex\":\"000000000000000000000000000000\",\"tasks\":[]}}}}");
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"activity\":{\"20\":{\"exp\":320,\"draw\":3,\"pass\":0,\"bonus\":\"000000000000000000000000000000\",\"bonus_ex\":\"000000000000000000000000000000\",\"tasks\":[{\"id\":1,\"value\":5,\"state\":-1}]}}}}");
         Assert.True(GameScene.FramesUntil(() => season.lv_txt.text == "Lv.3"));
-        Assert.Equal(("20/100", "3"), (season.exp_txt.text, season.draw_txt.text));
+        Assert.Equal(("20/100", "3", "[808080]season-task-1[-]"), (season.exp_txt.text, season.draw_txt.text, season.task_txt.transform.parent.GetComponentsInChildren<UILabel>()[3].text));
         GameScene.Tap(season.btn_close);
         Assert.Equal("LobbyPage", MyPage.root.currentPage.name);
     }
@@ -117,6 +124,8 @@ public class TaskTests
         Assert.True(GameScene.FramesUntil(() => !share.btn_gain_reward.isEnabled));
         Assert.Equal(("(g)0      (stone)0", "5600", "13"), (share.lbl_reward_available.text, ResourceBar._instance.gold_lbl.text, ResourceBar._instance.crystal_chip_lbl.text));
         Assert.Contains(GameScene.server.Requests, r => r.cmd == "PLAYER_SHARE_REWARD");
+        GameScene.Tap(share.btn_copy);
+        Assert.Equal("copy-success", bonus.lbl_save_qr_info.text);
         MyPage.RootPopDown();
     }
 }

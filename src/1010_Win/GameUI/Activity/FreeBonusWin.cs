@@ -103,10 +103,12 @@ public class FreeBonusWin : TabPageBase
 		if (label != null) {
 			label.text = BuildSettings.instance.IsChinese ? Localization.Get("wechat") : Localization.Get("wechat-foreign");
 		}
+		Singleton<NotificationCenter>.Instance.AddListener(NotificationID.SHOW_HINT_WORDS, OnNotification);
 	}
 
 	void OnDisable()
 	{
+		Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.SHOW_HINT_WORDS, OnNotification);
 	}
 
 	void OnNotification(Notification no)

@@ -51,6 +51,7 @@ public class SeasonTaskModel
             return;
         }
         Dictionary<string, object> data = DataParser.ToObject<Dictionary<string, object>>(dataSrc);
+        this.tasks = DataParser.ToObject<List<TaskData>>(data["tasks"]);
         int tmpTotalExp = this._totalExp;
         this._totalExp = Convert.ToInt32(data["exp"]);
         this._costExp = Singleton<SeasonTaskConfig>.Instance.GetProperty<int>("exp_per_level");
@@ -80,7 +81,6 @@ public class SeasonTaskModel
             this._exBonusFlags[j] = (data["bonus_ex"].ToString())[j] == '1';
         }
 
-        this.tasks = DataParser.ToObject<List<TaskData>>(data["tasks"]);
     }
 
     public class TaskData

@@ -15,6 +15,6 @@ public class ChestBonusTabWin : TabPageBase
     {
         base.OnClickTab(tabID);
 
-        mainView.Initial(tabID + 2);
+        mainView.Initial(tabID + 1);
     }
 }
