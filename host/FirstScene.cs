@@ -14,7 +14,7 @@ public static class FirstScene
         ("arcaneMissileBase_middle", typeof(ShurikenTrail)), ("arcaneMissileBase_big", typeof(ShurikenTrail)),
         ("LivePage", typeof(LiveTabPage)), ("RecordWin", typeof(TabPageBase)),
         // clan, profile, mail
-        ("ClanPage", typeof(TabPageBase)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
+        ("ClanPage", typeof(ClanPage)), ("StatusWin", typeof(PlayerInfoWin)), ("MailWin", typeof(MainWin)),
         ("Prefabs/NewbieCell", typeof(NewbiePackCell)), ("mini_icon", typeof(Texture2D)),
         ("ChestBonusWin", typeof(ChestBonusTabWin)),
         ("Prefabs/GlyphsIcon", typeof(IconBase)),
@@ -58,7 +58,7 @@ public static class FirstScene
         ("BattlePage", "btnLeft", new[] { typeof(TweenAlpha) }), ("BattlePage", "btnRight", new[] { typeof(TweenAlpha) }),
         ("BattlePrivate", "room_cell/label", new[] { typeof(UILabel) }), ("ResultPage", "pan_strengthen", new[] { typeof(StrengthenWin) }),
         // clan, friends, notices, profile, mail
-        ("LobbyPage", null, new[] { typeof(UIPanel) }), ("NoticeWin", null, new[] { typeof(UIPanel) }),
+        ("NoticeWin", null, new[] { typeof(UIPanel) }),
         ("ClanPage", "ClanChipTab/chat_box", new[] { typeof(UIPanel) }), ("ClanPage", "ClanMemberListWin/scrollview", new[] { typeof(UIPanel) }),
         ("ClanPage", "ClanSkillWin/scroll", new[] { typeof(UIPanel) }), ("ClanPage", "ClanSettingWin/limit_txt", new[] { typeof(BoxCollider) }),
         ("ClanPage", "ClanChipTab/chat_box/ClanDonateMessage/donate_btn/label", new[] { typeof(UILabel) }),
@@ -125,10 +125,11 @@ public static class FirstScene
         ("ReadyWin", "flags", 4), ("LeaderboardPage", "tab_group/spr_tab_array", 7), ("LivePage", "tab_group/spr_tab_array", 4),
         ("RecordWin", "records/recordCell1v1/lblPlayers", 2), ("IngamePage", "emojis", 4), ("IngamePage", "msgPos", 5),
         ("ResultPage", "spr_exp_bar/particle/particles", 2),
-        // clan, profile
+        // clan, profile, mail
         ("ClanPage", "tab_group/spr_tab_array", 4), ("StatusWin", "tab_group/spr_tab_array", 4),
         ("StatusWin", "MentorRootTab/selfWin/tab_group/spr_tab_array", 3),
         ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_desc_txt", 2), ("StatusWin", "MentorRootTab/selfWin/MentorInfoView/task_process_txt", 2),
+        ("MailWin", "mailContent/uitoggleGroup/spr_toggles", 9), // a poll's choices: its content's "vote:N", N a digit
         // lobby, chests, shop, tasks
         ("LobbyPage", "chests", 5), ("ShopWin", "tab_group/btn_tab_array", 5), ("DailyTaskPage", "tab_group/spr_tab_array", 4),
         ("FreeBonusWin", "tab_group/spr_tab_array", 5),
@@ -215,6 +216,16 @@ public static class FirstScene
         foreach (var v in views) Resources.AddElements(v.prefab, v.field, v.types);
         foreach (var p in parts) Resources.AddPart(p.prefab, p.child, p.types);
         foreach (var e in elements) Resources.AddElements(e.prefab, e.field, e.count);
+        foreach (string p in new[] { "StartPage", "LobbyPage", "BattlePage", "RoomPage", "IngamePage", "ResultPage", "LeaderboardPage", "PackagePage",
+            "TroopTabPage", "LivePage", "ClanPage", "ClanListPage", "EmbattlePage", "PveEntrancePage", "SeasonTaskPage" })
+            Resources.AddPart(p, null, typeof(UIPanel)); // each page's root is its panel, as NGUI's pages are
+        // each tab page's exit button
+        foreach (string p in new[] { "ShopWin", "DailyTaskPage", "FreeBonusWin", "ChestBonusWin", "LivePage", "RecordWin", "ClanPage", "StatusWin", "TroopTabPage" })
+        {
+            Resources.AddPart(p, "btn_exit", typeof(UIButton));
+            TabPageBase page = Resources.Load<TabPageBase>(p);
+            page.transform.Find("btn_exit").GetComponent<UIButton>().onClick.Add(new EventDelegate(page, "OnClickExit"));
+        }
         foreach (var t in tabViews)
         {
             TabPageBase page = Resources.Load<TabPageBase>(t.prefab);
@@ -244,6 +255,10 @@ public static class FirstScene
         ((ClanChatMessage)feed.typesOfCell[1]).is_other = true;
         StatusWin status = (StatusWin)Resources.Load<PlayerInfoWin>("StatusWin").tab_views[0]; // the profile's record button
         status.playback_btn.onClick.Add(new EventDelegate(status, "PlayBack"));
+        foreach (StatusWin view in Resources.Load<PlayerInfoWin>("StatusWin").tab_views.OfType<StatusWin>()) // its tabs' close buttons
+            view.close_btn.onClick.Add(new EventDelegate(view, "CloseWin"));
+        ClanMemberCell member = Resources.Load<GameObject>("ClanPage").GetComponentInChildren<ClanMemberListWin>(true).source_cell; // a member's tap: his profile
+        member.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(member, "OnClickMember"));
         ChestCrasherWin crasher = Resources.Load<PackagePage>("PackagePage").chest_view; // a slot a chest: the chest, numbered, and its button
         for (int i = 0; i < crasher.chest_arr.Length; i++)
         {

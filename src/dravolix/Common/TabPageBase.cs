@@ -67,8 +67,11 @@ public class TabPageBase : MonoBehaviour
     {
     }
 
+    // 退出按钮: 关闭弹窗(作为页面切换的子类各自覆盖)
     protected virtual void OnClickExit()
     {
+        SoundManager.PlaySFX("Sounds/sfx/cancel");
+        MyPage.RootPopDown(string.Empty);
     }
 
     protected void BanTab(int tabID)

@@ -22,10 +22,4 @@ public class DailyTaskPage : TabPageBase
 			return "title";
 		return "daily";
 	}
-
-	protected override void OnClickExit()
-	{
-		SoundManager.PlaySFX("Sounds/sfx/cancel");
-		MyPage.RootPopDown(string.Empty);
-	}
 }

@@ -17,10 +17,4 @@ public class PlayerInfoWin : TabPageBase
 		tab_group.SetDefaultValue(tabID);
 		OnClickTab(tabID);
 	}
-
-	protected override void OnClickExit()
-	{
-		SoundManager.PlaySFX("Sounds/sfx/cancel");
-		MyPage.RootPopDown(string.Empty);
-	}
 }
