@@ -161,10 +161,11 @@ public static class FirstScene
 
     // prefab array fields whose elements are of subclasses (tab views): (prefab, [child/]field, classes)
     static readonly (string prefab, string field, Type[] types)[] views = {
-        // clan, profile (the clan feed's cells by kind; null: a kind the code has no cell for)
+        // clan, profile (the clan feed's cells by kind: chats, lines of text, chip requests, room invites)
         ("ClanPage", "tab_views", new[] { typeof(ClanChipTab), typeof(ClanMemberListWin), typeof(ClanSettingWin), typeof(ClanSkillWin) }),
-        ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), null, null, null,
-            typeof(ClanDonateMessage), null, typeof(ClanDonateDetailMessage), null, null, null, typeof(ClanChatMessage) }),
+        ("ClanPage", "ClanChipTab/chat_box/typesOfCell", new[] { typeof(ClanChatMessage), typeof(ClanChatMessage), typeof(ClanLabelMessage),
+            typeof(ClanLabelMessage), typeof(ClanLabelMessage), typeof(ClanDonateMessage), typeof(ClanLabelMessage), typeof(ClanDonateDetailMessage),
+            typeof(ClanLabelMessage), typeof(ClanLabelMessage), typeof(ClanLabelMessage), typeof(ClanChatMessage) }),
         ("StatusWin", "tab_views", new[] { typeof(StatusWin), typeof(ArenaStatusWin), typeof(MentorRootTab), typeof(BindAccountTab) }),
         ("StatusWin", "MentorRootTab/selfWin/tab_views", new[] { typeof(MentorInfoView), typeof(MentorMasterView), typeof(MentorApprenticeView) }),
         // lobby, chests, shop, tasks

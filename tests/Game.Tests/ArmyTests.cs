@@ -151,7 +151,8 @@ public class ArmyTests : System.IDisposable
     public void TheSkillPreviewPlaysTheHerosSkillAtTheChosenEvolutionUntilClosed()
     {
         Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}");
-        TroopArrayTab army = (TroopArrayTab)Army.TroopPage().tab_views[0];
+        TroopTabPage page = Army.TroopPage();
+        TroopArrayTab army = (TroopArrayTab)page.tab_views[0];
         GameScene.Tap(army.spr_hero_icon);
         SkillPreviewWin preview = army.tab_hero.skillPreviewWin;
         GameScene.Tap(army.tab_hero.btn_preview);
@@ -163,6 +164,9 @@ public class ArmyTests : System.IDisposable
         Assert.True(GameScene.FramesUntil(() => IngamePage.Instance.skill_hud.lv_txt.text == "Lv.6"));
         GameScene.Tap(preview.btn_exit);
         Assert.False(DFE.instance.gameRunning || PreviewManager.Instance.gameObject.activeSelf);
+        // the page's exit button: back to the lobby
+        GameScene.Tap(page.transform.Find("btn_exit"));
+        Assert.Equal("LobbyPage", MyPage.root.currentPage.name);
     }
 
     [Fact]

@@ -91,6 +91,14 @@ public class ClanTests
         var list = Tab<ClanMemberListWin>(page, 1);
         Assert.True(GameScene.FramesUntil(() => Member(list, 1002) != null));
         ClanMemberCell ada = Member(list, 1002), bo = Member(list, 1003);
+        // a member's tap shows his profile, closed by its button
+        GameScene.server.NextReply("PLAYER_INFO", "{\"otherPlayer\":{\"id\":1003,\"nickname\":\"Bo\"}}");
+        GameScene.Tap(bo);
+        Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("StatusWin")));
+        var profile = (StatusWin)MyPage.root.currentPopup.GetComponent<PlayerInfoWin>().tab_views[0];
+        Assert.Equal("Bo", profile.name_txt.text);
+        GameScene.Tap(profile.close_btn);
+        Assert.False(MyPage.HasPopup());
         GameScene.Tap(bo.expand_btn);
         Assert.Equal("demote-btn", bo.degrade_txt.text);
         GameScene.Tap(bo.degrade_btn);
@@ -110,9 +118,9 @@ public class ClanTests
 
         GameScene.Tap(list.leave_clan_btn);
         Assert.Equal(new[] { "leave-clan-hint\nguild-signet-clear" }, GameScene.AwaitAlerts());
-        Assert.True(GameScene.FramesUntil(() => !Singleton<GuildData>.Instance.InGuild));
-        Assert.Equal(new[] { "PLAYER_GUILD_DEMOTE {\"id\":1003}", "PLAYER_GUILD_PROMOTE {\"id\":1003}", "PLAYER_GUILD_LEADER {\"id\":1003}",
-            "PLAYER_GUILD_KICK {\"id\":1002}", "PLAYER_GUILD_LEAVE {}" }, Sent(mark, "PLAYER_GUILD_").Where(s => !s.Contains("REFRESH")));
+        Assert.True(GameScene.FramesUntil(() => !Singleton<GuildData>.Instance.InGuild && MyPage.root.currentPage.name == "LobbyPage"));
+        Assert.Equal(new[] { "PLAYER_INFO {\"id\":1003}", "PLAYER_GUILD_DEMOTE {\"id\":1003}", "PLAYER_GUILD_PROMOTE {\"id\":1003}", "PLAYER_GUILD_LEADER {\"id\":1003}",
+            "PLAYER_GUILD_KICK {\"id\":1002}", "PLAYER_GUILD_LEAVE {}" }, Sent(mark, "PLAYER_").Where(s => !s.Contains("REFRESH") && !s.StartsWith("PLAYER_MAIL")));
     }
 
     [Fact]
@@ -206,7 +214,7 @@ public class ClanTests
     [Fact]
     public void TheFeedPlacesEachOnesLinesAndTheSkillsShowTheirLevels()
     {
-        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}\nguild-skill-1-desc,+{0} chest");
+        Localization.LoadCSV("KEY,English\nlv-display,Lv.{0}\nguild-skill-1-desc,+{0} chest\nguild-message-3,{0} joined");
         GameScene.Tap(FreshLobby().clan_btn);
         var page = MyPage.root.currentPage.GetComponent<TabPageBase>();
         var chip = (ClanChipTab)page.tab_views[0];
@@ -214,10 +222,19 @@ public class ClanTests
         // Ada's line on the left under her name, the player's own on the right
         Assert.Equal(("hello clan", "Ada", true), (lines[0].chat_txt.text, lines[0].lbl_title.text, lines[0].transform.localPosition.x < 0));
         Assert.Equal(("hi Ada", "", false), (lines[1].chat_txt.text, lines[1].lbl_title.text, lines[1].transform.localPosition.x < 0));
+        // the time above the first line, and Cy's joining after the chat
+        GameScene.server.Push("NOTICE_UPDATE", "{\"guildData\":{\"messageList\":[{\"id\":9,\"tp\":3,\"ca\":1700000100,\"pi\":1005,\"pn\":\"Cy\"}]}}");
+        ClanMessageBase[] feed = null;
+        Assert.True(GameScene.FramesUntil(() => (feed = chip.chat_box.GetComponentsInChildren<ClanMessageBase>().Where(m => m.transform.localPosition.x < 10000f)
+            .OrderByDescending(m => m.transform.localPosition.y).ToArray()).Length == 4));
+        Assert.StartsWith("2023-11-1", ((ClanLabelMessage)feed[0]).label_txt.text);
+        Assert.Equal("Cy joined", ((ClanLabelMessage)feed[3]).label_txt.text);
 
         var skills = Tab<ClanSkillWin>(page, 3).GetComponentsInChildren<ClanSkillCell>().OrderBy(c => c.icon_spr.spriteName).ToArray();
         Assert.Equal(("Lv.2", "+0.1 chest", Color.white), (skills[0].lv_txt.text, skills[0].desc_txt.text, skills[0].icon_spr.color));
         Assert.Equal(("Lv.0", Color.gray), (skills[1].lv_txt.text, skills[1].icon_spr.color));
+        GameScene.Tap(page.transform.Find("btn_exit"));
+        Assert.Equal("LobbyPage", MyPage.root.currentPage.name);
     }
 
     // out of any clan (the server says so), the lobby's clan button opens the list of clans to join
@@ -266,7 +283,7 @@ public class ClanTests
         GameScene.Tap(create.btn_ok);
         Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts());
         Assert.Equal((int)ShopTabPage.TabID.CHARGE, MyPage.root.currentPopup.GetComponent<ShopTabPage>().tab_group.CrtID);
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
 
         GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"crystal\":120}}");
         Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.crystal == 120));

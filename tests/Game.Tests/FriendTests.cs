@@ -80,7 +80,7 @@ public class FriendTests
     public void InvitesAreAcceptedOrDeclinedFromTheNoticeBar()
     {
         Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
-        ClanTests.FreshLobby();
+        LobbyPage lobby = ClanTests.FreshLobby();
         int mark = GameScene.server.Requests.Count;
         UICamera.Tap(Notice(0, 1004, "Dee").btn_close);
         UICamera.Tap(Notice(0, 1006, "Eve").btn_ok);
@@ -105,6 +105,13 @@ public class FriendTests
         Assert.Equal(new[] { "PLAYER_FRIEND_DECLINE {\"id\":1004}", "PLAYER_FRIEND_ACCEPT {\"id\":1006}", "PLAYER_TEAM_DECLINE {\"id\":1007}",
             "PLAYER_GUILD_MATCH_ACCEPT {}", "PLAYER_MATCHING_JOIN {\"room\":\"r1\"}", "PLAYER_TEAM_ACCEPT {\"id\":1012}",
             "PLAYER_PURCHASE {\"id\":2,\"currency\":\"(g)\"}", "PLAYER_FRIEND_ACCEPT {\"id\":1013}" }, ClanTests.Sent(mark, "PLAYER_"));
+        // on another page too, a notice slides in below the top and goes after 10 s
+        GameScene.Tap(lobby.clan_btn);
+        NoticeWin late = Notice(0, 1014, "Kai");
+        GameScene.Frames(10);
+        Assert.Equal((UIRoot.list[0].manualHeight - late.bg.height) / 2 + 2f, late.transform.localPosition.y);
+        GameScene.Frames(300);
+        Assert.False(late.gameObject.activeInHierarchy);
     }
 
     [Fact]
@@ -131,7 +138,8 @@ public class FriendTests
         GameScene.Tap(status.rename_btn);
         Assert.Equal(new[] { "no-rename-card-quest" }, GameScene.AwaitAlerts());
         Assert.Equal("ShopWin", MyPage.root.currentPopup.name);
-        MyPage.RootPopClear();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
+        Assert.False(MyPage.HasPopup());
         GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"items\":[{\"id\":\"item-7\",\"item\":7,\"num\":1}]}}");
         Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.GetItemNum(ItemID.Rename) == 1));
         UICamera.Tap(lobby.flag);
@@ -146,6 +154,8 @@ public class FriendTests
 
         GameScene.Tap(status.account_btn);
         Assert.True(info.tab_views[3].gameObject.activeSelf && !status.gameObject.activeSelf);
+        GameScene.Tap(info.transform.Find("btn_exit"));
+        Assert.False(MyPage.HasPopup());
         Assert.Equal(new[] { "PLAYER_CHANGE_TITLE {\"title\":2}", "PLAYER_SET_NAME {\"name\":\"Rexy\"}" },
             ClanTests.Sent(mark, "PLAYER_").Where(s => !s.StartsWith("PLAYER_MAIL")));
         BuildSettings.instance.Channel = channel;
@@ -181,6 +191,8 @@ public class FriendTests
         var status = (StatusWin)info.tab_views[0];
         Assert.Equal("Ada", status.name_txt.text);
         Assert.False(status.rename_btn.gameObject.activeSelf || status.title_btn.gameObject.activeSelf || info.tab_group.spr_tab_array[3].gameObject.activeSelf);
+        GameScene.Tap(status.close_btn);
+        Assert.False(MyPage.HasPopup());
         Assert.Equal(new[] { "PLAYER_INFO {\"id\":1002}" }, ClanTests.Sent(mark, "PLAYER_").Where(s => !s.StartsWith("PLAYER_MAIL")));
     }
 }

@@ -24,7 +24,7 @@ public class LeaderboardTests
         GameScene.Tap(first);
         Assert.Equal("{\"id\":2002}", ArenaTests.Sent("PLAYER_INFO", mark));
         Assert.True(GameScene.FramesUntil(() => MyPage.HasPopup("StatusWin")));
-        MyPage.RootPopClear();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
 
         GameScene.Tap(page.tab_group.spr_tab_array[3]); // clans: the reply brought every list, not older than 150 s
         Assert.Equal("Wolves", page.grid.GetChild(0).GetComponent<LeaderboardResult>().name_txt.text);

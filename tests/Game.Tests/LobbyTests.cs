@@ -93,7 +93,7 @@ public class LobbyTests
         GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"needRename\":true}}");
         Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.needRename));
         GameScene.Tap(lobby.shop_btn);
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
         PurchaseWin rename = MyPage.root.currentPopup.GetComponent<PurchaseWin>();
         Assert.Equal(("type-a-name", false), (rename.title_txt.text, rename.btn_close.gameObject.activeSelf));
         rename.input_txt.value = "Al";

@@ -36,11 +36,13 @@ public class MailTests
         // the poll's choices until the player votes, then the counts in their place
         UICamera.Tap(poll.gameObject);
         Assert.True(content.uitoggleGroup.gameObject.activeSelf);
+        Assert.Equal(3, content.uitoggleGroup.spr_toggles.Count(t => t.gameObject.activeSelf));
+        GameScene.Tap(content.uitoggleGroup.spr_toggles[2]);
         GameScene.server.NextReply("PLAYER_MAIL_VOTE", "{\"data\":{\"6\":{\"1\":4,\"2\":1,\"3\":0}}}");
         GameScene.Tap(content.btnVote);
         Assert.True(GameScene.FramesUntil(() => !content.uitoggleGroup.gameObject.activeSelf));
         Assert.Equal("Pick one 1: 4  2: 1  3: 0  ", content.lblContent.text);
         Assert.Equal(new[] { "PLAYER_MAIL_READ {\"id\":5}", "PLAYER_MAIL_BONUS {\"id\":5}", "PLAYER_MAIL_DELETE {\"id\":5}",
-            "PLAYER_MAIL_READ {\"id\":6}", "PLAYER_MAIL_VOTE {\"id\":6,\"option\":1}" }, ClanTests.Sent(mark, "PLAYER_MAIL_").Where(s => !s.Contains("LIST")));
+            "PLAYER_MAIL_READ {\"id\":6}", "PLAYER_MAIL_VOTE {\"id\":6,\"option\":3}" }, ClanTests.Sent(mark, "PLAYER_MAIL_").Where(s => !s.Contains("LIST")));
     }
 }

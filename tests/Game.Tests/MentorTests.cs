@@ -7,7 +7,7 @@ public class MentorTests
 {
     static MentorRootWin MentorTab(LobbyPage lobby)
     {
-        MyPage.RootPopClear();
+        if (MyPage.HasPopup("StatusWin")) GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
         UICamera.Tap(lobby.flag);
         var info = MyPage.root.currentPopup.GetComponent<PlayerInfoWin>();
         GameScene.Tap(info.tab_group.spr_tab_array[2]);

@@ -52,7 +52,7 @@ public class ShopTests
         // a player who never charged is offered the newbie pack, bought with money
         GameScene.Tap(((GoodyBagWin)Shop.tab_views[3]).scrollview.GetComponentInChildren<NewbiePackCell>().purchase_btn);
         Assert.Equal((int)ShopTabPage.TabID.CHARGE, Shop.tab_group.CrtID);
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
     }
 
     [Fact]

@@ -61,7 +61,7 @@ public class TaskTests
         GameScene.Tap(title.bonus_btn);
         Assert.True(GameScene.FramesUntil(() => title.process_txt.gameObject.activeSelf));
         Assert.Equal(("{\"id\":1}", "[F0FB31]title1_2[-]", "3/10"), (LastRequest("PLAYER_GET_TITLE"), title.title_txt.text, title.process_txt.text));
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
     }
 
     [Fact]
@@ -79,7 +79,7 @@ public class TaskTests
         GoodyBagCell[] bags = Cells<GoodyBagCell>(shop.tab_views[3]);
         Assert.Equal(new[] { 1, 2 }, bags.Select(b => b.id));
         Assert.True(shop.tab_views[3].GetComponentInChildren<NewbiePackCell>().transform.localPosition.x < bags[0].transform.localPosition.x);
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
     }
 
     [Fact]
@@ -126,6 +126,6 @@ public class TaskTests
         Assert.Contains(GameScene.server.Requests, r => r.cmd == "PLAYER_SHARE_REWARD");
         GameScene.Tap(share.btn_copy);
         Assert.Equal("copy-success", bonus.lbl_save_qr_info.text);
-        MyPage.RootPopDown();
+        GameScene.Tap(MyPage.root.currentPopup.transform.Find("btn_exit"));
     }
 }
