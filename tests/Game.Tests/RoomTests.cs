@@ -141,6 +141,19 @@ public class RoomTests
         Assert.NotEqual(Color.white, chats[1].msg_txt.color);
         GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"troops\": [[], [" + troop + "], [], []]}}");
         Assert.True(GameScene.FramesUntil(() => !DFE.instance.teamB.Exists(t => t.netId == 5)));
+        Assert.DoesNotContain(GameScene.server.Requests.GetRange(mark, GameScene.server.Requests.Count - mark), r => r.json.Contains("\"troops\"") || r.json.Contains("\"hp\""));
+
+        // Foe hands the room over: Rex's game now decides the deaths and reports them and the heroes' health
+        GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"master\": 1001, \"troops\": [[" + (troop + (1u << 16)) + "], [], [], []]}}");
+        Assert.True(GameScene.FramesUntil(() => DFE.instance.teamB.Exists(t => t.netId == 6)));
+        Func<string, bool> reported = json => GameScene.FramesUntil(() => GameScene.server.Requests.FindLastIndex(r => r.json == json) >= mark);
+        Assert.True(reported("{\"hp\":[10000,10000,0,0]}"));
+        Troop six = DFE.instance.teamB.Find(t => t.netId == 6);
+        six.hurt(six.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
+        Assert.True(reported("{\"troops\":[6]}"));
+        Troop foe = DFE.instance.GetPlayerSyncData(2002).boss;
+        foe.hurt(foe.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
+        Assert.True(reported("{\"hp\":[10000,0,0,0]}"));
 
         Assert.Equal("ResultPage", OnlineGame.Finish(page).name);
     }

@@ -1,12 +1,18 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
-// 联机对战(含观战, 回放): 开局创建各玩家的英雄, 房间数据同步来的兵在场上出生或死亡
+// 联机对战(含观战, 回放): 开局创建各玩家的英雄, 房间数据同步来的兵在场上出生或死亡; 房主把兵的死亡, 复活, 自定义等级和英雄血量报给房间
 public class NetGameManager : MonoBehaviour
 {
+    private int[] sentHPs;
+
     void Awake()
     {
         DFE.instance.onGameStart += OnGameStart;
+        DFE.instance.onTroopDie += id => Report(new[] { id }, null, null);
+        DFE.instance.onTroopRevive += id => Report(null, new[] { id }, null);
+        DFE.instance.onTroopUpdateCustomNum += (id, level) => Report(null, null, new Dictionary<int, int> { { id, level } });
         RoomData.onGameInfo += OnGameInfo;
         RoomData.onGameDeltaInfo += OnGameDeltaInfo;
     }
@@ -20,6 +26,34 @@ public class NetGameManager : MonoBehaviour
         foreach (PlayerSyncData psd in DFE.instance.playerSyncDataDic.Values)
         {
             DFE.instance.CreateUnit(psd, 0, psd.currentHero);
+        }
+    }
+
+    static bool IsMaster()
+    {
+        return RoomData.isRoomPlayer && !DFE.instance.IsSingleMode() && RoomData.isRoomMaster;
+    }
+
+    void Report(int[] dead, int[] revived, Dictionary<int, int> customs)
+    {
+        if (IsMaster())
+        {
+            RoomClient.instance.ChangeTroops(dead, revived, customs);
+        }
+    }
+
+    // 对局中英雄血量 (万分比, 按玩家位置) 有变化时报给房间
+    void Update()
+    {
+        if (!DFE.instance.gameRunning || !IsMaster())
+        {
+            return;
+        }
+        int[] hps = Singleton<RoomData>.Instance.players.Select(p => DFE.instance.GetPlayerSyncData(p.id)).Select(psd => psd == null ? 0 : Mathf.RoundToInt(psd.hp * 10000)).ToArray();
+        if (sentHPs == null || !hps.SequenceEqual(sentHPs))
+        {
+            sentHPs = hps;
+            RoomClient.instance.UpdateHPs(hps);
         }
     }
 
