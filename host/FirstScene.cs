@@ -232,6 +232,7 @@ public static class FirstScene
         for (int i = 0; i < ingame.emojis.Length; i++) ingame.emojis[i].name = "emoji" + i; // a stamp's number is in its name
         ingame.icon_gift[0].GetComponent<IngameGiftBtn>().id = (ItemID)60; // the gift a spectator sends: its icon is its button
         ingame.btn_gift = new[] { ingame.icon_gift[0].GetComponent<UIButton>() };
+        ingame.game_quit_btn.onClick.Add(new EventDelegate(ingame, "OnClickResult")); // leaves a game watched (a replay, a live one) or played alone
         UnityEngine.Object.DestroyImmediate(Resources.Load<ResourceBar>("ResourceBar").friend_list_panel.gameObject); // a copy of the scene's, made at Start
         ShopTabPage shop = Resources.Load<ShopTabPage>("ShopWin"); // the exchange and shop tabs: each lists the products shown on it (its tab id)
         for (int i = (int)ShopTabPage.TabID.EXCHANGE; i <= (int)ShopTabPage.TabID.SHOP; i++)

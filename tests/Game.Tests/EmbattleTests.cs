@@ -116,7 +116,8 @@ public class EmbattleTests
         Assert.True((bool)result["win"]);
         Assert.Equal("Ivo", (string)result["nickname"]);
         Assert.Equal(240 - DFE.instance.GetTeamCost(true), (int)result["silver"]); // the cost of the troops lost
-        Assert.NotEmpty((string)result["record"]);
+        var record = JArray.Parse(MyUtils.DecompressStringFromBase64String((string)result["record"])); // room data a replay applies
+        Assert.True((int)record.Last(e => e["gamers"] != null)["gamers"]["2002"]["hp"] <= 0); // Ivo's hero falls
 
         GameScene.Tap(ingame.gameWinResult);
         Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
@@ -154,8 +155,22 @@ public class EmbattleTests
         Assert.True(GamePlayback.IsPlayback());
         Assert.Equal(new[] { "Ivo", "Rex" }, new[] { 1, 2 }.Select(p => DFE.instance.GetPlayerSyncDataByPos(p).playerNickName));
         Assert.Equal(new[] { 3, 3 }, new[] { DFE.instance.teamA.Count, DFE.instance.teamB.Count });
-        DFE.instance.LeaveGame(true);
+        Troop rex = DFE.instance.GetPlayerSyncDataByPos(2).boss;
+        Assert.True(GameScene.FramesUntil(() => DFE.instance.teamB.Count == 2 && rex.hp == rex.maxHp * 0.4f)); // the record's first death, Rex's hero hurt
+        IngamePage ingame = IngamePage.Instance;
+        Assert.True(GameScene.FramesUntil(() => ingame.gameWinResult.gameObject.activeInHierarchy)); // Rex's hero falls
+        Assert.Equal(new[] { 3, 0 }, new[] { DFE.instance.teamA.Count, DFE.instance.teamB.Count });
+        Assert.Equal("result-finish", ingame.gameWinResult.GetComponentInChildren<UILabel>().text);
+        GameScene.Tap(ingame.gameWinResult);
         Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+
+        panel = Open<EmbattleRecordPanel>(page, "btn_records"); // watched again, and left before its end
+        Assert.True(GameScene.FramesUntil(() => panel.GetComponentsInChildren<EmbattleRecordCell>().Length == 2));
+        GameScene.Tap(panel.GetComponentsInChildren<EmbattleRecordCell>()[0].btnView);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "IngamePage"));
+        GameScene.Tap(ingame.game_quit_btn);
+        Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+        Assert.False(GamePlayback.IsPlayback());
     }
 
     [Fact]

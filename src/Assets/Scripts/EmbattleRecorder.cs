@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// 布阵战斗的记录: 每条为 {t: 秒, type, id: netId, v: 数值} (type 0 英雄受伤, v 为剩余血量; 1 兵种死亡, v 为兵种id); 回放 (GamePlayback) 读 t
+// 布阵战斗的记录: 每条是回放 (GamePlayback) 在 t 秒交给 RoomData.Update 的房间数据:
+// 英雄受伤 {t, gamers: {玩家id: {hp: 万分比}}}, 兵种死亡 {t, troops: [[], [netId << 16 | 兵种id << 3 | 位置]]}
 public class EmbattleRecorder : Singleton<EmbattleRecorder>
 {
-    private const int HURT_HERO = 0;
-    private const int DEAD_TROOP = 1;
-
     private bool recording;
     private float time;
     private readonly List<Dictionary<string, object>> events = new List<Dictionary<string, object>>();
@@ -32,12 +30,13 @@ public class EmbattleRecorder : Singleton<EmbattleRecorder>
 
     public void OnHurtHero(Troop hero)
     {
-        Add(HURT_HERO, hero, Mathf.CeilToInt(hero.hp));
+        var hp = new Dictionary<string, object> { { "hp", Mathf.CeilToInt(hero.hp / hero.maxHp * 10000) } };
+        Add("gamers", new Dictionary<string, object> { { hero.playerID.ToString(), hp } });
     }
 
     public void OnDeadTroop(Troop troop)
     {
-        Add(DEAD_TROOP, troop, troop.troopId);
+        Add("troops", new[] { new int[0], new[] { troop.netId << 16 | troop.troopId << 3 | troop.playerPosID } });
     }
 
     public void OnFinishGame()
@@ -49,11 +48,11 @@ public class EmbattleRecorder : Singleton<EmbattleRecorder>
         }
     }
 
-    private void Add(int type, Troop troop, int value)
+    private void Add(string key, object value)
     {
         if (recording)
         {
-            events.Add(new Dictionary<string, object> { { "t", time }, { "type", type }, { "id", (int)troop.netId }, { "v", value } });
+            events.Add(new Dictionary<string, object> { { "t", time }, { key, value } });
         }
     }
 }

@@ -133,7 +133,7 @@ public class RoomData : Singleton<RoomData> {
         if (data == null) {
             return;
         }
-        if (DFE.instance.IsSingleMode()) {
+        if (DFE.instance.IsSingleMode() && !GamePlayback.IsPlayback()) {
             return;
         }
         // 自己的frame data 单独处理
