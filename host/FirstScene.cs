@@ -151,6 +151,8 @@ public static class FirstScene
         ("PackagePage", "chat_paint_view/btn_use_arr", 2),
         // the bag's chest crasher: a slot a lobby chest
         ("PackagePage", "chest_view/chest_arr", 5), ("PackagePage", "chest_view/drop_arr", 5), ("PackagePage", "chest_view/btn_text", 5),
+        // embattle: a building's level a building type
+        ("EmbattlePage", "lblLevels", 5),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -204,7 +206,7 @@ public static class FirstScene
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
         "IngamePage", // one battle page, its handlers on DFE's events subscribed once; woken at start for the skill preview
-        "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
+        "EmbattlePage", "PveEntrancePage", // their buttons are set below (the PvE entrance has no class of its own)
         // account
         "VerifyCodeWin",
     };

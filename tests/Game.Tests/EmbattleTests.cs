@@ -50,10 +50,13 @@ public class EmbattleTests
     [Fact]
     public void TheManorShowsTheServersDataAndAMineUpgradesSpeedsUpAndIsCollected()
     {
-        Localization.LoadCSV("KEY,English\nembatlle_mine_brief,Lv{0} max{1} {2} +{3}\nminute-second,{0}m{1}s\nembatlle_upgrade_lefttime,left {0}");
+        Localization.LoadCSV("KEY,English\nembatlle_mine_brief,Lv{0} max{1} {2} +{3}\nminute-second,{0}m{1}s\nembatlle_upgrade_lefttime,left {0}\nhour-minute,{0}h{1}m");
         Transform page = OpenEmbattle();
         ResourceBar bar = ResourceBar._instance;
         Assert.Equal(new[] { "800", "5", "100" }, new[] { bar.money_lbl.text, bar.glory_lbl.text, bar.morale_lbl.text });
+        EmbattlePage manor = page.GetComponent<EmbattlePage>(); // its score, protection left and buildings' levels
+        Assert.Equal(new[] { "(score)1000", "1h30m" }, new[] { manor.lblScore.text, manor.lblProtect.text });
+        Assert.Equal(new[] { "Lv 2", "Lv 3", "Lv 2", "Lv 2", "Lv 2" }, manor.lblLevels.Select(l => l.text));
 
         EmbattleLevel level = Open<EmbattleLevel>(page, "BUILDING_TYPE_MINE");
         Assert.StartsWith("Lv2 max500 12", level.lblInfo.text);
@@ -69,6 +72,7 @@ public class EmbattleTests
         Assert.EndsWith("(medal)3", GameScene.AwaitAlerts().Single()); // 601 s left, a signet a 300 s
         Assert.Equal("{\"num\":3,\"type\":1}", Await("PLAYER_EMBATTLE_SPEEDUP", sent, () => bar.glory_lbl.text == "0"));
         Assert.StartsWith("Lv3 max800", level.lblInfo.text);
+        Assert.Equal("Lv 3", manor.lblLevels[0].text);
 
         sent = Count("PLAYER_EMBATTLE_COLLECT_MINE");
         GameScene.Tap(level.btnCollect);
