@@ -152,6 +152,8 @@ public static class FirstScene
         ("PackagePage", "chat_paint_view/btn_use_arr", 2),
         // the bag's chest crasher: a slot a lobby chest
         ("PackagePage", "chest_view/chest_arr", 5), ("PackagePage", "chest_view/drop_arr", 5), ("PackagePage", "chest_view/btn_text", 5),
+        // embattle: a building's level a building type
+        ("EmbattlePage", "lblLevels", 5),
     };
 
     // tab pages' views in tab order: (prefab, its children holding a view each)
@@ -206,7 +208,7 @@ public static class FirstScene
         "StartPage", "StartWin", "LobbyPage", "BattlePage", "ShopWin", "RoomPage", "ReadyWin", "RewardWin", "RegisterWin",
         "BindAccountWin", "FriendList", "BattleSingle", "BattlePrivate",
         "IngamePage", // one battle page, its handlers on DFE's events subscribed once; woken at start for the skill preview
-        "EmbattlePage", "PveEntrancePage", // pages of no class of their own: their buttons are set below
+        "EmbattlePage", "PveEntrancePage", // their buttons are set below (the PvE entrance has no class of its own)
         // account
         "VerifyCodeWin",
     };
@@ -244,6 +246,7 @@ public static class FirstScene
         for (int i = 0; i < ingame.emojis.Length; i++) ingame.emojis[i].name = "emoji" + i; // a stamp's number is in its name
         ingame.icon_gift[0].GetComponent<IngameGiftBtn>().id = (ItemID)60; // the gift a spectator sends: its icon is its button
         ingame.btn_gift = new[] { ingame.icon_gift[0].GetComponent<UIButton>() };
+        ingame.game_quit_btn.onClick.Add(new EventDelegate(ingame, "OnClickResult")); // leaves a game watched (a replay, a live one) or played alone
         UnityEngine.Object.DestroyImmediate(Resources.Load<ResourceBar>("ResourceBar").friend_list_panel.gameObject); // a copy of the scene's, made at Start
         ShopTabPage shop = Resources.Load<ShopTabPage>("ShopWin"); // the exchange and shop tabs: each lists the products shown on it (its tab id)
         for (int i = (int)ShopTabPage.TabID.EXCHANGE; i <= (int)ShopTabPage.TabID.SHOP; i++)

@@ -50,10 +50,13 @@ public class EmbattleTests
     [Fact]
     public void TheManorShowsTheServersDataAndAMineUpgradesSpeedsUpAndIsCollected()
     {
-        Localization.LoadCSV("KEY,English\nembatlle_mine_brief,Lv{0} max{1} {2} +{3}\nminute-second,{0}m{1}s\nembatlle_upgrade_lefttime,left {0}");
+        Localization.LoadCSV("KEY,English\nembatlle_mine_brief,Lv{0} max{1} {2} +{3}\nminute-second,{0}m{1}s\nembatlle_upgrade_lefttime,left {0}\nhour-minute,{0}h{1}m");
         Transform page = OpenEmbattle();
         ResourceBar bar = ResourceBar._instance;
         Assert.Equal(new[] { "800", "5", "100" }, new[] { bar.money_lbl.text, bar.glory_lbl.text, bar.morale_lbl.text });
+        EmbattlePage manor = page.GetComponent<EmbattlePage>(); // its score, protection left and buildings' levels
+        Assert.Equal(new[] { "(score)1000", "1h30m" }, new[] { manor.lblScore.text, manor.lblProtect.text });
+        Assert.Equal(new[] { "Lv 2", "Lv 3", "Lv 2", "Lv 2", "Lv 2" }, manor.lblLevels.Select(l => l.text));
 
         EmbattleLevel level = Open<EmbattleLevel>(page, "BUILDING_TYPE_MINE");
         Assert.StartsWith("Lv2 max500 12", level.lblInfo.text);
@@ -69,6 +72,7 @@ public class EmbattleTests
         Assert.EndsWith("(medal)3", GameScene.AwaitAlerts().Single()); // 601 s left, a signet a 300 s
         Assert.Equal("{\"num\":3,\"type\":1}", Await("PLAYER_EMBATTLE_SPEEDUP", sent, () => bar.glory_lbl.text == "0"));
         Assert.StartsWith("Lv3 max800", level.lblInfo.text);
+        Assert.Equal("Lv 3", manor.lblLevels[0].text);
 
         sent = Count("PLAYER_EMBATTLE_COLLECT_MINE");
         GameScene.Tap(level.btnCollect);
@@ -116,7 +120,8 @@ public class EmbattleTests
         Assert.True((bool)result["win"]);
         Assert.Equal("Ivo", (string)result["nickname"]);
         Assert.Equal(240 - DFE.instance.GetTeamCost(true), (int)result["silver"]); // the cost of the troops lost
-        Assert.NotEmpty((string)result["record"]);
+        var record = JArray.Parse(MyUtils.DecompressStringFromBase64String((string)result["record"])); // room data a replay applies
+        Assert.True((int)record.Last(e => e["gamers"] != null)["gamers"]["2002"]["hp"] <= 0); // Ivo's hero falls
 
         GameScene.Tap(ingame.gameWinResult);
         Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
@@ -154,8 +159,22 @@ public class EmbattleTests
         Assert.True(GamePlayback.IsPlayback());
         Assert.Equal(new[] { "Ivo", "Rex" }, new[] { 1, 2 }.Select(p => DFE.instance.GetPlayerSyncDataByPos(p).playerNickName));
         Assert.Equal(new[] { 3, 3 }, new[] { DFE.instance.teamA.Count, DFE.instance.teamB.Count });
-        DFE.instance.LeaveGame(true);
+        Troop rex = DFE.instance.GetPlayerSyncDataByPos(2).boss;
+        Assert.True(GameScene.FramesUntil(() => DFE.instance.teamB.Count == 2 && rex.hp == rex.maxHp * 0.4f)); // the record's first death, Rex's hero hurt
+        IngamePage ingame = IngamePage.Instance;
+        Assert.True(GameScene.FramesUntil(() => ingame.gameWinResult.gameObject.activeInHierarchy)); // Rex's hero falls
+        Assert.Equal(new[] { 3, 0 }, new[] { DFE.instance.teamA.Count, DFE.instance.teamB.Count });
+        Assert.Equal("result-finish", ingame.gameWinResult.GetComponentInChildren<UILabel>().text);
+        GameScene.Tap(ingame.gameWinResult);
         Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+
+        panel = Open<EmbattleRecordPanel>(page, "btn_records"); // watched again, and left before its end
+        Assert.True(GameScene.FramesUntil(() => panel.GetComponentsInChildren<EmbattleRecordCell>().Length == 2));
+        GameScene.Tap(panel.GetComponentsInChildren<EmbattleRecordCell>()[0].btnView);
+        Assert.True(GameScene.FramesUntil(() => MyPage.root.currentPage.name == "IngamePage"));
+        GameScene.Tap(ingame.game_quit_btn);
+        Assert.Equal("EmbattlePage", MyPage.root.currentPage.name);
+        Assert.False(GamePlayback.IsPlayback());
     }
 
     [Fact]
