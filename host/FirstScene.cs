@@ -25,7 +25,8 @@ public static class FirstScene
         ("Prefabs/Troop", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }), ("Prefabs/Troop", "shadow", new[] { typeof(tk2dSprite) }),
         ("Prefabs/Attack", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("Prefabs/AnimObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
-        ("Prefabs/PetObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
+        ("Prefabs/PetObj", null, new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }), ("Prefabs/PetObj", "shadow", new[] { typeof(tk2dSprite) }),
+        ("NewTerrain/Prefab/TileObj", null, new[] { typeof(MeshFilter), typeof(MeshRenderer) }), // a piece of the ground
         ("StartPage", "btn_single_game", new[] { typeof(UISprite) }),
         ("LobbyPage", "spr_hero", new[] { typeof(tk2dSprite), typeof(tk2dSpriteAnimator) }),
         ("RegisterWin", "loginByAccount/ok_btn/ok_txt", new[] { typeof(UILabel) }),
@@ -46,6 +47,7 @@ public static class FirstScene
         ("LivePage", "follow", new[] { typeof(LiveFollowTab) }), ("LivePage", "follow/live_cell/label", new[] { typeof(UILabel) }),
         ("LivePage", "arena3", new[] { typeof(LiveArenaTab) }), ("LivePage", "arena2", new[] { typeof(LiveArenaTab) }),
         ("LivePage", "arena1", new[] { typeof(LiveArenaTab) }), ("LivePage", "arena1/live_cell/label", new[] { typeof(UILabel) }),
+        ("LivePage", "arena2/live_cell/label", new[] { typeof(UILabel) }), ("LivePage", "arena3/live_cell/label", new[] { typeof(UILabel) }),
         ("RecordWin", "records", new[] { typeof(RecordWin) }), ("RoomPage", "arena_list", new[] { typeof(UIButton) }),
         ("RoomPage", "start_btn", new[] { typeof(BoxCollider) }), ("RoomPage", "leave_btn", new[] { typeof(BoxCollider) }),
         ("RoomPage", "playerIcon1", new[] { typeof(UISprite) }), ("RoomPage", "playerIcon2", new[] { typeof(UISprite) }),
@@ -123,7 +125,7 @@ public static class FirstScene
         ("IngamePage", "playerHeads", 4), ("IngamePage", "hero_health_bars", 4), ("Particles/light", "particles", 3),
         // arena, room, leaderboard, result
         ("ReadyWin", "flags", 4), ("LeaderboardPage", "tab_group/spr_tab_array", 7), ("LivePage", "tab_group/spr_tab_array", 4),
-        ("RecordWin", "records/recordCell1v1/lblPlayers", 2), ("IngamePage", "emojis", 4), ("IngamePage", "msgPos", 5),
+        ("RecordWin", "records/recordCell1v1/lblPlayers", 2), ("RecordWin", "records/recordCell2v2/lblPlayers", 4), ("IngamePage", "emojis", 4), ("IngamePage", "msgPos", 5),
         ("ResultPage", "spr_exp_bar/particle/particles", 2),
         // clan, profile
         ("ClanPage", "tab_group/spr_tab_array", 4), ("StatusWin", "tab_group/spr_tab_array", 4),
@@ -143,9 +145,10 @@ public static class FirstScene
         ("BattlePage", "moduleSeason/rewards/icons", 4), ("BattlePage", "moduleSeason/riseRewards/icons", 4),
         ("ChestBonusWin", "tab_group/spr_tab_array", 3), // a tab an arena
         // troops, bag, glyphs
-        ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
+        ("TroopTabPage", "tab_group/btn_tab_array", 5), ("TroopTabPage", "tab_group/spr_tab_array", 5), ("TroopTabPage", "GlyphsTab/seat_list", 6),
         ("TroopTabPage", "GlyphsTab/glyphsBagWin/level_btns", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/hero_frames", 5),
         ("TroopTabPage", "TroopArrayTab/tab_hero/equipPosList", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/equipment_bag/equipPosList", 3),
+        ("TroopTabPage", "TroopArrayTab/tab_hero/buff_sprites", 3), ("TroopTabPage", "TroopArrayTab/tab_hero/buff_des", 3), // a passive skill each
         ("TroopTabPage", "HaloTab/temp_cell/pins", 3), ("PackagePage", "tab_group/btn_tab_array", 5),
         ("PackagePage", "chat_paint_view/spr_color_arr", 2), ("PackagePage", "chat_paint_view/lbl_cost_arr", 2), // a paint each
         ("PackagePage", "chat_paint_view/btn_use_arr", 2),
@@ -196,7 +199,7 @@ public static class FirstScene
     static readonly Type[] roots = {
         typeof(UIRoot), typeof(DataCenter), typeof(WebSocketClient), typeof(RoomClient), typeof(DFE), typeof(GameCamera),
         typeof(SingleGameManager), typeof(GamePlayback), typeof(MyTracking), typeof(PurchaseBridge), typeof(TutorialManager),
-        typeof(TutorialCanvas), typeof(ResourceBar), typeof(NetGameManager), typeof(PreviewManager),
+        typeof(TutorialCanvas), typeof(ResourceBar), typeof(NetGameManager), typeof(PreviewManager), typeof(TerrainMgr),
     };
 
     // the pages HUD finds with FindObject<T>

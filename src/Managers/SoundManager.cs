@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
 using Game.Timer;
+using UnityEngine;
 
-// 声音管理: 这里不出声, 只记住在放什么; 语音(没有长度)在下一帧说完
+// 声音管理: 这里不出声, 只记住在放什么; 语音(没有音频)按占位长度说完
 public static class SoundManager
 {
+    const float VOICE_SECONDS = 1f; // 占位语音的长度
+
     public static bool isSfxOn = true;
     public static bool isClassic;
     public static Action onClassicChanged;
@@ -34,7 +37,7 @@ public static class SoundManager
 
     private static IEnumerator TalkOver(string key)
     {
-        yield return null;
+        yield return new WaitForSeconds(VOICE_SECONDS);
         if (talking == key)
         {
             talking = null;

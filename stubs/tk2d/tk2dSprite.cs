@@ -1,6 +1,7 @@
 // Stand-ins for 2D Toolkit: sprites (colour, scale, sprite, sorting), animation libraries of clips of frames, the
 // sprite animator that plays a clip over frames and raises its frame events, tk2dCamera's settings, tile maps.
 using System;
+using System.Linq;
 using UnityEngine;
 
 [RequireComponent(typeof(MeshRenderer))]
@@ -38,13 +39,16 @@ public class tk2dSpriteAnimation : MonoBehaviour
 {
 	public tk2dSpriteAnimationClip[] clips = new tk2dSpriteAnimationClip[0];
 
-	// art is a blank placeholder here: a library holds a clip of one blank frame for every name asked of it
+	// art is a blank placeholder here: a library holds a clip of blank frames, a second long, for every name asked of it
+	const float PlaceholderSeconds = 1f;
+
 	public tk2dSpriteAnimationClip GetClipByName(string name)
 	{
 		var clip = Array.Find(clips, c => c.name == name);
 		if (clip == null)
 		{
-			clip = new tk2dSpriteAnimationClip { name = name, frames = new[] { new tk2dSpriteAnimationFrame() } };
+			clip = new tk2dSpriteAnimationClip { name = name };
+			clip.frames = Enumerable.Repeat(new tk2dSpriteAnimationFrame(), (int)(clip.fps * PlaceholderSeconds)).ToArray();
 			Array.Resize(ref clips, clips.Length + 1);
 			clips[clips.Length - 1] = clip;
 		}

@@ -56,6 +56,7 @@ public class BattleTests : System.IDisposable
         IngamePage page = SingleGame.Start();
         Assert.Equal("IngamePage", MyPage.root.currentPage.name);
         Assert.True(DFE.instance.gameRunning);
+        Assert.Equal(8, Object.FindObjectOfType<TerrainMgr>().transform.childCount); // the ground's pieces, loaded on TERRAIN_LOAD
 
         UICamera.Tap(page.btnz[2].gameObject);
         Assert.Equal(page.btnz[2].ID, PlayerSyncData.self.selectedId);
@@ -123,6 +124,19 @@ public class BattleTests : System.IDisposable
         Assert.Equal(speed * 0.5f, enemy.moveSpeed, 4);
         Assert.Equal(speed, own.moveSpeed);
         SingleGame.Until(() => enemy.moveSpeed == speed, 300);
+    }
+
+    [Fact]
+    public void TheJumpSkillLandsOnAnEnemyAndHitsItBeforeItsAttackEnds()
+    {
+        SingleGame.Start();
+        Troop hero = PlayerSyncData.self.boss, enemy = SingleGame.Spawn(false, 4, hero.x + 1f);
+        enemy.hp = enemy.maxHp = 5000;
+        var jump = new JumpAttackState(); // skill 1010: one jump at evolution 1, its hit 0.65 s into the attack
+        jump.Init(hero, new ActiveSkillInfo { damage = 70f, speed = 8f, area = 1.5f, range = 4f, evo_real_param = new CodeStage.AntiCheat.ObscuredTypes.ObscuredFloat[] { 1f } }, 1);
+        Assert.True(hero.SwitchState(jump));
+        SingleGame.Until(() => enemy.hp < enemy.maxHp);
+        Assert.Equal(5000f - 70f, (float)enemy.hp);
     }
 
     [Fact]

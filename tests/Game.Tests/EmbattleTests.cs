@@ -166,11 +166,12 @@ public class EmbattleTests
         Assert.Equal(DFE.RoomType.Difficult_2, DFE.instance.roomType);
         IngamePage ingame = IngamePage.Instance;
         Troop own = PlayerSyncData.self.boss;
+        PetObj pet = PlayerSyncData.self.pet; // the player's pet beside its hero
         own.hurt(own.maxHp, false, DodgeState.Hit, 0, Troop.DamageType.Normal);
-        Assert.True(GameScene.FramesUntil(() => ingame.resultBar.gameObject.activeInHierarchy));
+        Assert.True(GameScene.FramesUntil(() => ingame.resultBar.gameObject.activeInHierarchy && !pet.gameObject.activeSelf)); // it went with its hero
         Assert.False(DFE.instance.isWin);
         GameScene.Tap(ingame.resultBar.transform.Find("sprBar/btn_continue").GetComponent<UIButton>()); // restart
-        Assert.True(DFE.instance.gameRunning && PlayerSyncData.self.boss != own);
+        Assert.True(DFE.instance.gameRunning && PlayerSyncData.self.boss.isAlive); // the hero again (its object may serve again)
         Assert.Equal(DFE.RoomType.Difficult_2, DFE.instance.roomType);
 
         Troop enemy = DFE.instance.teamB.Find(t => t.isBoss);

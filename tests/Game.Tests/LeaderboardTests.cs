@@ -53,9 +53,14 @@ public class LeaderboardTests
         GameScene.Tap(lobby.live_btn);
         LiveTabPage live = MyPage.root.currentPage.GetComponent<LiveTabPage>();
         Assert.Equal(3, live.tab_group.CrtID); // no followed player plays: the lowest arena's tab, listing arenas 1 to 3
-        LiveArenaTab tab = (LiveArenaTab)live.tab_views[3];
-        UIButton cell = Array.Find(tab.GetComponentsInChildren<UIButton>(), b => b != tab.live_cell);
-        Assert.StartsWith("Kai  (score)450", cell.GetComponentInChildren<UILabel>().text);
+        UIButton cell = null;
+        foreach (int t in new[] { 3, 2 }) // then arena 2's own tab
+        {
+            GameScene.Tap(live.tab_group.spr_tab_array[t]);
+            LiveArenaTab tab = (LiveArenaTab)live.tab_views[t];
+            cell = Array.Find(tab.GetComponentsInChildren<UIButton>(), b => b != tab.live_cell);
+            Assert.StartsWith("Kai  (score)450", cell.GetComponentInChildren<UILabel>().text);
+        }
         GameScene.Tap(cell);
         Assert.Equal("{\"room\":\"L1\",\"id\":3003}", ArenaTests.Sent("PLAYER_ROOM_WATCH", mark));
 
@@ -88,9 +93,12 @@ public class LeaderboardTests
         ArenaTests.Sent("PLAYER_RECORD", mark);
         RecordWin records = MyPage.root.currentPopup.GetComponentInChildren<RecordWin>();
         RecordItem item = null;
-        Assert.True(GameScene.FramesUntil(() => (item = Array.Find(records.GetComponentsInChildren<RecordItem>(), r => r != records.recordCell1v1)) != null));
+        Assert.True(GameScene.FramesUntil(() => (item = Array.Find(records.GetComponentsInChildren<RecordItem>(), r => r.recordId == 7)) != null));
         Assert.Equal(new[] { "Rex", "Foe" }, Array.ConvertAll(item.lblPlayers, l => l.text));
         Assert.Equal("result-win", item.lblResult.text);
+        RecordItem pair = Array.Find(records.GetComponentsInChildren<RecordItem>(), r => r.recordId == 8); // a 2v2 won by the player, third
+        Assert.Equal(new[] { "Foe", "Ann", "Rex", "Bo" }, Array.ConvertAll(pair.lblPlayers, l => l.text));
+        Assert.Equal("result-win", pair.lblResult.text);
 
         GameScene.Tap(item);
         Assert.Equal("{\"id\":7}", ArenaTests.Sent("PLAYER_PLAYBACK", mark));

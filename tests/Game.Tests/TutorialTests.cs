@@ -32,6 +32,8 @@ public class TutorialTests : System.IDisposable
         UICamera.Tap(page.btnz[2].gameObject);
         SingleGame.Until(() => canvas.lbl_text.text == "tutorial-force-match-5");
         Assert.Same(TutorialCanvas.UIContainer.transform, page.btnz[2].transform.parent);
+        GameScene.Frames(10);
+        Assert.Equal("tutorial-force-match-5", canvas.lbl_text.text); // its voice still speaks
         for (int step = 6; step <= 8; step++)
         {
             UICamera.Tap(canvas.spr_cover.gameObject);
@@ -101,8 +103,13 @@ public class TutorialTests : System.IDisposable
         Assert.Equal(TutorialEquipmentTicket.TUTORIALID, TutorialManager.Instance.TutorialID);
         Assert.True(GameScene.FramesUntil(() => lobby.troop_btn.transform.parent == TutorialCanvas.UIContainer.transform));
         Assert.Equal("tutorial-use-e-ticket-1", Canvas.lbl_text.text);
+        GameScene.Tap(lobby.troop_btn);
+        Assert.True(GameScene.FramesUntil(() => Canvas.lbl_text.text == "tutorial-use-e-ticket-2"));
+        TabGroup tabs = MyPage.root.currentPage.GetComponent<TroopTabPage>().tab_group;
+        Assert.Same(TutorialCanvas.UIContainer.transform, tabs.spr_tab_array[2].transform.parent); // the explore tab, before the cover
         GameScene.ToTitle();
         Assert.Same(root, lobby.troop_btn.transform.parent);
+        Assert.Same(tabs.transform, tabs.spr_tab_array[2].transform.parent);
     }
 
     [Fact]

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 public static class GlobalConfig
 {
     public const int HERO_LEVEL_MAX = 10;
-    public const int SKILL_EVOLVE_LEVEL_NEED = 5;
-    public const int SKILL_LEVEL_MAX = 15;          // 3 次进化 x SKILL_EVOLVE_LEVEL_NEED
+    public const int SKILL_EVOLVE_LEVEL_NEED = 6;
+    public const int SKILL_LEVEL_MAX = 18;          // 3 次进化 x SKILL_EVOLVE_LEVEL_NEED
     public const int EQUIPMENT_LEVEL_MAX = 5;       // MyUtils.quality_colors 的品质数
     public const int DEFAULT_HERO_ID = 1001;
     public const int TROOP_SELECTED_NUM = 6;        // 出战兵种 2 列 x 3
