@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-// 页面里当前打开的子视图名, 栈顶为最前面的
+// 页面里当前打开的子视图名, 栈顶为最前面的 (没有时为空串)
 public class MySubview
 {
     private Stack<string> names = new Stack<string>();
@@ -17,7 +17,7 @@ public class MySubview
 
     public string Peek()
     {
-        return names.Count > 0 ? names.Peek() : null;
+        return names.Count > 0 ? names.Peek() : string.Empty;
     }
 
     public void Clear()

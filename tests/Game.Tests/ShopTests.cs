@@ -91,6 +91,13 @@ public class ShopTests
         Assert.Equal("(c)100", Army.Purchase.info_txt.text);
         Assert.Equal("{\"id\":2,\"free\":false}", Army.Send("PLAYER_EXPLORE", null, () => GameScene.Tap(Army.Purchase.btn_ok)));
         Assert.False(MyPage.HasPopup("PurchaseWin"));
+        GameScene.Tap(page.transform.Find("btn_exit")); // left from the explore tab, the page opens again and says so to the tutorials
+        bool opened = false;
+        System.Action<Notification> open = no => opened = true;
+        Singleton<NotificationCenter>.Instance.AddListener(NotificationID.OPEN_TROOP_LIST, open);
+        page = Army.TroopPage();
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.OPEN_TROOP_LIST, open);
+        Assert.True(opened);
 
         GameScene.Tap(page.tab_group.btn_tab_array[0]);
         GameScene.Tap(page.btnFormation);
