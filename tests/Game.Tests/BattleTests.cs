@@ -137,6 +137,15 @@ public class BattleTests : System.IDisposable
         Assert.True(hero.SwitchState(jump));
         SingleGame.Until(() => enemy.hp < enemy.maxHp);
         Assert.Equal(5000f - 70f, (float)enemy.hp);
+        enemy.die(-1);
+
+        Troop foe = DFE.instance.GetPlayerSyncDataByPos(2).boss, own = SingleGame.Spawn(true, 4, foe.x - 3f); // the computer's hero jumps onto the player's troop
+        own.hp = own.maxHp = 5000;
+        jump = new JumpAttackState();
+        jump.Init(foe, new ActiveSkillInfo { damage = 90f, speed = 8f, area = 1.5f, range = 4f, evo_real_param = new CodeStage.AntiCheat.ObscuredTypes.ObscuredFloat[] { 1f } }, 1);
+        Assert.True(foe.SwitchState(jump));
+        SingleGame.Until(() => own.hp < own.maxHp);
+        Assert.Equal(5000f - 90f, (float)own.hp);
     }
 
     [Fact]

@@ -141,6 +141,16 @@ public class RoomTests
         Assert.NotEqual(Color.white, chats[1].msg_txt.color);
         GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"troops\": [[], [" + troop + "], [], []]}}");
         Assert.True(GameScene.FramesUntil(() => !DFE.instance.teamB.Exists(t => t.netId == 5)));
+        // the master's revive and kill count reach Rex's game
+        uint seven = (7u << 16) | (1u << 3) | 2u, eight = (8u << 16) | (6u << 3) | 2u; // troop 6 counts its kills
+        GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"troops\": [[" + seven + ", " + eight + "], [], [], []]}}");
+        Assert.True(GameScene.FramesUntil(() => DFE.instance.teamB.Exists(t => t.netId == 8)));
+        Troop revived = DFE.instance.teamB.Find(t => t.netId == 7), counter = DFE.instance.teamB.Find(t => t.netId == 8);
+        GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"troops\": [[], [], [" + seven + "], [" + (eight | (3u << 12)) + "]]}}");
+        Assert.True(GameScene.FramesUntil(() => revived.otherState is ReviveState));
+        Assert.True(GameScene.FramesUntil(() => revived.otherState == null));
+        Assert.Equal(revived.maxHp, revived.hp);
+        Assert.Equal(3f, counter.GetSkillInfo("custom_expect", 0));
         Assert.DoesNotContain(GameScene.server.Requests.GetRange(mark, GameScene.server.Requests.Count - mark), r => r.json.Contains("\"troops\"") || r.json.Contains("\"hp\""));
 
         // Foe hands the room over: Rex's game now decides the deaths and reports them and the heroes' health

@@ -21,7 +21,7 @@ public class DamageChecker
 		SpecifiedAndRange,	//指定目标, 以及范围内的敌人(溅射系数)
 		Enemy,
 		EnemyRange,
-		Hero,				//敌方英雄
+		Hero,				//敌方的兵和英雄
 		TeamA,
 		TeamB,
 		TeamLeft = TeamA,
@@ -152,7 +152,7 @@ public class DamageChecker
 		List<Troop> enemies = attack.agent.targetList;
 		for (int i = 0; i < enemies.Count; i++)
 		{
-			if (enemies[i] != target && (targetType != TargetType.Hero || enemies[i].isBoss))
+			if (enemies[i] != target)
 			{
 				candidates.Add(enemies[i]);
 			}

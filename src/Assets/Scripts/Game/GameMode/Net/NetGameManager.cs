@@ -80,6 +80,23 @@ public class NetGameManager : MonoBehaviour
                 t.die(-1);
             }
         }
+        // 击杀计数先于复活: 复活中的兵不接收计数
+        foreach (ServerTroop st in delta[3])
+        {
+            Troop t = Find(st.id);
+            if (t != null)
+            {
+                t.OnCustomNumUpdate(st.custom);
+            }
+        }
+        foreach (ServerTroop st in delta[2])
+        {
+            Troop t = Find(st.id);
+            if (t != null)
+            {
+                t.die(1);
+            }
+        }
     }
 
     void Spawn(ServerTroop st)

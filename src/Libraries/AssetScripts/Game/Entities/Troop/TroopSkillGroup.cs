@@ -73,6 +73,12 @@ public class TroopSkillGroup
 			runtime.TryGetValue("custom_expect", out num);
 			runtime["custom_expect"] = num + ((FloatVector)ps[0]).value;
 			return TS_CMD.UPDATE_2_CUSTOM_NUM;
+		case TroopEventCMD.ON_CUSTOM_NUM_CHANGED:
+			if (skill.ContainsKey("custom_expect"))
+			{
+				runtime["custom_expect"] = ((FloatVector)ps[1]).value;
+			}
+			return TS_CMD.NONE;
 		}
 		return TS_CMD.NONE;
 	}
