@@ -361,9 +361,8 @@ public class GameServerListWin : MonoBehaviour
                 {
                     options.Sort(delegate(GameServerInfo a, GameServerInfo b)
                     {
-                        if (!a.IsActive) return 1;
-                        if (!b.IsActive) return -1;
-                        return (int)(a.numPlayers - b.numPlayers);
+                        if (a.IsActive != b.IsActive) return a.IsActive ? -1 : 1;
+                        return a.numPlayers.CompareTo(b.numPlayers);
                     });
 
                     result = options[0];
