@@ -599,6 +599,8 @@ public class JumpAttackState : StateBase {
             for (int j = minY; j <= maxY; ++j)
             {
                 int index = j * s_numInX + i;
+                if (s_counts[index] == 0)
+                    continue;
                 int num = 0;
                 num = s_counts[index - 1] + s_counts[index] * 2 + s_counts[index + 1]
                     + s_counts[index + s_numInX] + s_counts[index - s_numInX];
