@@ -46,6 +46,7 @@ public class ReviveState : StateBase {
     public override void Enter() {
         _isOver = false;
 
+        _state = State.Revive;
         curState = State.Die;
     }
 
