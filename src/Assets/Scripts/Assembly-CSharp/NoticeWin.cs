@@ -234,6 +234,10 @@ public class NoticeWin : MonoBehaviour
 	public static void ShowServerClose(int second)
 	{
 		NoticeWin noticeWin = GameObjectPool.Instantiate<NoticeWin>("NoticeWin", HUD.instance.transform, default(Vector3));
+		depth_list.Add(depth_list.Count == 0 ? 100 : depth_list[depth_list.Count - 1] + 1);
+		noticeWin.selfPanel.depth = depth_list[depth_list.Count - 1];
+		noticeWin.onClickOk = null;
+		noticeWin.onClickCancel = null;
 		int minutes = second / 60;
 		noticeWin.info_txt.text = Localization.Get("system");
 		if (minutes > 0)
