@@ -146,16 +146,17 @@ public class ChestCrasherWin : MonoBehaviour {
 			}
 
 			ItemInfo key = Singleton<PlayerData>.Instance.package.Find(obj => obj.item == (int)ItemExType.ChestKey);
-			if (key == null || key.num <= 0) {
-				return;
-			}
-			
-			SoundManager.PlaySFX("Sounds/sfx/decide");
 
 			ChestInfo info = Singleton<PlayerData>.Instance.chestList[index2];
 			ChestConfig config = Grid.GetChestConfig(info.level);
 			int passedSeconds = info.unlock != DateTime.MinValue ? (int)(Singleton<ServerData>.Instance.Now - info.unlock).TotalSeconds : 0;
 			int unockSeconds = (int)(config.time * 3600);
+
+			if ((key == null || key.num <= 0) && passedSeconds < unockSeconds) {
+				return;
+			}
+			
+			SoundManager.PlaySFX("Sounds/sfx/decide");
 
 			if (passedSeconds >= unockSeconds) {
 				WebSocketClient.instance.OpenChest(index2, s => {
