@@ -415,7 +415,7 @@ public class Grid
         {
             if (hrlv < hrPointConfig[i].hr)
             {
-                hrlv = hrPointConfig[i].point;
+                hrlv = hrPointConfig[i].hr;
             }
         }
 
@@ -1278,6 +1278,7 @@ public class Grid
             }
             
             troopAdjustExpires.Clear();
+            costDic = null;
             eneityInfos = new EnetityInfo[raws.Length];
             for (int i = 0; i < raws.Length; i++)
             {
