@@ -264,7 +264,7 @@ public class RoomData : Singleton<RoomData> {
                         syncData.troops.Add(item);
                     }
                     if (players[i].skillState != null && players[i].skillState.ContainsKey("silenceSecs")) {
-                        syncData.silenceTime = (float)(double)players[i].skillState["silenceSecs"];
+                        syncData.silenceTime = (float)Convert.ToDouble(players[i].skillState["silenceSecs"]);
                     }
 
                     syncData.SetPos(i + 1, pos_two_alt, arena);
@@ -313,10 +313,7 @@ public class RoomData : Singleton<RoomData> {
             var time = (float)System.Convert.ToInt32(js["enable"]) * 0.001f;
             Singleton<NotificationCenter>.Instance.Notify(NotificationID.TROOP_SKILL_ADJUST_CD, id, tid, time);
         }
-        if (data.ContainsKey("gamers")) {
-            if (DFE.instance.gameRunning == false) {
-                return;
-            }
+        if (data.ContainsKey("gamers") && DFE.instance.gameRunning) {
             Dictionary<int, Dictionary<string, object>> json = DataParser.ToObject<Dictionary<int, Dictionary<string, object>>>(data["gamers"]);
             foreach (KeyValuePair<int, Dictionary<string, object>> kvp in json) {
 
