@@ -76,14 +76,14 @@ public class EquipmentDecomposeWin : MonoBehaviour
 		}
 		else if (_selectCase == Case.gold)
 		{
-			spr_select.gameObject.SetActive(false);
+			spr_select.gameObject.SetActive(true);
 			spr_select.transform.SetParent(btn_gold.transform);
 			spr_select.transform.localPosition = Vector3.zero;
 			btn_confrim.isEnabled = true;
 		}
 		else if (_selectCase == Case.ess)
 		{
-			spr_select.gameObject.SetActive(false);
+			spr_select.gameObject.SetActive(true);
 			spr_select.transform.SetParent(btn_ess.transform);
 			spr_select.transform.localPosition = Vector3.zero;
 			btn_confrim.isEnabled = true;
