@@ -102,7 +102,7 @@ public class ArmyTests : System.IDisposable
         };
         Assert.Equal(new[] { "(g)100" }, upgrade("{\"gold\":100}", () => player.gold == 100));
         Assert.Equal(new[] { "not-enough-gold" }, upgrade("{\"gold\":99}", () => player.gold == 99));
-        Assert.Equal(new[] { "(stone)8+(c)130" }, upgrade("{\"hero\":{\"id\":1001,\"level\":10,\"equip\":{}}}", () => player.heroList[1001].level == 10)); // the player's level
+        Assert.Equal(new[] { "(stone)8+(c)122" }, upgrade("{\"hero\":{\"id\":1001,\"level\":10,\"equip\":{}}}", () => player.heroList[1001].level == 10)); // the player's level
         Assert.Equal(new[] { "not-enough-crystal" }, GameScene.AwaitAlerts()); // 120 crystals and 8 stones
         Army.Update("{\"hero\":{\"id\":1001,\"level\":20,\"equip\":{}}}", () => player.heroList[1001].level == 20);
         Assert.Equal("hr-mode", hero.upgrade_single_text.text);

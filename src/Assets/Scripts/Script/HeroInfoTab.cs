@@ -434,7 +434,7 @@ public class HeroInfoTab : EntityInfoTab
                         }
                         else
                         {
-                            str = string.Format("(stone){0}+(c){1}", stoneNum, cost);
+                            str = string.Format("(stone){0}+(c){1}", stoneNum, cost - stoneNum);
                         }
                   }
 					else
