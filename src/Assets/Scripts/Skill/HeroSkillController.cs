@@ -145,7 +145,7 @@ public class HeroSkillController
     static void CreateSkillData(PlayerSyncData playerData, int troopId)
     {
         PlayerSkillData skillData = PlayerSkillData.Obtain();
-        skillData.Initial(troopId, 1);
+        skillData.Initial(troopId, playerData.heroLv);
 
         Grid.PushBattleEnetityInfo(playerData.playerUserId, playerData.currentHero, playerData.heroLv);
         for (int i = 0; i < Grid.eneityInfos.Length; i++)
