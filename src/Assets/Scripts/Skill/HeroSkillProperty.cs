@@ -67,7 +67,7 @@ public class HeroSkillProperty : Singleton<HeroSkillProperty>
     {
         string result;
 
-        bool isAll = info.targetList[0] >= 0;
+        bool isAll = info.targetList.Count > 0;
         string value = string.Empty;
         if (info.type != 999)
             value = IsUsePercentage(info.type) ? string.Format("{0}%", info.paramList[0] * 100) : info.paramList[0].ToString();
