@@ -181,7 +181,8 @@ public class LoginByAccount : MonoBehaviour {
 
     void OnClickNext()
     {
-        account = phone_input.value;
+        if (phone_input.gameObject.activeSelf)
+            account = phone_input.value;
         password = password_input.value;
         switch (currentStep)
         {
@@ -245,7 +246,7 @@ public class LoginByAccount : MonoBehaviour {
                         if (response == "login")
                         {
                             currentStep = Step.ResetPassword;
-                            HUD.instance.verifyCodeWin.RequestNormal(phone_input.value, OnVerifyCodeSuccess, OnVerifyCodeClose);
+                            HUD.instance.verifyCodeWin.RequestNormal(account, OnVerifyCodeSuccess, OnVerifyCodeClose);
                         }
                         else if (response == "register")
                         {
@@ -260,7 +261,7 @@ public class LoginByAccount : MonoBehaviour {
                         if (response == "login")
                         {
                             currentStep = Step.ResetPassword;
-                            HUD.instance.verifyCodeWin.RequestNormal(phone_input.value, OnVerifyCodeSuccess, OnVerifyCodeClose);
+                            HUD.instance.verifyCodeWin.RequestNormal(account, OnVerifyCodeSuccess, OnVerifyCodeClose);
                         }
                         else if (response == "register")
                         {
