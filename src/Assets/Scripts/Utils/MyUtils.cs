@@ -885,7 +885,7 @@ public class MyUtils
 			else if (targetString.Contains("anti")) {
        			string value_string = targetString.Replace("anti", string.Empty);
         		var ant_value = int.Parse(value_string);
-				targetDesc = Localization.Format("skill_target_anti_type", Localization.Get(string.Format("anti-type", ant_value)));
+				targetDesc = Localization.Format("skill_target_anti_type", Localization.Get(string.Format("anti-type-{0}", ant_value)));
 			}
 			else {
 				targetDesc = "  ";
