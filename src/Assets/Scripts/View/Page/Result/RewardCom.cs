@@ -44,7 +44,7 @@ public class RewardCom : MonoBehaviour {
                     if (i_ >= 0) {
                         itemId = arr[0].Substring(0, i_);
                         string[] spt = arr[0].Split('_');
-                        itemNum = int.Parse(spt[1]);
+                        itemNum = int.Parse(spt[spt.Length - 1]);
                         icons[index++].SetIconInfo(itemId, itemNum);
                     } else {
                         icons[index++].SetIconInfo(itemId, num);
