@@ -121,6 +121,11 @@ public class GlyphsTab : TabSubviewBase
         Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.GLYPHS_CHANGE, OnGlyphsChanged);
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     private void MoveAway(MonoBehaviour unused)
     {
         unused.gameObject.SetActive(false);
