@@ -142,6 +142,11 @@ public class TroopArrayTab : TabSubviewBase {
         Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.VIEW_BRING_TO_FRONT, OnViewBringToFront);
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnViewBringToFront(Notification no)
     {
         if (no.id != NotificationID.VIEW_BRING_TO_FRONT)
@@ -647,7 +652,7 @@ public class TroopArrayTab : TabSubviewBase {
 						ShowTroopList(false);
 						RefreshStrength();
 
-						TroopIcon oldInSelected = FindTroopIconInSet(selectSet, crtTroopID);
+						TroopIcon oldInSelected = FindTroopIconInSet(selectSet, newID);
 						TroopIcon oldInUnselected = FindTroopIconInSet(unselectSet, oldID);
 						Vector3 posInSelected = oldInSelected.transform.localPosition;
 						Vector3 posInUnselected = oldInUnselected.transform.localPosition;
