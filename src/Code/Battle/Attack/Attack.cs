@@ -545,7 +545,7 @@ public class Attack : Entity ,IUnifyComponent
 	{
 		Attack attack = _initAttack(string.Empty, agent, null, damage, 0, Troop.DamageType.Normal);
 		_initAttackMeteor(attack, x, y);
-		return null;
+		return attack;
 	}
 
 	private static void _initAttackMeteor(Attack attack, float x, float y)
