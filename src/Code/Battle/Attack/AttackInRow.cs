@@ -67,7 +67,7 @@ public class AttackInRow : AttackLogicBase
 		keepTime -= deltaTime;
 		if (keepTime <= 0)
 		{
-			return false;
+			return true;
 		}
 		timer -= deltaTime;
 		if (timer <= 0)
