@@ -144,9 +144,11 @@ public class DamageChecker
 			return;
 		case TargetType.TeamA:
 			candidates.AddRange(DFE.instance.teamA);
+			RemoveDuplicateTarget();
 			return;
 		case TargetType.TeamB:
 			candidates.AddRange(DFE.instance.teamB);
+			RemoveDuplicateTarget();
 			return;
 		}
 		List<Troop> enemies = attack.agent.targetList;
@@ -157,6 +159,13 @@ public class DamageChecker
 				candidates.Add(enemies[i]);
 			}
 		}
+	}
+
+	private void RemoveDuplicateTarget()
+	{
+		if (target == null) return;
+		int k = candidates.LastIndexOf(target);
+		if (k > 0) candidates.RemoveAt(k);
 	}
 
 	private bool InRange(Attack attack, Troop t)
