@@ -441,14 +441,16 @@ public class MyWebSocket : MonoBehaviour
         socketMsg.cmd = cmd;
         if (callback != null)
         {
-            socketMsg.cid = (ushort)(++callbackIndex);
+            callbackIndex = callbackIndex % ushort.MaxValue + 1;
+            socketMsg.cid = (ushort)callbackIndex;
             var scb = ServerCallback.Obtain ();
             scb.Init(DateTime.Now.Ticks, callback, loadingVisible);
             callbackDict[callbackIndex] = scb;
         }
         else if (loadingVisible)
         {
-            socketMsg.cid = (ushort)(++callbackIndex);
+            callbackIndex = callbackIndex % ushort.MaxValue + 1;
+            socketMsg.cid = (ushort)callbackIndex;
         }
         else
         {
