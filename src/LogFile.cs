@@ -12,6 +12,7 @@ public class LogFile
         file = new FileStream(Path.Combine(Application.dataPath, "synclog.txt"), FileMode.Create);
         file.SetLength(0);
         sw = new StreamWriter(file, System.Text.Encoding.Default);
+        sw.AutoFlush = true;
     }
 
     public static LogFile instance
