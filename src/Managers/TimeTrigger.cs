@@ -26,7 +26,7 @@ namespace Game.Timer
         private void Update()
         {
             if (OnUpdate != null) OnUpdate();
-            foreach (var timer in timerList)
+            foreach (var timer in timerList.ToArray())
             {
                 timer.Update();
             }
