@@ -262,7 +262,7 @@ public class MyPage : MonoBehaviour
 	
 	private GameObject SwitchBack()
 	{
-		if (currentPage == null) {
+		if (currentPage == null || currentPage.prev == null) {
 			return null;
 		}
 
