@@ -20,6 +20,11 @@ public class ClanInfoCell : MonoBehaviour
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy ()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnLocalize ()
     {
         if (crt_info == null) {
