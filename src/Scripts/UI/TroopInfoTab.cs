@@ -209,6 +209,8 @@ public class TroopInfoTab : EntityInfoTab
         else
         {
             ShopProductInfo productInfo = Grid.GetProductWithValueID("troop", crt_id);
+            if (productInfo == null)
+                return;
             int product_id = productInfo.id;
 
             if (Singleton<PlayerData>.Instance.GetItemNum(ItemID.TroopsCard) > 0)
