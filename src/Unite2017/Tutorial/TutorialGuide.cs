@@ -206,7 +206,7 @@ public class TutorialGuide : ITutorial
 		// 第一次登录
 		if (crtStep == Step.WAIT_SECONDS)
 		{
-			OnEnd();
+			SetStep(Step.END);
 		}
 		string nname = (string)no.GetInfo(0);
 		bool isSameTroop = true;
