@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 public class Chest : MonoBehaviour
 {
@@ -198,7 +199,7 @@ public class Chest : MonoBehaviour
         ActivityInfo act = Grid.GetActivityByType(3);
         if (act != null)
         {
-            float value = float.Parse(act.value1);
+            float value = float.Parse(act.value1, CultureInfo.InvariantCulture);
             needTime = (int)(needTime * (1f - value));
         }
 
