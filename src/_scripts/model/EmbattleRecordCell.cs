@@ -42,7 +42,7 @@ public class EmbattleRecordCell : MonoBehaviour
         lblResultTime.text = record.ResultTime();
 
         sprHero.spriteName = string.Format("troop_{0}", record.hero_id);
-        sprRecord.spriteName = record.win ? "embattle_record_fail" : "embattle_record_win";
+        sprRecord.spriteName = record.win ? "embattle_record_win" : "embattle_record_fail";
         if (record.hero_skill >= GlobalConfig.SKILL_LEVEL_MAX)
         {
             sprHeroFrame.spriteName = "icon_frame_3";
