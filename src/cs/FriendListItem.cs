@@ -208,6 +208,12 @@ public class FriendListItem : MonoBehaviour
                 btn_team.isEnabled = FriendList.s_invite_team_cd.ContainsKey(this.id_str) == false;
             }
         }
+        else
+        {
+            btn_invite.gameObject.SetActive(false);
+            btn_watch.gameObject.SetActive(false);
+            btn_team.gameObject.SetActive(false);
+        }
        
         RefreshIcon();
     }
