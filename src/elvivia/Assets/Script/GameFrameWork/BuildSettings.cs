@@ -186,17 +186,17 @@ public class BuildSettings : ScriptableObject
         string aa_definitionsAsString;
         PlayerSettings.GetScriptingDefineSymbolsForGroup(aa_buildTargetGroup, out aa_definitionsAsString);
         HashSet<string> aa_definitions = new HashSet<string>(aa_definitionsAsString.Split(';'));
-        aa_definitions.Add(Admob_Enabled ? Admob_Symbol : string.Empty);
-        aa_definitions.Add(UnityAds_Enabled ? UnityAds_Symbol : string.Empty);
-        aa_definitions.Add(QQAd_Enabled ? QQAd_Symbol : string.Empty);
-        aa_definitions.Add(OneWay_Enabled ? OneWay_Symbol : string.Empty);
-        aa_definitions.Add(ToutiaoAd_Enabled ? ToutiaoAd_Symbol : string.Empty);
-        aa_definitions.Add(Ad4399_Enabled ? Ad4399_Symbol : string.Empty);
-        aa_definitions.Add(MiPay_Enabled ? MiPay_Symbol : string.Empty);
-        aa_definitions.Add(MyPay_Enabled ? MyPay_Symbol : string.Empty);
-        aa_definitions.Add(M4399_Enabled ? M4399_Symbol : string.Empty);
-        aa_definitions.Add(OPPO_Enabled ? OPPO_Symbol : string.Empty);
-        aa_definitions.Add(VIVO_Enabled ? VIVO_Symbol : string.Empty);
+        if (Admob_Enabled) aa_definitions.Add(Admob_Symbol); else aa_definitions.Remove(Admob_Symbol);
+        if (UnityAds_Enabled) aa_definitions.Add(UnityAds_Symbol); else aa_definitions.Remove(UnityAds_Symbol);
+        if (QQAd_Enabled) aa_definitions.Add(QQAd_Symbol); else aa_definitions.Remove(QQAd_Symbol);
+        if (OneWay_Enabled) aa_definitions.Add(OneWay_Symbol); else aa_definitions.Remove(OneWay_Symbol);
+        if (ToutiaoAd_Enabled) aa_definitions.Add(ToutiaoAd_Symbol); else aa_definitions.Remove(ToutiaoAd_Symbol);
+        if (Ad4399_Enabled) aa_definitions.Add(Ad4399_Symbol); else aa_definitions.Remove(Ad4399_Symbol);
+        if (MiPay_Enabled) aa_definitions.Add(MiPay_Symbol); else aa_definitions.Remove(MiPay_Symbol);
+        if (MyPay_Enabled) aa_definitions.Add(MyPay_Symbol); else aa_definitions.Remove(MyPay_Symbol);
+        if (M4399_Enabled) aa_definitions.Add(M4399_Symbol); else aa_definitions.Remove(M4399_Symbol);
+        if (OPPO_Enabled) aa_definitions.Add(OPPO_Symbol); else aa_definitions.Remove(OPPO_Symbol);
+        if (VIVO_Enabled) aa_definitions.Add(VIVO_Symbol); else aa_definitions.Remove(VIVO_Symbol);
         PlayerSettings.SetScriptingDefineSymbolsForGroup(aa_buildTargetGroup, string.Join(";", System.Linq.Enumerable.ToArray<string>(aa_definitions)));
         #endif
         #pragma warning restore 0162
