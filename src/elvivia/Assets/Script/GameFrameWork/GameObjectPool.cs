@@ -51,6 +51,7 @@ public static class GameObjectPool
     {
         GameObject result;
 
+        while (pool.stack.Count > 0 && pool.stack.Peek() == null) pool.stack.Pop();
         if (pool.stack.Count == 0)
         {
             Vector3 oldPosition = pool.gameObject.transform.position;
