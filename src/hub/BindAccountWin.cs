@@ -211,7 +211,7 @@ public class BindAccountWin : MonoBehaviour
                     switch (accountType) {
                         case AccountType.SafetyCodeEmail:
                         case AccountType.SafetyCodePhone:
-                            account = string.IsNullOrEmpty(Singleton<AccountData>.Instance.phone) ? Singleton<AccountData>.Instance.email : Singleton<AccountData>.Instance.phone;
+                            account = accountType == AccountType.SafetyCodePhone ? Singleton<AccountData>.Instance.phone : Singleton<AccountData>.Instance.email;
                             HUD.instance.verifyCodeWin.RequestNormal(account, OnVerifyCodeSuccess, OnVerifyCodeClose);
                             currentStep = Step.SafetyCode;
                             break;
