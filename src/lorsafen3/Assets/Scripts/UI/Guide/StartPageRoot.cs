@@ -285,6 +285,8 @@ public class StartPageRoot : MonoBehaviour {
     {
         if (no.id != NotificationID.FORCE_UPGRADE_APP)
             return;
+        if (curInfo == null)
+            curInfo = new StartPageInfoIn(AccountData.IsLogin, PlayerData.nickname2, string.Empty);
         curInfo.needVersionUpgrade = true;
         needTry2FindAccount = false;
         OnGetServerPathSuccess();
