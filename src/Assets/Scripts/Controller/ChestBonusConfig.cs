@@ -7,6 +7,6 @@ public class ChestBonusConfig
 
     public float GetProbByLv(int lv)
     {
-        return float.Parse(prob.Split('|')[lv - 1]);
+        return float.Parse(prob.Split('|')[lv - 1], System.Globalization.CultureInfo.InvariantCulture);
     }
 }

@@ -14,7 +14,7 @@ public class GlyphsConfig
         values = new float[parts.Length];
         for (int i = 0; i < parts.Length; i++)
         {
-            values[i] = float.Parse(parts[i]);
+            values[i] = float.Parse(parts[i], System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

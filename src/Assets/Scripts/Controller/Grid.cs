@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
@@ -1128,7 +1129,7 @@ public class Grid
         if (gameConfigDic.ContainsKey(key))
         {
             float value = 0;
-            if (float.TryParse(gameConfigDic[key], out value))
+            if (float.TryParse(gameConfigDic[key], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 return value;
             }
@@ -1159,7 +1160,7 @@ public class Grid
             else if (T0 == typeof(float))
             {
                 float value;
-                if (float.TryParse(str, out value))
+                if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 {
                     return (T) (object) value;
                 }
@@ -1393,7 +1394,7 @@ public class Grid
                 int id = int.Parse(item.id);
                 for (int i = 0; i < values.Length; i++)
                 {
-                    v[i] = float.Parse(values[i]);
+                    v[i] = float.Parse(values[i], CultureInfo.InvariantCulture);
                 }
 
                 glyphsValueDic[id] = v;

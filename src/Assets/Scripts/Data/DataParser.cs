@@ -192,7 +192,7 @@ public class DataParser
             string[] vList = data.Split(new char[] { '|' });
             for (int k = 0; k < vList.Length; k++)
             {
-                dataList.Add(float.Parse(vList[k]));
+                dataList.Add(float.Parse(vList[k], System.Globalization.CultureInfo.InvariantCulture));
             }
         }
         catch
