@@ -66,6 +66,11 @@ public class PackagePage : MonoBehaviour
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnLocalize()
     {
         if (!gameObject.activeInHierarchy)

@@ -183,6 +183,11 @@ public class FriendList : MonoBehaviour
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnLocalize()
     {
         if (gameObject.activeSelf)

@@ -28,6 +28,10 @@ public class ChestWin : MonoBehaviour {
 		Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy () {
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	void OnLocalize() {
 		if (gameObject.activeInHierarchy && _chest != null) {
 			Show(_chest);

@@ -104,6 +104,11 @@ public class TroopArrayPage : MonoBehaviour {
 		_init_frame_count = 2;
 		Localization.onLocalize += OnLocalize;
 	}
+
+	private void OnDestroy()
+	{
+		Localization.onLocalize -= OnLocalize;
+	}
 	
 	private void OnLocalize()
 	{

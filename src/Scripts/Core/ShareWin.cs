@@ -34,6 +34,11 @@ public class ShareWin : TabSubviewBase
 		Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy ()
+	{
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	void OnLocalize()
 	{
 		if (this.gameObject.activeSelf) {

@@ -27,6 +27,11 @@ public class ClanChipTab : TabSubviewBase
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy ()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnLocalize ()
     {
         if (gameObject.activeInHierarchy) {

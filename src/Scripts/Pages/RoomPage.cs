@@ -73,6 +73,10 @@ public class RoomPage : MonoBehaviour {
         Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy() {
+		Localization.onLocalize -= OnLocalize;
+	}
+
     void OnLocalize(){
         RoomSettingInit();
         if (gameObject.activeSelf) {

@@ -54,6 +54,11 @@ public class SettingsWin : MonoBehaviour
 		this.OnLocalize();
 	}
 
+	private void OnDestroy()
+	{
+		Localization.onLocalize -= new Localization.OnLocalizeNotification(this.OnLocalize);
+	}
+
 	private void OnLocalize()
 	{
 		this.email.text = Localization.Get("email", true) + ": info@studio.example";

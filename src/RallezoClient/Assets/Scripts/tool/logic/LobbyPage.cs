@@ -62,6 +62,11 @@ public class LobbyPage : MonoBehaviour
 		Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy()
+	{
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	private void OnEnter()
 	{
 		chest_win.ClickCancel(null);

@@ -60,6 +60,10 @@ public class StartPageRoot : MonoBehaviour {
         needTry2FindAccount = string.IsNullOrEmpty(AccountData.Session) && !(setting.MiPay_Enabled || setting.M4399_Enabled || 
             setting.OPPO_Enabled || setting.VIVO_Enabled);
     }
+
+    void OnDestroy() {
+        Localization.onLocalize -= OnLocalize;
+    }
     void OnLocalize() {
         if (gameObject.activeInHierarchy) {
             spr_title.spriteName = (Localization.language == "中文") ? "title_cn" : "title";
