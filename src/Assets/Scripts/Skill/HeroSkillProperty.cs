@@ -67,12 +67,12 @@ public class HeroSkillProperty : Singleton<HeroSkillProperty>
     {
         string result;
 
-        bool isAll = info.targetList.Count > 0;
+        bool hasTargets = info.targetList.Count > 0;
         string value = string.Empty;
         if (info.type != 999)
             value = IsUsePercentage(info.type) ? string.Format("{0}%", info.paramList[0] * 100) : info.paramList[0].ToString();
 
-        if (isAll)
+        if (hasTargets)
         {
             if (info.targetList[0] < 0)
             {
