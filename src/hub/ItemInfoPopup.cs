@@ -19,7 +19,7 @@ public class ItemInfoPopup : MonoBehaviour
     {
         lbl_title.text = title;
         lbl_content.text = content;
-        spr_bg.height = (int)lbl_content.height + 80;
+        spr_bg.height = lbl_content.height + 80;
         spr_bg.transform.position = position;
         cover.gameObject.SetActive(clickToClose);
     }
@@ -34,7 +34,7 @@ public class ItemInfoPopup : MonoBehaviour
         if (tag is int)
         {
             ItemProperty prop = Singleton<ItemConfig>.Instance.GetItemProperty((int)tag);
-            title = Localization.Get((string)prop.name);
+            title = Localization.Get(prop.name);
             content = prop.GetDescribtion();
         }
         else

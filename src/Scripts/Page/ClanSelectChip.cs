@@ -36,7 +36,7 @@ public class ClanSelectChip : MonoBehaviour
             }
             TroopIcon icon = container.GetObject ();
             container.MoveNext ();
-            icon.SetChipID ((int)info.id);
+            icon.SetChipID (info.id);
             icon.SetClickCallback (OnClickHero);
             icon.transform.localPosition = pos + new Vector3 (((container.UsingCount - 1) % 5) * 100f, -((container.UsingCount - 1) / 5) * 100f, 0f);
         }

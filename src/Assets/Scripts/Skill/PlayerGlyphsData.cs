@@ -25,10 +25,10 @@ public class PlayerGlyphsData
         {
             GlyphsConfigExpand config = Grid.GetGlyphsConfig(glyphsID);
             if (config == null) continue;
-            int troop = (int)config.troop;
+            int troop = config.troop;
             float value;
             troopValues.TryGetValue(troop, out value);
-            troopValues[troop] = value + (float)config.value;
+            troopValues[troop] = value + config.value;
         }
     }
 

@@ -44,7 +44,7 @@ public class PlayerSkillData
             if (effectData == null) continue;
             foreach (var effect in effectData.effectList)
             {
-                AddEffect((int)effect.type, (float)effect.valueList[item.level - 1], (string)effect.targetString);
+                AddEffect(effect.type, effect.valueList[item.level - 1], effect.targetString);
             }
         }
     }
@@ -58,7 +58,7 @@ public class PlayerSkillData
         float factor = halo.energy * 0.001f * halo.dur * 0.01f;
         foreach (var effect in haloData.effectList)
         {
-            AddEffect((int)effect.type, (float)effect.baseValue * factor, (string)effect.targetString);
+            AddEffect(effect.type, effect.baseValue * factor, effect.targetString);
         }
     }
 

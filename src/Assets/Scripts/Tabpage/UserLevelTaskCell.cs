@@ -41,7 +41,7 @@ public class UserLevelTaskCell : MonoBehaviour
     void OnClickBonus()
     {
         SoundManager.PlaySFX("Sounds/sfx/decide");
-        WebSocketClient.instance.Activity((int)ActivityType.LevelTask, config.id, 0, (bool b) =>
+        WebSocketClient.instance.Activity(ActivityType.LevelTask, config.id, 0, (bool b) =>
         {
             if (b)
             {

@@ -60,7 +60,7 @@ public class EmFormationInfo
             sb.AppendFormat(",{0},{1}", pair.Key, pair.Value.Count);
             foreach (Troop troop in pair.Value)
             {
-                sb.AppendFormat(",{0},{1}", (float)troop._x, (float)troop._y);
+                sb.AppendFormat(",{0},{1}", troop._x, troop._y);
             }
         }
         data = MyUtils.CompressStringToBase64String(sb.ToString());
