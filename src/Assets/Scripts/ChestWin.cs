@@ -89,7 +89,7 @@ public class ChestWin : MonoBehaviour {
 				btnString = Localization.Get ("open-speed-up");
 			} else {
 				float time = _chest.config.time; // in hour
-				TimeSpan span = new TimeSpan((long)(time * 3.6e10));
+				TimeSpan span = TimeSpan.FromHours(time);
 				string intervalString = string.Empty;
 				if (span.Days > 0) {
 					intervalString = Localization.Format("day-hour", span.Days, span.Hours);

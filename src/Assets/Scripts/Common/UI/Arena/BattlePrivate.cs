@@ -45,7 +45,7 @@ public class BattlePrivate : MonoBehaviour
             UIButton cell = container.GetObject();
             container.MoveNext();
             ArenaConfig arena = Grid.GetArenaConfig(info.arena);
-            string mode = info.mode == 1 ? "mono-troop-mode" : (info.mode == 11 ? "manual-mode" : "normal-mode");
+            string mode = info.mode == (int)DFE.GameMode.Mono_Troop_Mode ? "mono-troop-mode" : (info.mode == (int)DFE.GameMode.Manual_Mode ? "manual-mode" : "normal-mode");
             cell.GetComponentInChildren<UILabel>().text = string.Format("{0}  {1}  {2}  {3}  {4}/{5}  {6}", info.name, info.master,
                 arena != null ? Localization.Get(arena.name) : string.Empty, Localization.Get(mode), info.num, info.max, info.bet > 0 ? betArray[info.bet - 1] : string.Empty);
             room_dic[cell.gameObject] = info.name;
