@@ -5,7 +5,7 @@ using Xunit;
 // A matched 1v1 against Foe, who holds the room: reached from the arena, ended by the server.
 public static class OnlineGame
 {
-    public const string Players = "[{\"id\": 1001, \"name\": \"Rex\", \"hero\": {\"id\": 1001}, \"troops\": [1, 2, 3], \"skill\": 1}, "
+    public const string Players = "[{\"id\": 1001, \"name\": \"Rex\", \"hero\": {\"id\": 1001}, \"troops\": [1, 2, 3], \"skill\": 1, \"skillState\": {\"silenceSecs\": 3}}, "
         + "{\"id\": 2002, \"name\": \"Foe\", \"hero\": {\"id\": 1001}, \"troops\": [1, 2, 3]}, {}, {}]";
 
     public static IngamePage Join()
@@ -120,6 +120,7 @@ public class RoomTests
     {
         IngamePage page = OnlineGame.Join();
         int mark = GameScene.server.Requests.Count;
+        Assert.Equal(3f, DFE.instance.GetPlayerSyncData(1001).silenceTime); // a whole-number silence from the server
         Assert.Equal("Foe", page.playerHeads[1].name_txt.text);
         Assert.False(page.liveBoard.gameObject.activeSelf); // a player's own game: no one is watched
         GameScene.Tap(page.playerHeads[1]);
