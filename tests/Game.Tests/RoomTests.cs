@@ -149,6 +149,7 @@ public class RoomTests
         Troop revived = DFE.instance.teamB.Find(t => t.netId == 7), counter = DFE.instance.teamB.Find(t => t.netId == 8);
         GameScene.server.Push("NOTICE_UPDATE", "{\"roomData\": {\"troops\": [[], [], [" + seven + "], [" + (eight | (3u << 12)) + "]]}}");
         Assert.True(GameScene.FramesUntil(() => revived.otherState is ReviveState));
+        Assert.Equal("dead", revived.anim.CurrentClip.name); // it falls first, then rises
         Assert.True(GameScene.FramesUntil(() => revived.otherState == null));
         Assert.Equal(revived.maxHp, revived.hp);
         Assert.Equal(3f, counter.GetSkillInfo("custom_expect", 0));
