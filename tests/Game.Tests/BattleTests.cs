@@ -146,6 +146,20 @@ public class BattleTests : System.IDisposable
         Assert.True(foe.SwitchState(jump));
         SingleGame.Until(() => own.hp < own.maxHp);
         Assert.Equal(5000f - 90f, (float)own.hp);
+        own.die(-1); // so that the next enemies walk toward the hero, not after it
+
+        // four enemies one cell (area / 2) left, right, below and above an empty cell: the jump still lands among them
+        Troop[] ring = new Troop[4];
+        for (int i = 0; i < 4; i++)
+        {
+            ring[i] = SingleGame.Spawn(false, 4, hero.x + 2f + new[] { -0.75f, 0.75f, 0f, 0f }[i]);
+            ring[i].y = new[] { 0f, 0f, -0.75f, 0.75f }[i];
+            ring[i].hp = ring[i].maxHp = 5000;
+        }
+        jump = new JumpAttackState();
+        jump.Init(hero, new ActiveSkillInfo { damage = 70f, speed = 8f, area = 1.5f, range = 4f, evo_real_param = new CodeStage.AntiCheat.ObscuredTypes.ObscuredFloat[] { 1f } }, 1);
+        Assert.True(hero.SwitchState(jump));
+        SingleGame.Until(() => System.Array.Exists(ring, t => t.hp == 5000f - 70f)); // the jump's 70 on an enemy that nothing else has hit
     }
 
     [Fact]
