@@ -143,7 +143,10 @@ public class ChestTests
         GameScene.Tap(Army.Cells(bag.icon_cell).First(c => c.lbl_name.text == "item-52"));
         GameScene.Tap(bag.btn_use);
         Assert.Equal(("(key)1", true), (win.btn_text[0].text, win.drop_arr[0].isEnabled));
-        Assert.Equal("{\"id\":\"it-52\",\"param\":\"0\",\"num\":1}", Army.Send("PLAYER_USE_ITEM", "{\"playerData\":{\"chestList\":[]}}", () => GameScene.Tap(win.drop_arr[0])));
+        // the last key used, a chest unlocked a day ago (its 3 hours passed) opens for free
+        long dayAgo = (long)(DateTime.Now - DateTimeConverter.EPOCH).TotalSeconds - 86400;
+        Assert.Equal("{\"id\":\"it-52\",\"param\":\"0\",\"num\":1}", Army.Send("PLAYER_USE_ITEM", "{\"playerData\":{\"chestList\":[{\"level\":1,\"arena\":1,\"unlock\":" + dayAgo + "}],\"items\":[{\"id\":\"it-52\",\"item\":52,\"num\":0}]}}", () => GameScene.Tap(win.drop_arr[0])));
+        Assert.Equal("{\"index\":0}", Army.Send("PLAYER_OPEN_CHEST", "{\"playerData\":{\"chestList\":[]}}", () => GameScene.Tap(win.drop_arr[0])));
         GameScene.Tap(win.btn_exit);
         GameScene.ToTitle();
     }
