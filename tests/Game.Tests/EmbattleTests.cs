@@ -151,6 +151,7 @@ public class EmbattleTests
         Assert.Equal(new[] { "Ivo\nOak", "Una\n" }, cells.Select(c => c.lblName.text));
         Assert.Equal(new[] { "embattle_defence", "embattle_attack" }, cells.Select(c => c.lblAttackDefence.text));
         Assert.Equal(new[] { "(silver)[FF6969]-150", "(silver)[78D6F8]240" }, cells.Select(c => c.lblGold.text));
+        Assert.Equal(new[] { "embattle_record_fail", "embattle_record_win" }, cells.Select(c => c.sprRecord.spriteName)); // lost, won
         Assert.Equal(new[] { true, false }, cells.Select(c => c.btnView.gameObject.activeSelf)); // a lost defence can be watched
 
         int sent = Count("PLAYER_EMBATTLE_RECORD");
