@@ -82,7 +82,13 @@ public class FriendTests
         Localization.LoadCSV("KEY,English\npurchase-cost,{0}");
         LobbyPage lobby = ClanTests.FreshLobby();
         int mark = GameScene.server.Requests.Count;
-        UICamera.Tap(Notice(0, 1004, "Dee").btn_close);
+        NoticeWin dee = Notice(0, 1004, "Dee");
+        UICamera.Tap(dee.btn_close);
+        // the server's closing notice comes in Dee's window, back in the pool: its close declines nobody (the list below)
+        GameScene.Frames(10);
+        GameScene.server.Push("NOTICE_SERVER_CLOSE", "{\"data\":{\"second\":60}}");
+        Assert.True(GameScene.FramesUntil(() => dee.gameObject.activeInHierarchy && dee.info_txt.text == "system"));
+        UICamera.Tap(dee.btn_close);
         UICamera.Tap(Notice(0, 1006, "Eve").btn_ok);
         UICamera.Tap(Notice(5, 1007, "Fay").btn_close);
         UICamera.Tap(Notice(7, 1008, "Gus").btn_ok);
