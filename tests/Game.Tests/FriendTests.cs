@@ -54,6 +54,10 @@ public class FriendTests
         Assert.True(GameScene.FramesUntil(() => list.handlerBoard.name_txt.text == "Sis(Ada)" && ada.label_txt.text == "Sis"));
         GameScene.Tap(ada.btn_team);
         Assert.False(ada.btn_team.isEnabled);
+        // she goes offline: no team button for her any more
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"friend\":{\"id\":1002,\"name\":\"Ada\",\"lv\":3,\"score\":420,\"online\":false}}}");
+        Assert.True(GameScene.FramesUntil(() => ada.state_txt.text == "friend-offline"));
+        Assert.False(ada.btn_team.gameObject.activeSelf || ada.btn_watch.gameObject.activeSelf || ada.btn_invite.gameObject.activeSelf);
 
         GameScene.Tap(list.add_btn);
         MyPage.root.currentPopup.GetComponent<InputWin>().content_txt.value = "1010";
