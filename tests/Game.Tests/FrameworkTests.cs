@@ -54,6 +54,19 @@ public class FrameworkTests
     }
 
     [Fact]
+    public void APoolHandsOutNoObjectDestroyedWithItsParent()
+    {
+        GameScene.Load();
+        var parent = new GameObject("parent");
+        GameObjectPool.Recycle(GameObjectPool.Instantiate("PooledCell", parent.transform));
+        Object.Destroy(parent);
+        GameScene.Frames(1);
+        GameObject again = GameObjectPool.Instantiate("PooledCell", HUD.instance.transform);
+        Assert.True(again != null && again.activeSelf && again.transform.parent == HUD.instance.transform);
+        Object.Destroy(again);
+    }
+
+    [Fact]
     public void PagesSwitchAndComeBackAndPopupsStackAboveThem()
     {
         GameScene.Load();
