@@ -45,7 +45,7 @@ public class ArmyTests : System.IDisposable
     [Fact]
     public void ThePlayerChoosesATroopUpgradesTheHeroRenamesAFormationEquipsAHaloAndPutsAwayThePet()
     {
-        Localization.LoadCSV("KEY,English\nevolve-display,Evo{0}");
+        Localization.LoadCSV("KEY,English\nevolve-display,Evo{0}\nskill_des_1,{0}");
         TroopTabPage page = Army.TroopPage();
         TroopArrayTab army = (TroopArrayTab)page.tab_views[0];
         GameScene.Tap(army.UnselectSet.First(i => i.GetTroopID() == 0));
@@ -57,11 +57,12 @@ public class ArmyTests : System.IDisposable
         GameScene.Tap(army.spr_hero_icon);
         HeroInfoTab hero = army.tab_hero;
         Assert.Equal("(g)100\nupgrade", hero.upgrade_single_text.text);
-        Singleton<HeroSkillProperty>.Instance.SetHeroSkills(1001, "[{\"id\":1,\"lockLv\":1,\"troop\":1,\"p1\":5},{\"id\":2,\"lockLv\":3,\"troop\":2,\"p1\":5}]"); // two passive skills
+        Singleton<HeroSkillProperty>.Instance.SetHeroSkills(1001, "[{\"id\":1,\"lockLv\":1,\"troop\":0,\"p1\":5},{\"id\":2,\"lockLv\":3,\"troop\":2,\"p1\":5},{\"id\":1,\"lockLv\":1,\"troop\":-1,\"p1\":5}]"); // three passive skills, the last for all troops
         Assert.Equal("{\"id\":1001}", Army.Send("PLAYER_HERO_LEVEL_UP", "{\"playerData\":{\"hero\":{\"id\":1001,\"level\":2,\"skillLevel\":6,\"equip\":{}}}}",
             () => { GameScene.Tap(hero.btn_upgrade_single); GameScene.AwaitAlerts(); }));
         Assert.Equal("(g)200\nupgrade", hero.upgrade_single_text.text);
         Assert.Equal(("troop_2", Color.grey), (hero.buff_sprites[1].spriteName, hero.buff_sprites[1].color)); // the second from level 3
+        Assert.Equal(("troop-0", "all_troops"), (hero.buff_des[0].text, hero.buff_des[2].text)); // troop 0 by its name, troop -1: all troops
         Assert.Equal("s1001 - Evo1", hero.skill_cell.name_text.text); // skill level 6: its first evolution
         Singleton<HeroSkillProperty>.Instance.SetHeroSkills(1001, null);
 
