@@ -122,6 +122,17 @@ public class ArmyTests : System.IDisposable
         Assert.False(info.btn_select.gameObject.activeSelf || info.btn_upgrade.gameObject.activeSelf);
         GameScene.Tap(army.NotOwnSet.First(i => i.GetTroopID() == 7));
         Assert.Equal((false, "(g)500\nbtn-buy"), (info.btn_select.gameObject.activeSelf, info.upgrade_txt.text));
+        GameScene.server.Push("NOTICE_UPDATE", "{\"playerData\":{\"package\":[{\"id\":\"tc\",\"item\":57,\"num\":1}]},\"configData\":{\"shopproductconfig\":[]}}"); // a troop card; troop 7 not sold
+        Assert.True(GameScene.FramesUntil(() => Singleton<PlayerData>.Instance.GetItemNum(ItemID.TroopsCard) == 1));
+        GameScene.Tap(army.UnselectSet.First(i => i.GetTroopID() == 0));
+        GameScene.Tap(army.NotOwnSet.First(i => i.GetTroopID() == 7));
+        Assert.Equal((true, "free\nbtn-buy"), (info.btn_select.gameObject.activeSelf, info.select_txt.text));
+        var log = new System.IO.StringWriter();
+        System.IO.TextWriter was = System.Console.Error;
+        System.Console.SetError(log);
+        GameScene.Tap(info.btn_select);
+        System.Console.SetError(was);
+        Assert.DoesNotContain("Exception", log.ToString());
 
         GameScene.Tap(army.spr_troopHelp);
         TroopHelpModule help = MyPage.root.currentPopup.GetComponent<TroopHelpWin>().module;
