@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-// Job 6: the arena page, from the lobby's battle button.
+// The arena page, from the lobby's battle button.
 public class ArenaTests
 {
     // the JSON of the latest request of a command sent since mark, once the server has it

@@ -37,7 +37,7 @@ public static class Army
     }
 }
 
-// Job 7: troops and heroes, from the lobby's troop button
+// Troops and heroes, from the lobby's troop button
 public class ArmyTests : System.IDisposable
 {
     public void Dispose() { GameScene.ToLobby(); } // logged in again: the troops chosen here don't stay in the offline games' settings

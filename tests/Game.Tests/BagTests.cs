@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Job 8: the bag, from the lobby's bag button
+// The bag, from the lobby's bag button
 public class BagTests
 {
     static PackagePage Bag()

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 4: the lobby's chests: unlock one, open it early for crystals (or keys) or when it is ready, and see the rewards.
+// The lobby's chests: unlock one, open it early for crystals (or keys) or when it is ready, and see the rewards.
 public class ChestTests
 {
     // the lobby as the login leaves it: chest 0 locked (8 hours), chest 1 ready; out of any clan (a clan's skill shortens unlocking)

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 10: the clan page from the lobby's clan button, against the stand-in's clan (data/login/social.json) and its
+// The clan page from the lobby's clan button, against the stand-in's clan (data/login/social.json) and its
 // replies (data/replies/PLAYER_GUILD_*.json); the player Rex (1001) leads "Dawn" with Ada (1002, Elite) and Bo (1003, Captain).
 public class ClanTests
 {

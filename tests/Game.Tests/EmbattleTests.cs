@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 15: the embattle page (buildings, enemy search and fight, morale, records) and the PvE entrance.
+// The embattle page (buildings, enemy search and fight, morale, records) and the PvE entrance.
 public class EmbattleTests
 {
     static EmbattlePveModel Model { get { return Singleton<PlayerData>.Instance.embattleData; } }

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 11: friends from the resource bar's friend button, invites as the server's notices, the profile from the lobby's flag.
+// Friends from the resource bar's friend button, invites as the server's notices, the profile from the lobby's flag.
 // The stand-in's player (data/login/social.json) has the friend Ada (1002), a request from Cy (1005), Troll (1009) blacklisted.
 public class FriendTests
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 9: glyphs, the troop page's glyph tab
+// Glyphs, the troop page's glyph tab
 public class GlyphsTests
 {
     static GlyphsTab Glyphs()

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 14: rankings and the season's rewards, watching a live game, replaying a record.
+// Rankings and the season's rewards, watching a live game, replaying a record.
 public class LeaderboardTests
 {
     [Fact]

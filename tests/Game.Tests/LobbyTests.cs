@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 2: the lobby: the player's board and currencies, its buttons to the other pages, the settings, the speaker bar.
+// The lobby: the player's board and currencies, its buttons to the other pages, the settings, the speaker bar.
 public class LobbyTests
 {
     // what the frames log while act runs

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 12: the mail box from the lobby's mail button; the stand-in's mail (data/replies/PLAYER_MAIL_LIST.json): a gift
+// The mail box from the lobby's mail button; the stand-in's mail (data/replies/PLAYER_MAIL_LIST.json): a gift
 // of gold (5) and a poll of three options (6).
 public class MailTests
 {

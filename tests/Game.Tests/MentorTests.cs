@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 13: the mentor tab of the profile (the lobby's flag); the stand-in's player starts with no mentor or apprentice.
+// The mentor tab of the profile (the lobby's flag); the stand-in's player starts with no mentor or apprentice.
 public class MentorTests
 {
     static MentorRootWin MentorTab(LobbyPage lobby)

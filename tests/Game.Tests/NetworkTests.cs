@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
-// Job 20: the client's requests, replies, notices and closes against the server stand-in.
+// The client's requests, replies, notices and closes against the server stand-in.
 public class NetworkTests
 {
     [Fact]

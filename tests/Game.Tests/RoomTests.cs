@@ -31,7 +31,7 @@ public static class OnlineGame
     }
 }
 
-// Jobs 16 (the private room), 17 (a matched game) and 18 (its result).
+// The private room, a matched game and its result.
 public class RoomTests
 {
     const string Self = "{\"id\": 1001, \"name\": \"Rex\", \"hero\": {\"id\": 1001}, \"troops\": [1], \"crystal\": 120",

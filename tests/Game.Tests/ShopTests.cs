@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 3: the shop: crystals through the billing stand-in (which answers unpaid here), goody bags for crystals,
+// The shop: crystals through the billing stand-in (which answers unpaid here), goody bags for crystals,
 // the VIP list and the charge coupons.
 public class ShopTests
 {

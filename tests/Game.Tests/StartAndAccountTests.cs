@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 1: from the title page to the lobby, as a guest or with an account of the server stand-in's account service.
+// From the title page to the lobby, as a guest or with an account of the server stand-in's account service.
 public class StartAndAccountTests
 {
     [Fact]

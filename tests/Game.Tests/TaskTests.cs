@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 5: tasks and bonuses: the task window (daily, check-in, level and title tasks), the season's tasks, the invite bonus.
+// Tasks and bonuses: the task window (daily, check-in, level and title tasks), the season's tasks, the invite bonus.
 public class TaskTests
 {
     static MyPage OpenFromLobby(ActivityCell.TopButtonType type)

@@ -44,7 +44,7 @@ public class TutorialTests : System.IDisposable
         Assert.Same(page.tempBtn.transform.parent, page.btnz[2].transform.parent);
     }
 
-    // Job 19 online: the lobby's tutorials, each started on TUTORIAL_CHECK by the player state it meets.
+    // Online: the lobby's tutorials, each started on TUTORIAL_CHECK by the player state it meets.
 
     static TutorialCanvas Canvas { get { return TutorialCanvas.UIContainer.transform.parent.GetComponent<TutorialCanvas>(); } }
 
