@@ -126,7 +126,7 @@ public class ChestTests
     {
         GameScene.Tap(FreshLobby().package_btn);
         PackagePage bag = MyPage.root.currentPage.GetComponent<PackagePage>();
-        Army.Update("{\"items\":[{\"id\":\"it-12\",\"item\":12,\"num\":1},{\"id\":\"it-52\",\"item\":52,\"num\":1}]}", () => Singleton<PlayerData>.Instance.GetItemNum((ItemID)52) == 1);
+        Army.Update("{\"items\":[{\"id\":\"it-12\",\"item\":12,\"num\":1},{\"id\":\"it-52\",\"item\":52,\"num\":1}]}", () => Singleton<PlayerData>.Instance.GetItemNum((ItemID)ItemExType.ChestKey) == 1);
         GameScene.Tap(Army.Cells(bag.icon_cell).First(c => c.lbl_name.text == "item-name-12"));
         GameScene.Tap(bag.btn_use);
         ChestCrasherWin win = bag.chest_view;
