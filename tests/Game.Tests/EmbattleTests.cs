@@ -106,6 +106,8 @@ public class EmbattleTests
         Assert.Equal(300, PlayerSyncData.self.money);
 
         IngamePage ingame = IngamePage.Instance;
+        GameScene.Tap(ingame.playerHeads[1]);
+        Assert.Equal("[[F0FB31]title2[-]]Ivo", ingame.heroConfigPanel.name_txt.text); // the enemy's title from its formation
         for (int i = 0; i < 3; i++) // the player sets three troops on the field
         {
             Troop t = DFE.instance.CreateUnit(PlayerSyncData.self, 50 + i, 3);

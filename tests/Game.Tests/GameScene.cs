@@ -31,6 +31,7 @@ public static class GameScene
         free.Stop();
         server = stand_in::GameServer.Start(port, Path.Combine(AppContext.BaseDirectory, "data"));
         Environment.SetEnvironmentVariable("ELVIVIA_SERVER", "127.0.0.1:" + port);
+        Environment.SetEnvironmentVariable("ELVIVIA_ACCOUNT_SCHEME", "http"); // the stand-in speaks no TLS
         hud = FirstScene.Load();
         WireBehindSignatureCheck(hud);
         Frames(2);

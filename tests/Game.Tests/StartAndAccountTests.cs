@@ -34,6 +34,10 @@ public class StartAndAccountTests
         LoginByAccount login = OpenAccountLogin(title);
         login.phone_input.value = "rex@example.com";
         login.password_input.value = "secret2";
+        Environment.SetEnvironmentVariable("ELVIVIA_ACCOUNT_SCHEME", null); // by default over TLS, which the stand-in doesn't speak
+        GameScene.Tap(login.ok_btn);
+        Assert.Equal(new[] { "network-error" }, GameScene.AwaitAlerts());
+        Environment.SetEnvironmentVariable("ELVIVIA_ACCOUNT_SCHEME", "http");
         GameScene.Tap(login.ok_btn);
         Assert.Equal(new[] { "password-is-error" }, GameScene.AwaitAlerts());
 

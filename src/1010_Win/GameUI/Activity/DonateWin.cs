@@ -63,7 +63,7 @@ public class DonateWin : MonoBehaviour
 		min_value = minValue;
 		
 		if (minValue > maxValue) {
-			minValue = 1;	
+			min_value = 1;	
 		}
 		
 		donate_handler = handler;

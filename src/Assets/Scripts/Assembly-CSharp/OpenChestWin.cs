@@ -147,8 +147,8 @@ public class OpenChestWin : MonoBehaviour
 			{
 				if (s)
 				{
-					SetChestAdsDate(DateTime.Now);
 					int value = GetChestAdsTimes() + 1;
+					SetChestAdsDate(DateTime.Now);
 					PlayerPrefs.SetInt("chest-ads-times", value);
 					btn_ads.gameObject.SetActive(false);
 					base.gameObject.SetActive(false);

@@ -165,11 +165,11 @@ public class EmbattleData : Singleton<EmbattleData>
             player2.heroLv = heroLv;
             player2.heroSkillLv = activeSkillLv;
             player2.ai = true;
+            player2.title = title;
         }
         player2.gold = 0;
         player2.crystal = 0;
         player2.skillTimes = 0;
-        player2.title = title;
 
         player2.SetPos(2, true, 1);
         player2.InitTroopSkillSwitch();

@@ -13,6 +13,12 @@ public class CloudNet : MonoSingleton<CloudNet>
         get { return Environment.GetEnvironmentVariable("ELVIVIA_SERVER") ?? "127.0.0.1:8080"; }
     }
 
+    // 账号服务的协议 (密码和验证码经它发送), 默认 https; 本机的服务器替身只讲 http, 由环境变量 ELVIVIA_ACCOUNT_SCHEME 给出
+    private static string AccountScheme
+    {
+        get { return Environment.GetEnvironmentVariable("ELVIVIA_ACCOUNT_SCHEME") ?? "https"; }
+    }
+
     public string gameServer = "ws://" + Server + "/";
     public string iapServer = "http://" + Server + "/iap/";
     public string trackingServer = "http://" + Server + "/tracking";
@@ -144,7 +150,7 @@ public class CloudNet : MonoSingleton<CloudNet>
         {
             form.AddField(fields[i], fields[i + 1] ?? string.Empty);
         }
-        instance.StartCoroutine(Send(UnityWebRequest.Post(string.Format("http://{0}/{1}", Server, path), form), true, onSuccess, onError));
+        instance.StartCoroutine(Send(UnityWebRequest.Post(string.Format("{0}://{1}/{2}", AccountScheme, Server, path), form), true, onSuccess, onError));
     }
 
     // 成功时回传应答正文; 失败时回传错误键 (服务器应答正文, 无应答时 "network-error")

@@ -29,6 +29,13 @@ public class TerrainMgr : MonoBehaviour
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.TERRAIN_CHANGE_VISIBLE, OnNotifyChangeVisible);
     }
 
+    void OnDestroy()
+    {
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_LOAD, OnNotifyLoadTerrain);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_UNLOAD, OnNotifyUnloadTerrain);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_CHANGE_VISIBLE, OnNotifyChangeVisible);
+    }
+
     void Start()
     {
         //初始化模板物体  
